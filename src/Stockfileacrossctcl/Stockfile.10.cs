@@ -12,7 +12,7 @@ namespace Stockfileacrossctcl
 	/// Writes the purchase-order error file for one order date and records it in tblErrorFilename
 	/// and the import statistics; failures are logged instead of thrown.
 	/// </summary>
-	public class stockfile:BLL.BllDisposable
+	public partial class stockfile:BLL.BllDisposable
 	{
 		public void Errorfilewrite(Ldcommon.ldclasslibrary loLdcommon,
 		DataTable tblErrordetails, DateTime tdPoadate,

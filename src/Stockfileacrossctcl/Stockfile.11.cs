@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace Stockfileacrossctcl
 {
-public class stockfile : BLL.BllDisposable
+public partial class stockfile : BLL.BllDisposable
     {
     /// <summary>
     /// Writes one batch of position rows to a new dot-separated export file and records its name

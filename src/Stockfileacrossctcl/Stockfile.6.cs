@@ -12,7 +12,7 @@ namespace Stockfileacrossctcl
     /// Writes the back-office upload files from a table of holding rows; one call handles one
     /// table.
     /// </summary>
-    public class stockfile : BllDisposable
+    public partial class stockfile : BllDisposable
     {
         /// <summary>
         /// This writes one set of seven pipe-delimited files per FORMNO group for the given date

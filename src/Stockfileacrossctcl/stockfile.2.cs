@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 
 namespace Stockfileacrossctcl
 {
-    public class stockfile : BLL.BllDisposable
+    public partial class stockfile : BLL.BllDisposable
     {
         public void Manualposition(string tcDatacriteria, string tcFirmfilter, DateTime tdPoadate, string tcFirstexfile,
        string tcSecondexfile, string tcFilepath, string tcExportdatafor, int tnIgnoresales,

@@ -13,7 +13,7 @@ namespace Stockfileacrossctcl
     /* Marker_Name : BLL_017
 	 Purpose : Generates the hawkeye, buy, max buy and spooning export files
 */
-    public class stockfile : BllDisposable
+    public partial class stockfile : BllDisposable
     {
         /* Marker_Name : BLL_0171
 		 Purpose : Generates the hawkeye, buy, max buy and spooning export files

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 
 namespace Stockfileacrossctcl
 {    
-    public class stockfile : BLL.BllDisposable
+    public partial class stockfile : BLL.BllDisposable
     {
         /// <summary>
         /// This writes main, minus and pre files for each Assetmgt group, plus shared IP copies

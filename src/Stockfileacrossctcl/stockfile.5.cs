@@ -2,7 +2,6 @@ using System;
 using Oracle.ManagedDataAccess.Client;
 using System.Data.SqlClient;
 using System.Data;
-using initconnect;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Security;
@@ -16,7 +15,7 @@ namespace Stockfileacrossctcl
     /// they end up in loLdcommon.gcErrormessage as "FATAL :..." and in the error log, so callers
     /// must check that field instead of catching.
     /// </summary>
-    public class stockfile : BLL.BllDisposable
+    public partial class stockfile : BLL.BllDisposable
     {
         /// <summary>
         /// Preconditions: tblGreekdetails must hold at least one row, because Rows[0] is read

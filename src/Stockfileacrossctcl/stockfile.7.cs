@@ -6,7 +6,7 @@ namespace Stockfileacrossctcl
     using BLL;
     using System.IO;
     using Oracle.ManagedDataAccess.Client;
-    public  class stockfile:BllDisposable
+    public  partial class stockfile:BllDisposable
     {
         #region "ACROSS"
         /// <summary>

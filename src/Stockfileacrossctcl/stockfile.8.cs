@@ -12,7 +12,7 @@ using Ldcommon;
 
 namespace Stockfileacrossctcl
 {
-    public class stockfile : BLL.BllDisposable
+    public partial class stockfile : BLL.BllDisposable
     {
         #region FillFiles
 

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Windows.Forms;
 using System.IO;
 
 namespace Stockfileacrossctcl
@@ -11,7 +10,7 @@ namespace Stockfileacrossctcl
     /// Writes the daily trade export files, one set of four per uamc_code, plus one optional shared
     /// set for the second server, and records each file's statistics.
     /// </summary>
-    public class stockfile:BLL.BllDisposable
+    public partial class stockfile:BLL.BllDisposable
     {
         /// <summary>
         /// Rows must arrive grouped by uamc_code. A new file set opens each time the code differs

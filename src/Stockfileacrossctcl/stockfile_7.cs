@@ -13,6 +13,18 @@ namespace Stockfileacrossctcl
     {
         #region" cumballafile "
 
+        // Header lines of the Cumballa files: the names of the fields that the lines written
+        // under each carry, in their order.
+        private const string cgOldcumballaheader = "FIRMCODE,ACATYPE,QUANTITY,CP_FLAG,FANDO_BUYQTY,MARKUP,PS_FOCQTY,REBATEDELTA,FANDO_ARGQTY,AEXERATE,INSTYPE,EXPIRYDATE";
+        private const string cgCumballaheader = "FIRMCODE,ACATYPE,QUANTITY,P_FLAG,C_FLAG,MARKUP,PS_FOCQTY,REBATEDELTA,AEXERATE,INSTYPE,EXPIRYDATE,";
+        private const string cgCumballaheader1 = cgCumballaheader;
+        private const string cgBillheader = "FIRMCODE,ACATYPE,ARGQTY,A_FLAG,MARKUP,REBATEDELTA,AEXERATE,INSTYPE,EXPIRYDATE";
+        private const string cgArgmntheader = "FIRMCODE,ACATYPE,NETQTY,CP_FLAG,MARKUP,NETQTY,REBATEDELTA,INSTYPE,EXPIRYDATE";
+        private const string cgClsummaryheader = "FIRMCODE,ACATYPE,FULLPROFIT,MARKUP,INTRADAYARG";
+        private const string cgScripsummaryheader = "FIRMCODE,ACATYPE,N_FLAG,MARKUP,HOSTNOTIONAL,REBATEDELTA,";
+        private const string cgCumsummaryheader = "FIRMCODE,ACATYPE,FIRMNAME,TURNOVER,BROKFULL,BROKERAGERATE";
+        private const string cgNotionalheader = cgCumsummaryheader;
+
         /// <summary>
         /// Writes one day's position export from tblCumballadetails as comma-separated text files.
         /// Rows are expected grouped by FIRMCODE, because a new file set starts only when FIRMCODE

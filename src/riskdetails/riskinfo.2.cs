@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace riskdetails
 {
-    public class riskinfo : BLL.BllDisposable
+    public partial class riskinfo : BLL.BllDisposable
     {
 
         public void Symphonydirectdeposit(string tcFirmfilter, string tcFilepath, out DataTable tblFilename, Ldcommon.ldclasslibrary loLdcommon,

@@ -5,11 +5,10 @@ using System.IO;
 using System.Data.SqlClient;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using A = OTP.Classlibrary.Active;
 
 namespace riskdetails
 {
-    public class riskinfo : BLL.BllDisposable
+    public partial class riskinfo : BLL.BllDisposable
     {
         public void Cumballadirectdeposit(string tcFirmfilter, string tcFilepath, out DataTable tblFilename, Ldcommon.ldclasslibrary loLdcommon, string tcMarginfile,
                                           string tcDirectdepositfile, string tcFormulatype, DateTime tdTransactiondate, string tcDerivativesdepositfile,string tcComDerivativesdepositfile)

@@ -11,7 +11,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace riskdetails
 {
-    public class riskinfo : BllDisposable
+    public partial class riskinfo : BllDisposable
     {
         /// <summary>
         /// Returns the accepted export rows, or null with gcErrormessage set when a check fails or

@@ -9,6 +9,9 @@ namespace riskdetails
 {
     public partial class riskinfo :BLL.BllDisposable
     {
+        // The result of Odclientmaster.
+        public DataTable adClientmaster;
+
         /// <summary>
         /// Builds and runs the client risk report query and leaves the result in adClientmaster.
         /// Outcomes are reported through loLdcommon.gcErrormessage: connection loss, a 32-bit

@@ -11,6 +11,9 @@ namespace riskdetails
 {
     public partial class riskinfo : BLL.BllDisposable
     {
+        // The result of Odclientzeromaster.
+        public DataTable odtClientzeromaster;
+
         public void Odclientzeromaster(  string tcFirmFilter,Ldcommon.ldclasslibrary loLdcommon, DateTime tdTransactiondate, string tcPeriodicityselected,
             int tnLoginFirm, int tnIgnoreinactiveclient,int tnIpaddressfile)
         {

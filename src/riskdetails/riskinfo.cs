@@ -8,7 +8,7 @@ namespace riskdetails
     using BLL;
     using Ldcommon;
 
-    public class riskinfo : BllDisposable
+    public partial class riskinfo : BllDisposable
     {
         /// <summary>
         /// Writes the direct-deposit file for the margin rows whose PTYCODE belongs to an active
