@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using Oracle.ManagedDataAccess.Client;
@@ -65,6 +66,46 @@ namespace Tests
             DataTable loTable = new DataTable();
             foreach (string lcColumn in taColumns) loTable.Columns.Add(lcColumn);
             return loTable;
+        }
+
+        // An input table with the space-separated columns, one row per "NAME=value;..." text;
+        // columns a row does not name hold "0".
+        public static DataTable Rows(string tcColumns, params string[] taRows)
+        {
+            DataTable loTable = Table(tcColumns.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+            foreach (string lcRow in taRows)
+            {
+                DataRow loRow = loTable.NewRow();
+                foreach (DataColumn loColumn in loTable.Columns) loRow[loColumn] = "0";
+                foreach (string lcPair in lcRow.Split(';', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    string[] laPair = lcPair.Split('=', 2);
+                    loRow[laPair[0]] = laPair[1];
+                }
+                loTable.Rows.Add(loRow);
+            }
+            return loTable;
+        }
+
+        // The lines of each file the job listed, by file name (the part after the folder).
+        public static Dictionary<string, string[]> Files(DataTable toFilenames, string tcFolder)
+        {
+            Dictionary<string, string[]> loFiles = new Dictionary<string, string[]>();
+            foreach (DataRow loRow in toFilenames.Rows)
+            {
+                string lcPath = Convert.ToString(loRow[0]);
+                loFiles[lcPath.Substring(tcFolder.Length + 1)] = File.Exists(lcPath) ? File.ReadAllLines(lcPath) : null;
+            }
+            return loFiles;
+        }
+
+        // Lines written per file, as the statistics recorded them, by file name.
+        public static Dictionary<string, long> Counts(string tcFolder)
+        {
+            Dictionary<string, long> loCounts = new Dictionary<string, long>();
+            foreach (DataRow loRow in Stats(tcFolder).Rows)
+                loCounts[Convert.ToString(loRow["filename"]).Substring(tcFolder.Length + 1)] = Convert.ToInt64(loRow["importedrecords"]);
+            return loCounts;
         }
     }
 }

@@ -663,11 +663,11 @@ namespace Stockfileacrossctcl
                                     if (Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["BUYSELL"]) == "S" && Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"]) != 0)
                                     {
                                         StreamWriter3.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) + "||" + lnCafvalue2 + "|" + lnLogincasheamt + "||" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SEGMENT"]));
-                                        lnExcessrecords += 1;
+                                        lnExcesscasherecords += 1;
                                         if (tnIpaddress == 1)
                                         {
                                             StreamWriter11.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) + "||" + lnCafvalue2 + "|" + lnLogincasheamt + "||" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SEGMENT"]));
-                                            lnIpadddressexcessrecords += 1;
+                                            lnIpadddressexcessshares += 1;
                                         }
                                     }
 

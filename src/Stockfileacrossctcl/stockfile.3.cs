@@ -224,6 +224,11 @@ namespace Stockfileacrossctcl
                             + " Master No,"
                             + " Date ");
 
+                // The counts above named the files; the writing pass counts the lines it writes.
+                lnHawkeyecount = 0;
+                lnBuyCount = 0;
+                lnMaxBuycount = 0;
+                lnVolWriteCount = 0;
                 //write into the hawkeye,buy,maxbuy and spooning files
                 for (int lnRowvar = 0; lnRowvar <= tblHawkeye.Rows.Count - 1; lnRowvar++)
                 {
