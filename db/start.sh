@@ -18,11 +18,12 @@ if ! mariadb-admin --no-defaults --socket="$sock" -uroot ping >/dev/null 2>&1; t
   # sql-mode=ORACLE: DUAL, VARCHAR2, NVL, SYSDATE, ROWNUM and || run as the given SQL writes them.
   mariadbd --no-defaults --datadir="$dir/data" --socket="$sock" --pid-file="$dir/mariadb.pid" \
     --skip-networking --user=root --lower-case-table-names=1 --sql-mode=ORACLE \
+    --character-set-server=utf8mb4 --collation-server=utf8mb4_general_ci \
     --log-error="$dir/error.log" >/dev/null 2>&1 &
   for _ in $(seq 1 60); do
     mariadb-admin --no-defaults --socket="$sock" -uroot ping >/dev/null 2>&1 && break
     sleep 0.5
   done
 fi
-mariadb --no-defaults --socket="$sock" -uroot <"$here/schema.sql"
+mariadb --no-defaults --socket="$sock" -uroot --default-character-set=utf8mb4 <"$here/schema.sql"
 echo "export ORACLE_STANDIN='Server=$sock;Protocol=Unix;User ID=root;Database=orcl;AllowUserVariables=true'"

@@ -111,6 +111,9 @@ namespace riskdetails
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(query, loLdcommon.gcConn);
                 int rsHeader = loLdcommon.moDataadapter.Fill(tblFilename);
+                // The file rows carry their path and count beside the configuration columns.
+                tblFilename.Columns.Add("Ph_Path", typeof(string));
+                tblFilename.Columns.Add("Ph_Count", typeof(int));
                 DataRow drFilename = tblFilename.NewRow();
                 drFilename["Ph_Path"] = tcPath;
                 drFilename["Ph_Count"] = 0;

@@ -139,6 +139,7 @@ namespace riskdetails
                                 if (Convert.ToInt32(tblMarginfile.Rows[i]["CLEARING_ORG"]) == 0)
                                 {
                                     file1.WriteLine(Convert.ToString(tblMarginfile.Rows[i]["FIRM_ID"]) + ";" + Convert.ToString(Convert.ToDouble(tblMarginfile.Rows[i]["CD_EXCESS_OR_SHORTFALL"])));
+                                    lnFilecount = lnFilecount + 1;
                                 }
                             }
                         }
@@ -183,6 +184,7 @@ namespace riskdetails
                                     if (Convert.ToDouble(tblMarginfile.Rows[i]["CD_EXCESS_OR_SHORTFALL"]) + Convert.ToDouble(tblMarginfile.Rows[i]["LD_EXCESS_OR_SHORTFALL"]) != 0)
                                     {
                                         file1.WriteLine("RRCD3331" + Convert.ToString(tblMarginfile.Rows[i]["FIRM_ID"]) + ";" + Convert.ToString(Math.Round((Convert.ToDouble(tblMarginfile.Rows[i]["CD_EXCESS_OR_SHORTFALL"]) + Convert.ToDouble(tblMarginfile.Rows[i]["LD_EXCESS_OR_SHORTFALL"])) * tnRepledgevar, 2)));
+                                        lnFilecount = lnFilecount + 1;
                                     }
 
 
@@ -402,6 +404,7 @@ namespace riskdetails
                                 {
                                     
                                     file1.WriteLine(Convert.ToString(tblMarginfile.Rows[i]["FIRM_ID"]) + ";" + Convert.ToString(Convert.ToDouble(tblMarginfile.Rows[i]["CD_EXCESS_OR_SHORTFALL"])));
+                                    lnFilecount = lnFilecount + 1;
 
                                 }
                             }

@@ -503,7 +503,7 @@ namespace riskdetails
                         // Unless the row is marked common, the pay-to text is replaced by the
                         // narration stored for this formula field. It falls back to the exchange
                         // code when no narration row exists.
-                        if (Convert.ToInt16(loUncomseq.Rows[0]["Common"]) == 0)
+                        if (Convert.ToInt16(loUncomseq.Rows[0]["clcl"]) == 0)
                         {
                             loUncomseq?.Clear();
                             lcSqlcommand = "Select resultdet as narration from ";
