@@ -26,8 +26,6 @@ namespace Oracle.ManagedDataAccess.Client
         internal readonly MySqlConnection Inner;
         internal OracleTransaction OpenTransaction;
 
-        public OracleConnection() : this("") { }
-
         public OracleConnection(string tcConnectionstring)
         {
             Inner = new MySqlConnection(tcConnectionstring);
@@ -101,8 +99,6 @@ namespace Oracle.ManagedDataAccess.Client
 
     public sealed class OracleParameter : IDisposable
     {
-        public OracleParameter() { }
-
         public OracleParameter(string tcName, object toValue)
         {
             ParameterName = tcName;
@@ -154,8 +150,6 @@ namespace Oracle.ManagedDataAccess.Client
 
     public sealed class OracleCommand : IDisposable
     {
-        public OracleCommand() { }
-
         public OracleCommand(string tcCommandtext, OracleConnection toConnection)
         {
             CommandText = tcCommandtext;
@@ -186,11 +180,6 @@ namespace Oracle.ManagedDataAccess.Client
                 using (MySqlCommand loCommand = ToServerCommand(lnElement)) lnRows += loCommand.ExecuteNonQuery();
             }
             return lnRows;
-        }
-
-        public object ExecuteScalar()
-        {
-            using (MySqlCommand loCommand = ToServerCommand(-1)) return loCommand.ExecuteScalar();
         }
 
         public void Dispose() { }
@@ -286,13 +275,6 @@ namespace Oracle.ManagedDataAccess.Client
             using (MySqlCommand loCommand = SelectCommand.ToServerCommand(-1))
             using (MySqlDataAdapter loAdapter = new MySqlDataAdapter(loCommand))
                 return loAdapter.Fill(toTable);
-        }
-
-        public int Fill(DataSet toDataset)
-        {
-            using (MySqlCommand loCommand = SelectCommand.ToServerCommand(-1))
-            using (MySqlDataAdapter loAdapter = new MySqlDataAdapter(loCommand))
-                return loAdapter.Fill(toDataset);
         }
 
         public void Dispose() { }
