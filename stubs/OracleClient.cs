@@ -166,20 +166,29 @@ namespace Oracle.ManagedDataAccess.Client
 
         /// <summary>
         /// Runs the statement; with ArrayBindCount set it runs once per array element, each
-        /// parameter giving that element, and returns the rows of all runs added up.
+        /// parameter giving that element, and returns the rows of all runs added up. A server
+        /// error is thrown again from here (and from Fill), so that, as with the shipped client,
+        /// its stack trace holds no frame of MySqlConnector (stubs/ is built without line numbers).
         /// </summary>
         public int ExecuteNonQuery()
         {
-            if (ArrayBindCount <= 0)
+            try
             {
-                using (MySqlCommand loCommand = ToServerCommand(-1)) return loCommand.ExecuteNonQuery();
+                if (ArrayBindCount <= 0)
+                {
+                    using (MySqlCommand loCommand = ToServerCommand(-1)) return loCommand.ExecuteNonQuery();
+                }
+                int lnRows = 0;
+                for (int lnElement = 0; lnElement < ArrayBindCount; lnElement++)
+                {
+                    using (MySqlCommand loCommand = ToServerCommand(lnElement)) lnRows += loCommand.ExecuteNonQuery();
+                }
+                return lnRows;
             }
-            int lnRows = 0;
-            for (int lnElement = 0; lnElement < ArrayBindCount; lnElement++)
+            catch (MySqlException loError)
             {
-                using (MySqlCommand loCommand = ToServerCommand(lnElement)) lnRows += loCommand.ExecuteNonQuery();
+                throw new DataException(loError.Message, loError);
             }
-            return lnRows;
         }
 
         public void Dispose() { }
@@ -272,9 +281,16 @@ namespace Oracle.ManagedDataAccess.Client
 
         public int Fill(DataTable toTable)
         {
-            using (MySqlCommand loCommand = SelectCommand.ToServerCommand(-1))
-            using (MySqlDataAdapter loAdapter = new MySqlDataAdapter(loCommand))
-                return loAdapter.Fill(toTable);
+            try
+            {
+                using (MySqlCommand loCommand = SelectCommand.ToServerCommand(-1))
+                using (MySqlDataAdapter loAdapter = new MySqlDataAdapter(loCommand))
+                    return loAdapter.Fill(toTable);
+            }
+            catch (MySqlException loError)
+            {
+                throw new DataException(loError.Message, loError);
+            }
         }
 
         public void Dispose() { }

@@ -130,6 +130,20 @@ namespace Tests
             Assert.Contains("RtgsNeftImport", File.ReadAllText(loLdcommon.gcErrorlogfile));
         }
 
+        [Fact]
+        public void RtgsNeftImport_returns_null_for_a_file_without_a_valid_line()
+        {
+            string lcFolder = Standin.NewFolder();
+            string lcInput = Path.Combine(lcFolder, "neft.txt");
+            File.WriteAllText(lcInput, "not a transfer line\n");
+            var loLdcommon = Standin.Ldcommon();
+
+            Assert.Null(new riskinfo().RtgsNeftImport(1, loLdcommon, lcInput, lcFolder, out string lcCopy));
+
+            Assert.Null(lcCopy);
+            Assert.Equal("There is no valid Record in Rtgs/Neft Now File to Import !!!", loLdcommon.gcErrormessage);
+        }
+
         private static string Symphonymargin(string tcFolder, params string[] taRows) => Xml(Standin.Rows(
             "CACCNO CUST_CODE MARGIN_AMT DEPOSITANDDEBENTURE_VALUE TOTAL_VALUE TOTAL_ASSET SAFTYROPERTYVALUE TOTAL_COST MORTGAGE MARGIN_VALUE", taRows),
             Path.Combine(tcFolder, "margin.xml"));
@@ -223,6 +237,18 @@ namespace Tests
 
             Assert.Equal("No Direct Deposit Account!Verify LFSEG_MONEY_ACCT", loLdcommon.gcErrormessage);
             Assert.Null(loFilename);
+        }
+
+        // Without a leading space the filter makes the second query SQL that the server refuses.
+        [Fact]
+        public void Odindirectdeposit_reports_SQL_the_server_refuses_in_the_error_message()
+        {
+            Segregation();
+            var loLdcommon = Standin.Ldcommon();
+
+            new riskinfo().Odindirectdeposit("IN ('F1')", Standin.NewFolder(), out DataTable loFilename, loLdcommon, "odinmargin", "odin.txt", "CEG", gdTransactiondate, 0.5);
+
+            Assert.Matches("^Error:FUNCTION orcl.FIRM_IDIN does not exist\nMethod:Odindirectdeposit<br>Line:[1-9][0-9]*$", loLdcommon.gcErrormessage);
         }
 
         private static string Payconfig(string tcFolder, params string[] taRows) =>

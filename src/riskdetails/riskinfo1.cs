@@ -160,9 +160,6 @@ namespace riskdetails {
 					}
 				}
 
-				// This path does not return; it goes on to write an empty copy with the end marker
-				// and returns an empty table, and the success message below then replaces this
-				// one.
 				if (!llRecord)
 				{
 					loLdcommon.gcErrormessage = "There is no valid Record in Rtgs/Neft Now File to Import !!!";
@@ -170,6 +167,9 @@ namespace riskdetails {
 					{
 						loLdcommon.gcConn.Close();
 					}
+					loNeftFile.Close();
+					myFile.Close();
+					return null;
 				}
 
 				for (int counter = 0; counter <= ltInputfile.Rows.Count - 1; counter++)
