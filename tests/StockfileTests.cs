@@ -27,7 +27,7 @@ namespace Tests
 
             string lcFile = lcPath + "\\ErrorfileDetails_20261213.TXT";
             Assert.Equal("Error file generated at..", loLdcommon.gcErrormessage);
-            Assert.Equal(lcFile, loFiles.Rows[0]["File_Name"]);
+            Assert.Equal((lcFile, "2"), (loFiles.Rows[0]["File_Name"], loFiles.Rows[0]["Row_Count"]));
             Assert.Equal(new[] { "Part No,PO Date,Pack Req,BalancePack", "P1,2026-12-01,3,1,", "P2,2026-12-02,5,0," },
                 File.ReadAllLines(lcFile));
             DataTable loStats = Standin.Stats(lcFile + ".Loc");
@@ -54,6 +54,8 @@ namespace Tests
             Assert.StartsWith(lcFolder + "PS_" + tnCounter + "_", Convert.ToString(loFiles.Rows[0]["filename"]));
             Assert.Equal(tnCounter == 1 ? 3 : 2, laLines.Length);
             Assert.Equal(tnCounter == 1, laLines[0].StartsWith("A1REFER.MOVEMENT.ACCOUNT:."));
+            // The header names each field of the data rows in their order.
+            if (tnCounter == 1) Assert.Equal(("MOVEMENTFCY", 103), (laLines[0].Split('.')[9], laLines[0].Split('.').Length));
             Assert.StartsWith("R1.0.AC1.0.0.0.0.0.0.YES.NO.", laLines[laLines.Length - 2].TrimStart('\uFEFF'));
             Assert.Equal(2m, Standin.Stats(lcFolder).Rows[0]["importedrecords"]);
         }
@@ -210,6 +212,12 @@ namespace Tests
             Assert.Equal(new[] { "IT2|AI2||2|1" }, loFilelines["Symphony_M2_SG_2026-12-13.txt"]);
             Assert.Equal(2, loFilelines["LightbladeStockAgingsg_2026-12-13.txt"].Length);
             Assert.Equal(2, Standin.Counts(lcFolder)["LightbladeStockAgingsg_2026-12-13.txt-LIVE"]);
+
+            // Without the IP copies each market still gets its own pair of files.
+            string lcFolder0 = Standin.NewFolder();
+            DataTable loFiles0 = Standin.Table("filenameout", "whilecount");
+            new stockfile().Symphonyfilewrite(Standin.Ldcommon(), loRows, "LIVE", 0, gdPoadate, 0, lcFolder0 + "/", ref loFiles0, "");
+            Assert.Equal(new[] { "IT2|AI2||2|1" }, Standin.Files(loFiles0, lcFolder0)["Symphony_M2_SG_2026-12-13.txt"]);
         }
 
         private const string gcOdincolumns = "accountno ageinmonths bsesymbol cashindicator costprice costpricein100s creditporprice cusipchange cusipcode exceptionfacevalue facevaluebalanceaftercuttingperc filetypecode globalcostprice instrumentdescription instrumentname instrumenttype ishidden isincode nsesymbol optimizedbcfaceval optimizedconsolfaceval quantity sarsfacevalue sarsquantity scripcode securitydescription series unitcost valueoftfecuttingperc";
@@ -263,7 +271,7 @@ namespace Tests
 
         private const string gcCumballacolumns = "ACATYPE AEXERATE ARGQTY BROKFULL BUYQTY CALCONTYPE CP_ACATYPE DC_SYMBOL EXPIRYDATE FANDO FANDO_ARGQTY FANDO_BUYQTY FIRMCODE FIRMNAME FLAG FULLPROFIT HOSTFLAG HOSTNOTIONAL INSTYPE INTRADAYARG NETQTY NETQTYFULL PRODCODE PS_FOCQTY REBLIMIT RVALUE SELLQTY SHORTQTY TRADEPRICE TURNOVER VALTYPE WADAYS";
 
-        private static (string, System.Collections.Generic.Dictionary<string, string[]>) Cumballa(string tcVersion)
+        private static (string, System.Collections.Generic.Dictionary<string, string[]>) Cumballa(string tcVersion, int tnIpaddress = 1, string tcMorerow = null)
         {
             var loLdcommon = Standin.Ldcommon();
             string lcFolder = Standin.NewFolder();
@@ -271,9 +279,10 @@ namespace Tests
                 "FIRMCODE=FA;VALTYPE=17;ACATYPE=AC1;BUYQTY=100.7;NETQTY=-30.2;FANDO_BUYQTY=1;RVALUE=0.875;REBLIMIT=0.456;PS_FOCQTY=2;FANDO_ARGQTY=3;AEXERATE=1.5;INSTYPE=OPT;EXPIRYDATE=2026-12-31;ARGQTY=10.9;FLAG=1;HOSTNOTIONAL=5.5;TURNOVER=100000;BROKFULL=250;FANDO=20;SHORTQTY=15",
                 "FIRMCODE=FB;VALTYPE=17;ACATYPE=AC2;BUYQTY=5;NETQTY=5;RVALUE=0.5;ARGQTY=1;TURNOVER=10;BROKFULL=1;CP_ACATYPE=CP;FIRMNAME=NAME",
                 "FIRMCODE=FB;VALTYPE=16;ACATYPE=AC3;BUYQTY=5");
+            if (tcMorerow != null) loRows.Merge(Standin.Rows(gcCumballacolumns, tcMorerow));
             DataTable loFiles = Standin.Table("filename", "fileno");
 
-            new stockfile().Cumballafilewrite(loLdcommon, loRows, tcVersion, 0, 0, gdPoadate, 1, lcFolder + "/c", "", ref loFiles, 0, "NSEFO", 1, 2);
+            new stockfile().Cumballafilewrite(loLdcommon, loRows, tcVersion, 0, 0, gdPoadate, tnIpaddress, lcFolder + "/c", "", ref loFiles, 0, "NSEFO", 1, 2);
 
             Assert.Equal("File Exported Successfully", loLdcommon.gcErrormessage);
             return (lcFolder, Standin.Files(loFiles, lcFolder));
@@ -306,6 +315,31 @@ namespace Tests
                 "FA,AC1,105,P,C,0.12,2.00,0.46,1.5,OPT,2026-12-31,", "FA,AC1,15,P,C,0.12,15,0.46,1.5,OPT,2026-12-31," }, loFilelines["c\\FA_Cumdtl_261213.txt"]);
             Assert.Equal(new[] { "FIRMCODE,ACATYPE,FIRMNAME,TURNOVER,BROKFULL,BROKERAGERATE", "FB,CP,NAME,10,1.00,0.1" }, loFilelines["c\\FB_bkcmsm_1_261213.txt"]);
             Assert.Single(loFilelines["c\\FB_bkcmsm_2_261213.txt"]);
+        }
+
+        [Fact]
+        public void Cumballafilewrite_without_IP_copies_still_writes_each_firm_to_its_own_files()
+        {
+            var (_, loFilelines) = Cumballa("GENERIC", 0);
+
+            Assert.Equal(12, loFilelines.Count);
+            Assert.Equal(new[] { "FA,AC1,69,P,1,0.12,2,0.46,3,1.5,OPT,2026-12-31" }, loFilelines["c\\FA_Cumdtl_261213.txt"].Skip(1));
+            Assert.Equal("FB,AC2,10,C,0,0.5,0,0,0,0,0,0", loFilelines["c\\FB_Cumdtl_261213.txt"][1]);
+        }
+
+        // A NEWCL run: the second firm's and the combined files get the first firm's headers,
+        // and the combined detail file only the lines of the per-firm detail files (no HOSTFLAG 1 row).
+        [Fact]
+        public void Cumballafilewrite_NEWCL_writes_the_same_headers_and_detail_lines_to_every_firm_and_the_combined_files()
+        {
+            var (_, loFilelines) = Cumballa("NEWCL", 1, "FIRMCODE=FB;VALTYPE=17;ACATYPE=AC4;HOSTFLAG=1;FULLPROFIT=3");
+
+            foreach (string lcFile in new[] { "Cumdtl", "Argmnt" })
+                foreach (string lcFirm in new[] { "FB", "BSECDSL" })
+                    Assert.Equal(loFilelines["c\\FA_" + lcFile + "_261213.txt"][0], loFilelines["c\\" + lcFirm + "_" + lcFile + "_261213.txt"][0]);
+            Assert.Equal(loFilelines["c\\FA_Cumdtl_261213.txt"].Skip(1).Concat(loFilelines["c\\FB_Cumdtl_261213.txt"].Skip(1)),
+                loFilelines["c\\BSECDSL_Cumdtl_261213.txt"].Skip(1));
+            Assert.Equal(new[] { "FB,AC4,3,1,0" }, loFilelines["c\\FB_Argmnt_261213.txt"].Skip(1));
         }
 
         public static readonly TheoryData<Action<Ldcommon.ldclasslibrary, DataTable, string>, string> gaEmptyinput = new()

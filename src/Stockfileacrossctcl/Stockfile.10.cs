@@ -32,7 +32,7 @@ namespace Stockfileacrossctcl
 				lcFullPath = tcPathname + "\\" + "ErrorfileDetails_" + tdPoadate.ToString("yyyyMMdd") + ".TXT";
 				DataRow dr;
 				// The file is listed with a zero row count before it is opened, so it stays listed
-				// even if writing then fails.
+				// even if writing then fails; the count is set once the lines are written.
 				dr = tblErrorFilename.NewRow();
 				dr["File_Name"] = lcFullPath;
 				dr["Row_Count"] = 0;
@@ -55,6 +55,7 @@ namespace Stockfileacrossctcl
 
 				}
 
+				dr["Row_Count"] = llNSnoRows;
 				// The file is closed before FileInfo reads its length, so the logged size includes
 				// all the written lines.
 				error_file.Close();

@@ -29,9 +29,9 @@ public partial class stockfile : BLL.BllDisposable
             string stockfilename = string.Empty;
 
             // tcPathname is joined as is, so it must end with a path separator. For counter 3 this
-            // gives "PS_3_<yyyyMMddhhmmss>.txt". Two calls with the same counter in the same
+            // gives "PS_3_<yyyyMMddHHmmss>.txt". Two calls with the same counter in the same
             // second get the same name.
-            stockfilename = tcPathname + "PS_" + tnRefcounter.ToString() + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".txt";
+            stockfilename = tcPathname + "PS_" + tnRefcounter.ToString() + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt";
 
             DataRow dr = null;
 
@@ -55,9 +55,10 @@ public partial class stockfile : BLL.BllDisposable
 
 
             // Only the batch with counter 1 gets the header row. Later batches hold data rows
-            // only, so they can be joined after the first.
+            // only, so they can be joined after the first. The header names the data row's fields
+            // in their order; the unnamed columns (29, 56 to 90, 100 to 103) stay empty.
             if (tnRefcounter == 1)
-                loSW.WriteLine("A1REFER" + "." + "MOVEMENT" + "." + "ACCOUNT:" + "." + "MOVEMENT-REF" + "." + "MOVEMENT-DATE" + "." + "MOVEMENT-VALUE" + "." + "CCYR" + "." + "A1BOOK-TYPE" + "." + "A1CASE-NO" + "." + "A1ST-AFTER-PRD" + "." + "A1INSTRUMENT-TYP" + "." + "TDSOURCE" + "." + "TDSOURCEPOS" + "." + "A1FROM-MATUR-DT" + "." + "A1AGEING-BASIS" + "." + "TDYEARBASIS" + "." + "A1POST-AFTER-AUD" + "." + "A1TO-MATUR-DT" + "." + "TDBASECCY" + "." + "MOVEMENTFCY" + "." + "MOVEMENTSGD" + "." + "INVDATE" + "." + "FXSOURCE" + "." + "FXRATE" + "." + "MOVEMENT-TYPE" + "." + "MOVEMENT-NOTES" + "." + "MOVEMENT-CP" + "." + "AUD-INIT" + "." + "AUD-OP" + "." + "AUD-IN" + "." + "UDDATE" + "." + "UDDATE-PERIOD" + "." + "UPREVOL" + "." + "UPREFCY" + "." + "UPREFCCY" + "." + "JVSRCCCY" + "." + "JVAMOUNT" + "." + "JVUAMTCCY" + "." + "JVUSRCCY" + "." + "JVSCODEID" + "." + "JVDCODEID" + "." + "JVTXDATE" + "." + "JVKEYID" + "." + "JVREFCODE" + "." + "TXREFER" + "." + "TXCCY" + "." + "TXAMOUNT" + "." + "TXTRANDATE" + "." + "TXVALDATE" + "." + "TXDEPTCAD" + "." + "TXCODE" + "." + "TXSCODE" + "." + "TXPAYREC" + "." + "TXTYPE" + "." + "TXSCODEDESC" + "." + "TXDCODE" + "." + "TXDCODEDESC" + "." + "TXNOTES" + "." + "TXKEYID" + "." + "TXJVNO" + "." + "TXJVORIGNO" + "." + "TXJVLINE" + "." + "TXIBTREFER");
+                loSW.WriteLine("A1REFER" + "." + "MOVEMENT" + "." + "ACCOUNT:" + "." + "MOVEMENT-REF" + "." + "MOVEMENT-DATE" + "." + "MOVEMENT-VALUE" + "." + "CCYR" + "." + "A1BOOK-TYPE" + "." + "A1CASE-NO" + "." + "MOVEMENTFCY" + "." + "MOVEMENTSGD" + "." + "INVDATE" + "." + "A1ST-AFTER-PRD" + "." + "A1INSTRUMENT-TYP" + "." + "TDSOURCE" + "." + "TDSOURCEPOS" + "." + "A1FROM-MATUR-DT" + "." + "A1AGEING-BASIS" + "." + "TDYEARBASIS" + "." + "A1POST-AFTER-AUD" + "." + "A1TO-MATUR-DT" + "." + "TDBASECCY" + "." + "FXSOURCE" + "." + "FXRATE" + "." + "MOVEMENT-TYPE" + "." + "AUD-INIT" + "." + "AUD-OP" + "." + "AUD-IN" + new string('.', 2) + "MOVEMENT-NOTES" + "." + "MOVEMENT-CP" + "." + "UDDATE" + "." + "UDDATE-PERIOD" + "." + "UPREVOL" + "." + "UPREFCY" + "." + "UPREFCCY" + "." + "JVSRCCCY" + "." + "JVAMOUNT" + "." + "JVUAMTCCY" + "." + "JVUSRCCY" + "." + "JVSCODEID" + "." + "JVDCODEID" + "." + "JVTXDATE" + "." + "JVKEYID" + "." + "JVREFCODE" + "." + "TXREFER" + "." + "TXCCY" + "." + "TXAMOUNT" + "." + "TXTRANDATE" + "." + "TXVALDATE" + "." + "TXDEPTCAD" + "." + "TXCODE" + "." + "TXSCODE" + "." + "TXTYPE" + "." + "TXSCODEDESC" + new string('.', 36) + "TXPAYREC" + "." + "TXDCODE" + "." + "TXDCODEDESC" + "." + "TXNOTES" + "." + "TXKEYID" + "." + "TXJVNO" + "." + "TXJVORIGNO" + "." + "TXJVLINE" + "." + "TXIBTREFER" + new string('.', 4));
 
             for (int countRows = 0; countRows <= tblPositiondetails.Rows.Count - 1; countRows++)
             {

@@ -1496,7 +1496,7 @@ namespace Stockfileacrossctcl
                             }
                             else
                             {
-                                DataRow vrPrdrow = tblTrial.Rows.Find((new object[] { llVarhaircut }));
+                                DataRow vrPrdrow = tblTrial.PrimaryKey.Length == 0 ? null : tblTrial.Rows.Find((new object[] { llVarhaircut }));
                                 if (vrPrdrow != null)
                                 {
                                     kk = Convert.ToDouble(vrPrdrow["CURFUNDRBIFVALUE"]);
@@ -1528,7 +1528,7 @@ namespace Stockfileacrossctcl
                             }
                             else
                             {
-                                DataRow vrPrdrow = tblTrial.Rows.Find((new object[] { llVarhaircut }));
+                                DataRow vrPrdrow = tblTrial.PrimaryKey.Length == 0 ? null : tblTrial.Rows.Find((new object[] { llVarhaircut }));
                                 if (vrPrdrow != null)
                                 {
                                     rr = Convert.ToDouble(vrPrdrow[loLdcommon.gcMessages.GetMessage(266500)]);
@@ -1828,7 +1828,7 @@ namespace Stockfileacrossctcl
                     if (Regex.Match(exp.StackTrace, "line").Index > 0)
                     {
                         string step = exp.StackTrace;
-                        Vline = Convert.ToInt32(step.Substring(exp.StackTrace.IndexOf(loLdcommon.gcMessages.GetMessage(268355), 0) + 6));
+                        Vline = Convert.ToInt32(Regex.Match(step.Substring(exp.StackTrace.IndexOf(loLdcommon.gcMessages.GetMessage(268355), 0) + 6), @"\d+").Value);
                     }
                 }
                 if (loFirstwritetextfile != null) loFirstwritetextfile.Close();
@@ -1849,7 +1849,7 @@ namespace Stockfileacrossctcl
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

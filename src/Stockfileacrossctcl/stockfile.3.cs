@@ -101,13 +101,16 @@ namespace Stockfileacrossctcl
                                     {
                                         // Math.Floor applies only to exceededmrg. A value of 0.7
                                         // floors to 0 and does not count on its own, while -0.3
-                                        // floors to -1 and does count. exceededbrw and credit
-                                        // count when they are non-zero at all.
+                                        // floors to -1 and does count. exceededbrw, credit,
+                                        // varmarginrate and debitmaxbuy count when they are
+                                        // non-zero at all.
                                         if (Math.Floor(Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["exceededmrg"])) != 0
                                                 ||
                                                 (
                                                     (Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["exceededbrw"]) != 0
-                                            || Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["credit"]) != 0)
+                                            || Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["credit"]) != 0
+                                            || Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["varmarginrate"]) != 0
+                                            || Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["debitmaxbuy"]) != 0)
                                                 )
                                             )
                                         {
@@ -118,7 +121,9 @@ namespace Stockfileacrossctcl
                                     {
                                         if (Math.Floor(Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["exceededmrg"])) != 0
                                             || (Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["exceededbrw"]) != 0
-                                            || Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["credit"]) != 0))
+                                            || Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["credit"]) != 0
+                                            || Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["varmarginrate"]) != 0
+                                            || Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["debitmaxbuy"]) != 0))
                                         {
                                             // Both branches add one, so every non-D row that
                                             // passes is counted for the buy file.
@@ -268,10 +273,8 @@ namespace Stockfileacrossctcl
                                             ldMVol = Math.Round(1 - (Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["volume"])), 2);
 
                                         }
-                                        // This test is wider than the counting test above, because
-                                        // it also accepts a non-zero varmarginrate or debitmaxbuy.
-                                        // A row can therefore be written here without having been
-                                        // counted for the file name.
+                                        // The same test as the counting one above, so the file name
+                                        // carries the number of lines written.
                                         if (Math.Floor(Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["exceededmrg"])) != 0
                                        || (Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["exceededbrw"]) != 0
                                        || Convert.ToDouble(tblHawkeye.Rows[lnRowvar]["credit"]) != 0

@@ -88,9 +88,6 @@ namespace Stockfileacrossctcl
                     // back later reopens and overwrites its own files.
                     if (concodevalue != System.Convert.ToString(tblSymphonydetails.Rows[intloop]["Livemrktid"]))
                     {
-                        // Without tnIpaddress 1, the market change is ignored and every row goes
-                        // into the files named after the first market.
-                        if (tnIpaddress == 1)
                         {
                             // The writers are closed before their FileInfo length is read, so
                             // buffered lines are flushed and the recorded size is the full file.

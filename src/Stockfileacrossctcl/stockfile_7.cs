@@ -167,7 +167,7 @@ namespace Stockfileacrossctcl
                     tblCumballaFilename.Rows.Add(loRows);
 
                     loSw_Cumballa1_Cl = new StreamWriter(lcCumballadetailpath_Cloud);
-                    if (tcCumballaversioncontrol.Trim() == "NEW")
+                    if (tcCumballaversioncontrol.Trim() == "NEW" || tcCumballaversioncontrol.Trim() == "NEWCL")
                     {
                         loSw_Cumballa1_Cl.WriteLine(cgCumballaheader);
                     }
@@ -178,7 +178,7 @@ namespace Stockfileacrossctcl
                     loSw_Cumballa2_Cl = new StreamWriter(lcBilldetailpath_Cloud);
                     loSw_Cumballa2_Cl.WriteLine(cgBillheader);
                     loSw_Cumballa3_Cl = new StreamWriter(lcArgdetailpath_Cloud);
-                    loSw_Cumballa3_Cl.WriteLine(cgArgmntheader);
+                    loSw_Cumballa3_Cl.WriteLine(tcCumballaversioncontrol.Trim() == "NEWCL" ? cgClsummaryheader : cgArgmntheader);
                     loSw_Cumballa4_Cl = new StreamWriter(lcScripdetailpath_Cloud);
                     loSw_Cumballa4_Cl.WriteLine(cgScripsummaryheader);
                     loSw_Cumballa5_Cl = new StreamWriter(lcCummarybreakuppath_Cloud);
@@ -218,11 +218,9 @@ namespace Stockfileacrossctcl
                 string lcPartycode = Convert.ToString(tblCumballadetails.Rows[0]["FIRMCODE"]);
                 for (int lnCtrow = 0; lnCtrow <= tblCumballadetails.Rows.Count - 1; lnCtrow++)
                 {
-                    // The per-firm split happens only when tnIpaddress is 1. Otherwise every
-                    // firm's rows go into the files named after the first row's FIRMCODE. An
-                    // unsorted table would reopen, and so overwrite, an earlier firm's files when
-                    // that firm appears again.
-                    if ((lcPartycode !=Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"])) && (tnIpaddress == 1))
+                    // An unsorted table would reopen, and so overwrite, an earlier firm's files
+                    // when that firm appears again.
+                    if (lcPartycode !=Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"]))
                     {
                         if (loSw_Cumballa != null)
                         {
@@ -287,11 +285,8 @@ namespace Stockfileacrossctcl
                         lcNotionalbreakuppath = tcPathname + @"\" + Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"]).Trim() + "_bkcmsm_" + tnSecondoperation.ToString() + "_" + tdPoadate.ToString("yyMMdd") + ".txt";
 
                         loSw_Cumballa = new StreamWriter(lcCumballadetailpath);
-                        // This branch tests only "NEW", so a NEWCL run gets the old detail header
-                        // for the second and later firms, and the standard arbitrage header below
-                        // instead of cgClsummaryheader. The first firm's headers are chosen
-                        // differently, further up.
-                        if (tcCumballaversioncontrol.Trim() == "NEW")
+                        // The headers are chosen as for the first firm's files, further up.
+                        if (tcCumballaversioncontrol.Trim() == "NEW" || tcCumballaversioncontrol.Trim() == "NEWCL")
                         {
                             loSw_Cumballa.WriteLine(cgCumballaheader1);
                         }
@@ -302,7 +297,7 @@ namespace Stockfileacrossctcl
                         loSw_Cumballa1 = new StreamWriter(lcBilldetailpath);
                         loSw_Cumballa1.WriteLine(cgBillheader);
                         loSw_Cumballa2 = new StreamWriter(lcArgdetailpath);
-                        loSw_Cumballa2.WriteLine(cgArgmntheader);
+                        loSw_Cumballa2.WriteLine(tcCumballaversioncontrol.Trim() == "NEWCL" ? cgClsummaryheader : cgArgmntheader);
                         loSw_Cumballa3 = new StreamWriter(lcScripdetailpath);
                         loSw_Cumballa3.WriteLine(cgScripsummaryheader);
                         loSw_Cumballa4 = new StreamWriter(lcCummarybreakuppath);
@@ -742,7 +737,7 @@ namespace Stockfileacrossctcl
                             }
 
                             // This test uses NETQTYFULL and unfloored SHORTQTY. Only HOSTFLAG 0
-                            // rows reach the per-firm detail file.
+                            // rows reach the per-firm and the combined detail files.
                             if (Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["NETQTYFULL"])) != 0 || Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["SHORTQTY"]) != 0 || Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["BUYQTY"])) != 0)
                             {
                                 if (Convert.ToInt32(tblCumballadetails.Rows[lnCtrow]["HOSTFLAG"]) == 0)
@@ -763,27 +758,23 @@ namespace Stockfileacrossctcl
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["INSTYPE"]) + "," +
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["EXPIRYDATE"]) + ",");
                                     lnCumDetailRecCount = lnCumDetailRecCount + 1;
-                                }
-                            }
 
-                            // This sits outside both the quantity test and the HOSTFLAG test. The
-                            // combined detail file therefore gets a line for every VALTYPE 17 row
-                            // in a NEWCL run, including rows whose quantities are all zero and
-                            // HOSTFLAG 1 rows. Its count can exceed the per-firm count.
-                            if (tnIpaddress == 1)
-                            {
-                                loSw_Cumballa1_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
-                                Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
-                                Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["BUYQTY"]))) + "," +
-                                Convert.ToString(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["EXPIRYDATE"]) == "NSEFO" && Convert.ToInt32(tblCumballadetails.Rows[lnCtrow]["PRODCODE"]) == 0 ? Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["SHORTQTY"]) : 0) + "," +
-                                Convert.ToString(lnMarkupValue) + "," +
-                                Convert.ToString(tblCumballadetails.Rows[lnCtrow]["DC_SYMBOL"]) + "," +
-                                Convert.ToString(tblCumballadetails.Rows[lnCtrow]["SHORTQTY"]) + "," +
-                                (Convert.ToInt32(tblCumballadetails.Rows[lnCtrow]["PRODCODE"]) == 0 ? "N" : "Y") + "," +
-                                Convert.ToString(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["AEXERATE"])) + "," +
-                                Convert.ToString(tblCumballadetails.Rows[lnCtrow]["INSTYPE"]) + "," +
-                                Convert.ToString(tblCumballadetails.Rows[lnCtrow]["EXPIRYDATE"]) + ",");
-                                lnCumDetailRecCount_Cl = lnCumDetailRecCount_Cl + 1;
+                                    if (tnIpaddress == 1)
+                                    {
+                                        loSw_Cumballa1_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                        Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
+                                        Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["BUYQTY"]))) + "," +
+                                        Convert.ToString(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["EXPIRYDATE"]) == "NSEFO" && Convert.ToInt32(tblCumballadetails.Rows[lnCtrow]["PRODCODE"]) == 0 ? Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["SHORTQTY"]) : 0) + "," +
+                                        Convert.ToString(lnMarkupValue) + "," +
+                                        Convert.ToString(tblCumballadetails.Rows[lnCtrow]["DC_SYMBOL"]) + "," +
+                                        Convert.ToString(tblCumballadetails.Rows[lnCtrow]["SHORTQTY"]) + "," +
+                                        (Convert.ToInt32(tblCumballadetails.Rows[lnCtrow]["PRODCODE"]) == 0 ? "N" : "Y") + "," +
+                                        Convert.ToString(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["AEXERATE"])) + "," +
+                                        Convert.ToString(tblCumballadetails.Rows[lnCtrow]["INSTYPE"]) + "," +
+                                        Convert.ToString(tblCumballadetails.Rows[lnCtrow]["EXPIRYDATE"]) + ",");
+                                        lnCumDetailRecCount_Cl = lnCumDetailRecCount_Cl + 1;
+                                    }
+                                }
                             }
 
                             if (Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["ARGQTY"])) != 0 || Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["FANDO_ARGQTY"])) != 0)
@@ -815,7 +806,7 @@ namespace Stockfileacrossctcl
 
                             // HOSTFLAG 1 rows go only to the arbitrage file, as a five-column line
                             // of raw FULLPROFIT, markup and raw INTRADAYARG. This matches
-                            // cgClsummaryheader, which is used only for the first firm's file.
+                            // cgClsummaryheader, the header of every NEWCL arbitrage file.
                             if (Convert.ToInt16(tblCumballadetails.Rows[lnCtrow]["HOSTFLAG"]) == 1)
                             {
                                 if (Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["FULLPROFIT"]) != 0 || Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["INTRADAYARG"]) != 0)
