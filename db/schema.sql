@@ -114,7 +114,9 @@ CREATE TABLE chqbook (
 CREATE TABLE tb_tradetail (
   firmcode VARCHAR2(20),
   cheaderaccount NUMBER(10),
-  ccollectvouchno VARCHAR2(5)
+  ccollectvouchno VARCHAR2(5),
+  cpaywithtds VARCHAR2(1),
+  bankcode VARCHAR2(20)
 );
 CREATE TABLE voulcontrol (
   lbnk NUMBER(10),

@@ -90,6 +90,25 @@ namespace Tests
             Assert.Equal(tcMessage, loLdcommon.gcErrormessage);
             Assert.Null(loFilename);
             Assert.Empty(Standin.Stats(lcFolder).Rows);
+
+            // Again on the same library with a new connection: the first call released its adapter.
+            loLdcommon.gcConn = Standin.Ldcommon().gcConn;
+            new riskinfo().Omnesysdirectdeposit(tcFirms, lcFolder, out loFilename, loLdcommon, Omnesysmargin(lcFolder), tcFile, "CASH", gdTransactiondate);
+            Assert.Equal(tcMessage, loLdcommon.gcErrormessage);
+        }
+
+        [Fact]
+        public void Omnesysdirectdeposit_returns_no_file_table_when_a_margin_row_cannot_be_written()
+        {
+            Omnesysfirms();
+            string lcFolder = Standin.NewFolder();
+            var loLdcommon = Standin.Ldcommon();
+            string lcMargin = Xml(Standin.Rows("PTYCODE DDB_ACCOUNTCODE CASHBALANCE", "PTYCODE=101;DDB_ACCOUNTCODE=A1;CASHBALANCE=many"), Path.Combine(lcFolder, "margin.xml"));
+
+            new riskinfo().Omnesysdirectdeposit("101", lcFolder, out DataTable loFilename, loLdcommon, lcMargin, "dd.txt", "CASH", gdTransactiondate);
+
+            Assert.StartsWith("Error : ", loLdcommon.gcErrormessage);
+            Assert.Null(loFilename);
         }
 
         [Fact]
@@ -152,7 +171,8 @@ namespace Tests
         public void Symphonydirectdeposit_writes_both_files_for_the_accounts_of_the_schema()
         {
             Load("x1.rpstpdetail", "'C1'", "'C2'");
-            Load("x2.rpstpdetail", "'C1'", "'C2'");
+            Load("x2.rpstpdetail");
+            Standin.Execute("insert into x2.rpstpdetail select concat('C', seq) from seq_1_to_32768");
             Load("directdeposit_config", "'file', 'รายละเอียดการตั้งหนี้', 'DDCODE', '1. DISPAYSTIPSEQ', 'TITLE'");
             string lcFolder = Standin.NewFolder();
             string lcMargin = Symphonymargin(lcFolder,
@@ -249,6 +269,24 @@ namespace Tests
             new riskinfo().Odindirectdeposit("IN ('F1')", Standin.NewFolder(), out DataTable loFilename, loLdcommon, "odinmargin", "odin.txt", "CEG", gdTransactiondate, 0.5);
 
             Assert.Matches("^Error:FUNCTION orcl.FIRM_IDIN does not exist\nMethod:Odindirectdeposit<br>Line:[1-9][0-9]*$", loLdcommon.gcErrormessage);
+            Assert.Null(loFilename);
+        }
+
+        // Each call after the first finds the adapter that the call before released.
+        [Fact]
+        public void Odin_and_Greek_refuse_an_empty_file_name_on_a_library_whose_adapter_an_earlier_call_released()
+        {
+            var loLdcommon = Standin.Ldcommon();
+            foreach (bool llOdin in new[] { true, false, true })
+            {
+                loLdcommon.gcConn ??= Standin.Ldcommon().gcConn;
+                DataTable loFilename;
+                if (llOdin) new riskinfo().Odindirectdeposit("= 'F1'", Standin.NewFolder(), out loFilename, loLdcommon, "odinmargin", "", "CEG", gdTransactiondate, 0.5);
+                else new riskinfo().Greekdirectdeposit("= 'F1'", Standin.NewFolder(), out loFilename, loLdcommon, "odinmargin", "", "SSEG_MTM", gdTransactiondate, 0.5);
+
+                Assert.Equal("File Name Required!Invalid Input Parameter", loLdcommon.gcErrormessage);
+                Assert.Null(loFilename);
+            }
         }
 
         private static string Payconfig(string tcFolder, params string[] taRows) =>
@@ -259,7 +297,8 @@ namespace Tests
             string lcFormula = Xml(Standin.Rows("payformulafield payparamname LEADCOLUMN pxlno nnetvalue Cpaywithtds Ccollectvouchno Bankacctnum Bankcode PayPeriod Legendnarration1 Legendnarration2 Legendnarration3 payformulaname deleted",
                 "payformulafield=11;payparamname=A;nnetvalue=1500.5;Cpaywithtds=0;Ccollectvouchno=1;payformulaname=Payout;PayPeriod=DEC",
                 "payformulafield=12;payparamname=B;nnetvalue=250;Cpaywithtds=1;Ccollectvouchno=5;Bankacctnum=BA5;Bankcode=BKX;payformulaname=Margin",
-                "payformulafield=13;payparamname=C;nnetvalue=0;Cpaywithtds=1;Ccollectvouchno=5"), Path.Combine(tcFolder, "formula.xml"));
+                "payformulafield=13;payparamname=C;nnetvalue=0;Cpaywithtds=1;Ccollectvouchno=5",
+                "payformulafield=12;payparamname=D;nnetvalue=40;Cpaywithtds=0;Ccollectvouchno=5;payformulaname=Setup"), Path.Combine(tcFolder, "formula.xml"));
             string lcTransfer = Xml(Standin.Rows("Bankacctnum Chequeno", "Bankacctnum=BKX;Chequeno=77"), Path.Combine(tcFolder, "transfer.xml"));
             loLdcommon.gcFinancialyear = "2026";
             return new riskinfo().Paytoreleasesave(tcPayxml, new LdAddon.ldclasslibrary(), new Ldmasters.ldclasslibrary(), loLdcommon, lcFormula, lcTransfer,
@@ -269,9 +308,10 @@ namespace Tests
         [Fact]
         public void Paytoreleasesave_writes_one_payout_line_per_non_zero_formula_row()
         {
-            Load("mastrem (firmcode, finyear, trans, glref, trsrno)", "'orcl', '2026', 'Accountreference', 'BA1', 42", "'orcl', '2026', 'Accountreference', 'BA5', 7");
+            Load("mastrem (firmcode, finyear, trans, glref, trsrno)", "'orcl', '2026', 'Accountreference', 'BA1', 42", "'orcl', '2026', 'Accountreference', 'BA5', 7",
+                "'orcl', '2026', 'Accountreference', 'BKX', 9");
             Load("banks", "'BK1', 'First Bank', 'MASTUSER', '*'");
-            Load("tb_tradetail", "'orcl', 11, '1'", "'orcl', 12, '5'");
+            Load("tb_tradetail", "'orcl', 11, '1', '0', 'BK1'", "'orcl', 12, '5', '1', 'BKX'");
             Load("voulcontrol", "300, 100, 200");
             Load("uncomseq", "'orcl', '11', 'NSE', 0, 'NARR11'", "'orcl', '12', 'NSE', 1, 'NARR12'");
             string lcFolder = Standin.NewFolder();
@@ -279,11 +319,13 @@ namespace Tests
 
             Assert.True(Paytoreleasesave(lcFolder, Payconfig(lcFolder, "Bankcode=BK1;Bankacctnum=BA1;Chequeno=500", "Bankcode=BK2;Bankacctnum=BA2;Chequeno=900"), loLdcommon, out string lcExport));
 
-            Assert.Equal("Export Completed Count= 3", loLdcommon.gcErrormessage);
+            Assert.Equal("Export Completed Count= 4", loLdcommon.gcErrormessage);
             Assert.Equal(lcFolder + "/pay\\PAYEXP_" + DateTime.Now.ToString("ddMMyyyy") + ".TXT", lcExport);
             Assert.Equal(new[] {
                 "AccountreferenceBA1  000004213/12/2026BK1NARR11Payout1001500.5HDFC111500.5n1n2n3n400DEC013",
-                "AccountreferenceBA5  000000713/12/2026BKXNSEMargin77250HDFC12250n1n2n3n40BKX0053" }, File.ReadAllLines(lcExport));
+                "AccountreferenceBA5  000000713/12/2026BKXNSEMargin77250HDFC12250n1n2n3n40BKX0053",
+                // Cpaywithtds 0 with voucher code 5: the bank of the setup row, the transfer's next cheque.
+                "AccountreferenceBKX  000000913/12/2026BKXNSESetup7840HDFC1240n1n2n3n4000053" }, File.ReadAllLines(lcExport));
         }
 
         [Fact]
@@ -317,11 +359,16 @@ namespace Tests
             Load("quote (companies, custnumber, quoteuid)", "'F1', 'C1', 1", "'F1', 'C2', 2", "'F1', 'C3', 3", "'F2', 'C1', 1");
             var loLdcommon = Standin.Ldcommon("F1");
 
-            Assert.True(new riskinfo().UpdatePayPending(loLdcommon, Paypending(Standin.NewFolder(),
-                ("C1", 1, new DateTime(2026, 12, 20)), ("C2", 2, new DateTime(2026, 12, 21)), ("C9", 9, new DateTime(2026, 12, 22)))));
+            string lcList = Paypending(Standin.NewFolder(),
+                ("C1", 1, new DateTime(2026, 12, 20)), ("C2", 2, new DateTime(2026, 12, 21)), ("C9", 9, new DateTime(2026, 12, 22)));
+
+            Assert.True(new riskinfo().UpdatePayPending(loLdcommon, lcList));
 
             Assert.Equal(new[] { "F1|C1|1|2026-12-20", "F1|C2|1|2026-12-21", "F1|C3|0|", "F2|C1|0|" }, Quotes());
             Assert.Null(loLdcommon.gcConn);
+            // Again with a new connection on the same library, whose adapter the first call released.
+            loLdcommon.gcConn = Standin.Ldcommon("F1").gcConn;
+            Assert.True(new riskinfo().UpdatePayPending(loLdcommon, lcList));
         }
 
         [Fact]

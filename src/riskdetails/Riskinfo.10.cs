@@ -707,7 +707,7 @@ namespace riskdetails
                             }
                             else
                             {
-                                loFundingdtaa.Rows[lnJ]["W_netmargin_2times"] = (Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_netmargin_bf_mtm"])) - (Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_cashpart"])) - (Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_npocharge"])) - (Convert.ToDouble(loFundingdtaa.Rows[lnJ]["w_ebpcharge"])) + Math.Abs(Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_netmargin"]) + (Convert.ToDouble(loFundingdtaa.Rows[lnJ]["w_perbalance"]) * (-1)));
+                                loFundingdtaa.Rows[lnJ]["W_netmargin_2times"] = (Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_netmargin_bf_mtm"])) - (Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_cashpart"])) - (Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_npocharge"])) - (Convert.ToDouble(loFundingdtaa.Rows[lnJ]["w_ebpcharge"])) + Math.Abs(Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_netmargin"]) + (Convert.ToDouble(loFundingdtaa.Rows[lnJ]["w_ossales"]) * (-1)));
                             }
                             loFundingdtaa.Rows[lnJ]["W_auto_sq"] = Convert.ToString(loFundingdtaa.Rows[lnJ]["W_auto_sq"]).Trim() + " FIN2TIMES ";
                         }
@@ -743,7 +743,7 @@ namespace riskdetails
                                 loFundingdtaa.Rows[lnJ]["W_netmargin_bf_mtm"] = ((Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_netmargin"]) - Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_diffamount4"])
                                     - Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_diffamount5"]) - Convert.ToDouble(loFundingdtaa.Rows[lnJ]["w_ossales"])) * (-1));
                                 loFundingdtaa.Rows[lnJ]["W_cur_prmg"] = ((Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_netmargin"]) - Convert.ToDouble(loFundingdtaa.Rows[lnJ]["w_ossales"])) * (-1));
-                                loFundingdtaa.Rows[lnJ]["Tag_bg"] = Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_diffamount4"]) - Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_diffamount5"]);
+                                loFundingdtaa.Rows[lnJ]["Tag_bg"] = Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_diffamount4"]) + Convert.ToDouble(loFundingdtaa.Rows[lnJ]["W_diffamount5"]);
                             }
                             else
                             {
@@ -1385,7 +1385,7 @@ namespace riskdetails
                                                 continue;
                                             }
                                             string lcSlabtext = string.Empty;
-                                            for (int lnS = 0; lnS < laSlab.Length; lnS++)
+                                            for (int lnS = 0; lnS < laSlab.Length - 3; lnS++)
                                             {
                                                 lcSlabtext = lcSlabtext + "    " + laSlab[lnS];
                                             }
@@ -1426,7 +1426,7 @@ namespace riskdetails
                     {
                         // The text after ") in " in the stack trace is appended after a "(line no:
                         // " label.
-                        matchContent1 = Convert.ToString(Ex.StackTrace.Substring((Ex.StackTrace.IndexOf(") in ", 0) + 6)));
+                        matchContent1 = Convert.ToString(Ex.StackTrace.Substring((Ex.StackTrace.IndexOf(") in ", 0) + 5)));
                     }
                 }
                 loLdcommon.gcErrormessage = "Error:" + Ex.Message + Environment.NewLine + "Function:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "(line no: " + matchContent1;
@@ -1439,7 +1439,7 @@ namespace riskdetails
             {
                 // This runs after every return as well, so the adapter and connection are always
                 // disposed and set to null.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -149,7 +149,7 @@ namespace riskdetails
             {
                 // Runs on success and failure alike and releases the shared adapter and
                 // connection.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
@@ -250,7 +250,7 @@ namespace riskdetails
                 // keeps them.
                 if (tnIgnoreinactiveclient == 1)
                 {
-                    lcsql += @" AND QUOTE.INFORCE <> 0";
+                    lcsql += @" AND QUOTE.INFORCE <> '0'";
                     lcsql += @" AND QUOTE.INFORCE <> 'N'";
                 }
                 lcsql += @"  ORDER BY Quote.policyno";
@@ -333,7 +333,7 @@ namespace riskdetails
                 // rounded to 2 places, for example "P1","CARTYPES.NEW",12.35.
                 for (int i = 0; i <= tblNri.Rows.Count - 1; i++)
                 {
-                    sw.WriteLine(@"""" + tblNri.Rows[i]["policyno"]?.ToString() + @""",""" + tblNri.Rows[i]["cartype"]?.ToString()
+                    sw.WriteLine(@"""" + tblNri.Rows[i]["PolicyNumber"]?.ToString() + @""",""" + tblNri.Rows[i]["cartype"]?.ToString()
                         + @"""," + System.Convert.ToString(System.Math.Round(System.Convert.ToDouble(tblNri.Rows[i]["premium"]), 2)));
 
                 }
@@ -373,7 +373,7 @@ namespace riskdetails
             finally
             {
                 // Like UpdatePayPending, always releases the shared adapter and connection.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -72,7 +72,7 @@ namespace riskdetails
                 query = query + " " + query2;
                 loLdcommon.moDataadapter = new OracleDataAdapter(query, loLdcommon.gcConn);
                 int d = loLdcommon.moDataadapter.Fill(rs_Count);
-                short lnCount = Convert.ToInt16(rs_Count.Rows[0]["NCOUNT"]);
+                long lnCount = Convert.ToInt64(rs_Count.Rows[0]["NCOUNT"]);
 
                 DataTable rs_RPSTPDETAIL = new DataTable();
                 string query3 = "\nFROM " + tcFirmfilter.Replace("OTHERS.", "X1.") + "RPSTPDETAIL ";
@@ -256,6 +256,7 @@ namespace riskdetails
                 if (sw != null) sw.Close();
                 if (sw != null) sw.Dispose();
                 sw = null;
+                tblFilename = null;
                 loLdcommon.gcErrormessage = "Error in src [SlipLibrary13] - Method[Notsymphonydirectdeposit] :"
                   + e.Message + Environment.NewLine + "On Class[" + MethodBase.GetCurrentMethod().Name + "] at line: " + li_sline.ToString();
 

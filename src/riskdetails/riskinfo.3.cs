@@ -404,7 +404,7 @@ namespace riskdetails
                 {
                     if (Regex.Match(a.StackTrace, Valuelbl.regex_column_i).Index > 0)
                     {
-                        liRow55 = Convert.ToInt32(a.StackTrace.Substring(a.StackTrace.IndexOf(Valuelbl.column_i, 0) + 6));
+                        liRow55 = Convert.ToInt32(Regex.Match(a.StackTrace.Substring(a.StackTrace.IndexOf(Valuelbl.column_i, 0) + 6), @"\d+").Value);
                     }
                 }
 
@@ -416,6 +416,7 @@ namespace riskdetails
                 if (sw2 != null) { sw2.Close(); }
                 if (sw2 != null) { sw2.Dispose(); }
                 sw2 = null;
+                tblFilename = null;
 
                 loLdcommon.gcErrormessage = Messagelbl.MessageException + a.Message + Environment.NewLine
                                             + Messagelbl.MessageStacktrace + MethodBase.GetCurrentMethod().Name + " Line :" + liRow55.ToString();
@@ -425,7 +426,7 @@ namespace riskdetails
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

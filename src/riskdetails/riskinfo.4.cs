@@ -237,7 +237,7 @@ namespace riskdetails
 
                     if (match.Index > 0)
                     {
-                        lnLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(match.ToString()) + 6));
+                        lnLine = Convert.ToInt32(match.ToString().Substring(6));
                     }
                 }
 
@@ -250,6 +250,7 @@ namespace riskdetails
                     file1.Dispose();
                     file1 = null;
                 }
+                tblFilename = null;
 
                 loLdcommon.gcErrormessage = "Error:" + ex.Message + Environment.NewLine + "Method:" + MethodBase.GetCurrentMethod().Name + "<br>Line:" + lnLine.ToString();
 
@@ -264,7 +265,7 @@ namespace riskdetails
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
@@ -453,7 +454,7 @@ namespace riskdetails
 
                     if (match.Index > 0)
                     {
-                        lnLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(match.ToString()) + 6));
+                        lnLine = Convert.ToInt32(match.ToString().Substring(6));
                     }
                 }
 
@@ -466,6 +467,7 @@ namespace riskdetails
                     file1.Dispose();
                     file1 = null;
                 }
+                tblFilename = null;
 
                 loLdcommon.gcErrormessage = "Error:" + ex.Message + Environment.NewLine + "Method:" + MethodBase.GetCurrentMethod().Name + "<br>Line:" + lnLine.ToString();
 
@@ -480,7 +482,7 @@ namespace riskdetails
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

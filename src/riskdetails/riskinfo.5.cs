@@ -155,11 +155,12 @@ namespace riskdetails
                 if (Regex.IsMatch(erException.StackTrace, clstext.gcTextFor(268344)))
                 {
                     if (Regex.Match(erException.StackTrace, clstext.gcTextFor(268344)).Index > 0)
-                        lnRetVal = Convert.ToInt32(erException.StackTrace.Substring(((erException.StackTrace.IndexOf(clstext.gcTextFor(268355), 0))) + 6));
+                        lnRetVal = Convert.ToInt32(Regex.Match(erException.StackTrace.Substring(((erException.StackTrace.IndexOf(clstext.gcTextFor(268355), 0))) + 6), @"\d+").Value);
                 }
                 if (loOutput1 != null) loOutput1.Close();
                 loOutput1?.Dispose();
                 loOutput1 = null;
+                tblFilename = null;
                 loLdcommon.gcErrormessage = clstext.gcTextFor(268368) + erException.Message +
                     Environment.NewLine
                     + clstext.gcTextFor(268415)
@@ -173,7 +174,7 @@ namespace riskdetails
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
@@ -319,11 +320,12 @@ namespace riskdetails
                 if (Regex.IsMatch(erException.StackTrace, clstext.gcTextFor(268344)))
                 {
                     if (Regex.Match(erException.StackTrace, clstext.gcTextFor(268344)).Index > 0)
-                        lnRetVal = Convert.ToInt32(erException.StackTrace.Substring(((erException.StackTrace.IndexOf(clstext.gcTextFor(268355), 0))) + 6));
+                        lnRetVal = Convert.ToInt32(Regex.Match(erException.StackTrace.Substring(((erException.StackTrace.IndexOf(clstext.gcTextFor(268355), 0))) + 6), @"\d+").Value);
                 }
                 if (loOutput1 != null) loOutput1.Close();
                 loOutput1?.Dispose();
                 loOutput1 = null;
+                tblFilename = null;
                 loLdcommon.gcErrormessage = clstext.gcTextFor(268368) + erException.Message +
                     Environment.NewLine
                     + clstext.gcTextFor(268415)
@@ -337,7 +339,7 @@ namespace riskdetails
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

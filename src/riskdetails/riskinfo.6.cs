@@ -106,7 +106,10 @@ namespace riskdetails
                 lcSqlcommand = lcSqlcommand + "Mastrem.ccontactpers,";
                 lcSqlcommand = lcSqlcommand + "Mastrem.cfax,";
                 lcSqlcommand = lcSqlcommand + "Mastrem.e_mail,";
-                lcSqlcommand = lcSqlcommand + "Mastrem.cPanno";
+                lcSqlcommand = lcSqlcommand + "Mastrem.cPanno,";
+                lcSqlcommand = lcSqlcommand + "Mastrem.cstatecode,";
+                lcSqlcommand = lcSqlcommand + "Mastrem.cinternet,";
+                lcSqlcommand = lcSqlcommand + "Mastrem.cpan";
                 lcSqlcommand = lcSqlcommand + " from mastrem";
                 lcSqlcommand = lcSqlcommand + " where mastrem.firmcode = :firmcode";
                 lcSqlcommand = lcSqlcommand + " Order by mastrem.glref";
@@ -141,20 +144,20 @@ namespace riskdetails
 
                 loDd = new DataTable();
                 lcSqlcommand = string.Empty;
-                lcSqlcommand = lcSqlcommand + "select cHeaderaccount,Cpaywithtds,Ccollectvouchno ";
+                lcSqlcommand = lcSqlcommand + "select cHeaderaccount,Cpaywithtds,Ccollectvouchno,Bankcode ";
                 lcSqlcommand = lcSqlcommand + " from ";
                 lcSqlcommand = lcSqlcommand + "(";
                 // Each header account yields its real row with nSorter 0, and a placeholder row
                 // with '2' values and nSorter 1. The ordering puts all real rows before the
                 // placeholders.
-                lcSqlcommand = lcSqlcommand + "select cHeaderaccount,1 as Cpaywithtds,Ccollectvouchno,0 as nSorter from TB_TRADETAIL";
+                lcSqlcommand = lcSqlcommand + "select cHeaderaccount,Cpaywithtds,Ccollectvouchno,Bankcode,0 as nSorter from TB_TRADETAIL";
                 lcSqlcommand = lcSqlcommand + " where firmcode =  :firmcode";
                 lcSqlcommand = lcSqlcommand + " union all";
-                lcSqlcommand = lcSqlcommand + " select cHeaderaccount,'2' as Cpaywithtds,'2' as Ccollectvouchno,1 as nSorter";
+                lcSqlcommand = lcSqlcommand + " select cHeaderaccount,'2' as Cpaywithtds,'2' as Ccollectvouchno,'2' as Bankcode,1 as nSorter";
                 lcSqlcommand = lcSqlcommand + " from TB_TRADETAIL";
                 lcSqlcommand = lcSqlcommand + " where firmcode =  :firmcode";
                 lcSqlcommand = lcSqlcommand + " ) a";
-                lcSqlcommand = lcSqlcommand + " group by cHeaderaccount,cpaywithtds,ccollectvouchno,nSorter";
+                lcSqlcommand = lcSqlcommand + " group by cHeaderaccount,cpaywithtds,ccollectvouchno,bankcode,nSorter";
                 lcSqlcommand = lcSqlcommand + " order by nsorter, cHeaderaccount,cPaywithtds,ccollectvouchno";
                 loCommand = new OracleCommand(lcSqlcommand, loLdcommon.gcConn);
                 loCommand.BindByName = true;

@@ -94,7 +94,7 @@ namespace riskdetails
                 lcSql = lcSql + " left outer join usrpro_unit on usrpro_unit.UNIT_ID = checkview.CHKVU_UNIT and usrpro_unit.UNIT_NUMBER = checkview.FIRM_NUMBER";
                 lcSql = lcSql + " left outer join location location1 on location1.LOCATION_NO = substr(checkview.chkvu_LOCATIONID,1,5) and location1.LOCATION_FINYEAR = " + Convert.ToDouble(dtCURR_FINYR.Rows[0]["finyear"]).ToString() + "";
                 lcSql = lcSql + " left outer join location location2 on location2.LOCATION_NO = case when case when location1.LOCATION_CATG in ('9','3') then location1.LOCATION_NO when location.LOCATION_CATG in ('9','3') then location.LOCATION_NO when location.LOCATION_CATG in ('7','2') then location2.LOCATION_NO when location1.LOCATION_CATG in ('7','2') then location1.LOCATION_NO else '' end = '' then '' else substr(case when location1.LOCATION_CATG in ('9','3') then location1.LOCATION_NO when location.LOCATION_CATG in ('9','3') then location.LOCATION_NO when location.LOCATION_CATG in ('7','2') then location2.LOCATION_NO when location1.LOCATION_CATG in ('7','2') then location1.LOCATION_NO else '' end,1,5) end and location2.LOCATION_FINYEAR = " + Convert.ToDouble(dtCURR_FINYR.Rows[0]["finyear"]).ToString() + "";
-                lcSql = lcSql + " left outer join accnt as AGENTOFBIDDER on AGENTOFBIDDER.ACCNT_ID = chkvu_AGENTOFBIDDERID and AGENTOFBIDDER.accnt_number=0";
+                lcSql = lcSql + " left outer join accnt AGENTOFBIDDER on AGENTOFBIDDER.ACCNT_ID = chkvu_AGENTOFBIDDERID and AGENTOFBIDDER.accnt_number=0";
                 lcSql = lcSql + " left outer join usrpro_quantunit on usrpro_quantunit.QUNIT_UNIT = chkvu_QTYOFCONTAINER and usrpro_quantunit.QUNIT_NUMBER = checkview.firm_number";
                 lcSql = lcSql + " where checkview.chkvu_stocktype is null and checkview.chkvu_TKTYPE='VAT' ";
                 lcSql = lcSql + " and checkview.CHKVU_ACCD_ID != '1520357' and checkview.chkvu_accntid != '1520352' ";
@@ -158,7 +158,7 @@ namespace riskdetails
             {
                 // The caller's adapter and connection are disposed and cleared here, so every
                 // later use of loLdcommon needs a freshly opened gcConn.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -181,7 +181,6 @@ namespace riskdetails
                 lcSql += " select financial_year, x.firm_number, x.client_code, x.client_name, x.document_type, x.document_periodicity, x.document_name,";
                 lcSql += " x.firm_group, x.client_pan_number, case when COALESCE(INTERNATIONALGROUPSTRUCTURE,'00') in('20','21','22') then 'Y' else decode(oversea_pan_yn,'X','Y','N') end oversea_pan_yn,a.overall_risk, a.confirm_yn, a.atl_risk, a.compliance_risk,";
                 lcSql = (lcSql + " a.client_parent_name, a.client_parent_pan,null parent_overall_risk,null parent_confirm_yn,null parent_atl_risk,null  parent_compliance_risk, ");
-                lcSql += " y.country_name,";
                 // The country2 rating in this branch falls back to '000' when no country rating is
                 // joined.
                 lcSql = lcSql + " '000' country1_overall_risk,null country1,COALESCE(overall_risk,'000') country2_overall_risk, y.country_name country2_name,";
@@ -223,7 +222,7 @@ namespace riskdetails
                 lcSql = (lcSql + Resources.General.UnionAll);
                 lcSql += " select financial_year, c.firm_number, c.client_code,c.client_name,";
                 lcSql += " c.document_type,";
-                lcSql += " c.document_periodicity, c.document_name,c.firm_group, c.client_pan_number,q1.client_pan , case when COALESCE(INTERNATIONALGROUPSTRUCTURE,'00') in('20','21','22') then 'Y' else decode(q1.oversea_pan_yn,'X','Y','N') end oversea_pan_yn,c.overall_risk,c.confirm_yn,c.atl_risk,c.compliance_risk,";
+                lcSql += " c.document_periodicity, c.document_name,c.firm_group, c.client_pan_number, case when COALESCE(INTERNATIONALGROUPSTRUCTURE,'00') in('20','21','22') then 'Y' else decode(q1.oversea_pan_yn,'X','Y','N') end oversea_pan_yn,c.overall_risk,c.confirm_yn,c.atl_risk,c.compliance_risk,";
                 lcSql = (lcSql + " c.client_parent_name,c.client_parent_pan,q.parent_overall_risk,q.parent_confirm_yn,q.parent_atl_risk,q.parent_compliance_risk,");
                 lcSql = (lcSql + " '000' country1_overall_risk,null country1,'000' country2_overall_risk,cm.country_name country2_name,");
                 lcSql += " COALESCE(z2.consolidated_overall_risk,'000') caa1_consolidated_overall_risk,COALESCE(z2.consolidated_atl_risk,'000') caa1_consolidated_atlrisk,COALESCE(z2.consolidated_compliance_risk,'000') caa1_consolidated_compliancerisk,";
@@ -247,7 +246,7 @@ namespace riskdetails
                 lcSql = (lcSql + " COALESCE(z8.indforeign_overall_risk,'000') caa1_indforeign_overall_risk,COALESCE(z8.indforeign_atl_risk,'000') caa1_indforeign_atlrisk,COALESCE(z8.indforeign_compliance_risk,'000') caa1_indforeign_compliancerisk,");
                 lcSql = (lcSql + " COALESCE(x8.indforeign_overall_risk,'000') caa2_indforeign_overall_risk,COALESCE(x8.indforeign_atl_risk,'000') caa2_indforeign_atlrisk,COALESCE(x8.indforeign_compliance_risk,'000') caa2_indforeign_compliancerisk,");
                 lcSql = (lcSql + " COALESCE(y8.indforeign_overall_risk,'000') caa3_indforeign_overall_risk,COALESCE(y8.indforeign_atl_risk,'000') caa3_indforeign_atlrisk,COALESCE(y8.indforeign_compliance_risk,'000') caa3_indforeign_compliancerisk,");
-                lcSql = (lcSql + " COALESCE(z9.indotherentity_overall_risk,'000') caa1_indotherentity_overall_risk,COALESCE(z7.indotherentity_atl_risk,'000') caa1_indotherentity_atlrisk,COALESCE(z9.indotherentity_compliance_risk,'000') caa1_indotherentity_compliancerisk,");
+                lcSql = (lcSql + " COALESCE(z9.indotherentity_overall_risk,'000') caa1_indotherentity_overall_risk,COALESCE(z9.indotherentity_atl_risk,'000') caa1_indotherentity_atlrisk,COALESCE(z9.indotherentity_compliance_risk,'000') caa1_indotherentity_compliancerisk,");
                 lcSql = (lcSql + " COALESCE(x9.indotherentity_overall_risk,'000') caa2_indotherentity_overall_risk,COALESCE(x9.indotherentity_atl_risk,'000') caa2_indotherentity_atlrisk,COALESCE(x9.indotherentity_compliance_risk,'000') caa2_indotherentity_compliancerisk,");
                 lcSql = (lcSql + " COALESCE(y9.indotherentity_overall_risk,'000') caa3_indotherentity_overall_risk,COALESCE(y9.indotherentity_atl_risk,'000') caa3_indotherentity_atlrisk,COALESCE(y9.indotherentity_compliance_risk,'000') caa3_indotherentity_compliancerisk,");
                 lcSql = (lcSql + " COALESCE(z10.indind_overall_risk,'000') caa1_indind_overall_risk,COALESCE(z10.indind_atl_risk,'000') caa1_indind_atlrisk,COALESCE(z10.indind_compliance_risk,'000') caa1_indind_compliancerisk,");
@@ -261,7 +260,7 @@ namespace riskdetails
                 lcSql = (lcSql + " COALESCE(y12.lawfirmprofession_overall_risk,'000') caa3lawfirmprofession_overall_risk,COALESCE(y12.lawfirmprofession_atl_risk,'000') caa3lawfirmprofession_atlrisk,COALESCE(y12.lawfirmprofession_compliance_risk,'000') caa3lawfirmprofession_compliancerisk,");
                 // The attendance ratings are filled only by this third branch; the first two
                 // branches always supply '000'.
-                lcSql = (lcSql + " COALESCE(c13.attendance_overall_risk,'000') attendance_overall_risk, COALESCE(c13.attendance_atl_risk,'000') attendance_atlrisk,COALESCE(c13.attendance_compliance_risk,'000') attendance_compliancerisk");
+                lcSql = (lcSql + " COALESCE(z13.attendance_overall_risk,'000') attendance_overall_risk, COALESCE(z13.attendance_atl_risk,'000') attendance_atlrisk,COALESCE(z13.attendance_compliance_risk,'000') attendance_compliancerisk");
                 lcSql = (lcSql + " from client_details_master c");
                 lcSql=(lcSql+" left outer join client_countries z on a.firm_number=z.firm_number and a.client_code=z.client_code and z.clientcountry in (1,2,3) "+ lccondition1);
                 lcSql = (lcSql + " left outer join country_master y on  a.country_code=y.country_code ");
@@ -296,10 +295,10 @@ namespace riskdetails
                 lcSql = (lcSql + " ) x3");
                 lcSql = (lcSql + " on c.firm_number=x3.firm_number and c.client_code=x3.client_code");
                 lcSql = (lcSql + " left outer join (select client_pan_number,firm_number,financial_year,max(consolidated_risk_rating) individual_overall_risk,max(consolidated_atl_risk) individual_atl_risk,max(consolidated_compliance_risk) individual_compliance_risk");
-                lcSql = (lcSql + " left outer join firm_details_master b on a.firm_number=b.firm_number" + lcFirmgroupfilter + "");
                 lcSql = (lcSql + " from client_risk_details_master_all a");
                 lcSql = (lcSql + " group by firm_number,financial_year,client_pan_number) y3");
                 lcSql = (lcSql + " on  c.firm_number=y3.firm_number and q1.client_pan=y3.client_pan_number");
+                lcSql = (lcSql + " left outer join firm_details_master b on a.firm_number=b.firm_number" + lcFirmgroupfilter + "");
                 lcSql = (lcSql + " left outer join (select client_pan_number,firm_number,financial_year,min(consolidated_risk_rating) hni_overall_risk,min(consolidated_atl_risk) hni_atl_risk,min(consolidated_compliance_risk) hni_compliance_risk");
                 lcSql = (lcSql + " from client_risk_details_master_all a");
                 lcSql = (lcSql + " group by firm_number,financial_year,client_pan_number) z4");
@@ -403,7 +402,7 @@ namespace riskdetails
                 lcSql = (lcSql + " from client_risk_details_master_all a");
                 lcSql = (lcSql + " group by firm_number,financial_year,client_pan_number) y12");
                 lcSql = (lcSql + " on  c.firm_number=y12.firm_number and q1.client_pan=y12.client_pan_number");
-                lcSql = (lcSql + " left outer join (select client_pan_number,firm_number,financial_year,min(consolidated_compliance_risk) attendance_compliance_risk,min(consolidated_atl_risk) attendance_atl_risk,min(consolidated_compliance_risk) attendance_compliance_risk");
+                lcSql = (lcSql + " left outer join (select client_pan_number,firm_number,financial_year,min(consolidated_risk_rating) attendance_overall_risk,min(consolidated_atl_risk) attendance_atl_risk,min(consolidated_compliance_risk) attendance_compliance_risk");
                 lcSql = (lcSql + " from client_risk_details_master_all a");
                 lcSql = (lcSql + " group by firm_number,financial_year,client_pan_number) z13");
                 lcSql = (lcSql + " on  c.firm_number=z13.firm_number and q1.client_pan=z13.client_pan_number");

@@ -250,14 +250,13 @@ namespace riskdetails
             catch (Exception ex)
             {
                 int lnposition = 0;
-                // Takes the number after ":line " as the position for the message. It stays 0 when
-                // the trace carries no line information. IndexOf finds the first occurrence, so a
-                // multi-frame trace only parses when that is also the last one.
+                // Takes the number after the first ":line " as the position for the message. It
+                // stays 0 when the trace's last frame carries no line information.
                 if (Regex.IsMatch(ex.StackTrace, @":line \d+$"))
                 {
                     if (Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
                     {
-                        lnposition = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6));
+                        lnposition = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
                 if (lcFile != null)
@@ -269,6 +268,7 @@ namespace riskdetails
                     lcFile.Dispose();
                 }
                 lcFile = null;
+                tblFilename = null;
                 loLdcommon.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + "Method: " + MethodBase.GetCurrentMethod().Name + " : " + lnposition.ToString();
                 loLdcommon.WriteToErrorLog("Omnesysdirectdeposit", ex.StackTrace, loLdcommon.gcErrormessage, tcFirmfilter, "", lcCmd);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -279,7 +279,7 @@ namespace riskdetails
             finally
             {
                 // Runs after both the success and the error paths.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

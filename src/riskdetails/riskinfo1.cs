@@ -211,10 +211,8 @@ namespace riskdetails {
 				{
 					if (Regex.Match(loError.StackTrace, @":line \d+").Index > 0)
 					{
-						// This takes everything after the first ":line ", so a trace with several
-						// frames gives a non-numeric text that makes Convert throw inside the
-						// catch.
-						liRowno = Convert.ToInt32(loError.StackTrace.Substring(loError.StackTrace.IndexOf(":line ", 0) + 6));
+						// The number after the first ":line ", the frame that threw.
+						liRowno = Convert.ToInt32(Regex.Match(loError.StackTrace, @":line (\d+)").Groups[1].Value);
 					}
 				}
 

@@ -458,6 +458,7 @@ namespace riskdetails
                     loCmd.ExecuteNonQuery();
 
                     loTrans.Commit();
+                    loTrans = null;
                     loCmd.Parameters?.Clear();
                     loClientparam?.Dispose(); loClientparam = null;
                 }
@@ -841,7 +842,7 @@ namespace riskdetails
             {
                 // Finally always runs, so callers must create a new connection and adapter before
                 // the next call, even after a success.
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
