@@ -205,25 +205,25 @@ namespace Tests
             Assert.Null(loFilename);
         }
 
-        // The margin file is named like the margin table, so it lies in the working folder.
-        private static void Segregation()
+        // The margin file, with the margin table named like it.
+        private static string Segregation()
         {
             Load("odinmargin", "7, 'F1'");
             Load("lfseg_seggregation", "'F1', 'F1', '4', '2', 100, 200", "'F2', 'F2', '4', '2', 1, 2");
-            Xml(Standin.Rows("FIRM_ID REP_FIRM_ID CLEARING_ORG CD_EXCESS_OR_SHORTFALL LD_EXCESS_OR_SHORTFALL",
+            return Xml(Standin.Rows("FIRM_ID REP_FIRM_ID CLEARING_ORG CD_EXCESS_OR_SHORTFALL LD_EXCESS_OR_SHORTFALL",
                 "FIRM_ID=F1;REP_FIRM_ID=F1;CD_EXCESS_OR_SHORTFALL=10.5;LD_EXCESS_OR_SHORTFALL=2",
                 "FIRM_ID=F1;REP_FIRM_ID=F1;CLEARING_ORG=1;CD_EXCESS_OR_SHORTFALL=3",
-                "FIRM_ID=F2;REP_FIRM_ID=F2;CD_EXCESS_OR_SHORTFALL=4"), "odinmargin");
+                "FIRM_ID=F2;REP_FIRM_ID=F2;CD_EXCESS_OR_SHORTFALL=4"), Path.Combine(Standin.NewFolder(), "odinmargin.xml"));
         }
 
         [Fact]
         public void Odindirectdeposit_writes_the_deposit_and_repledge_files_and_counts_their_lines()
         {
-            Segregation();
+            string lcMargin = Segregation();
             string lcFolder = Standin.NewFolder();
             var loLdcommon = Standin.Ldcommon();
 
-            new riskinfo().Odindirectdeposit("= 'F1'", lcFolder, out DataTable loFilename, loLdcommon, "odinmargin", "odin.txt", "CEG", gdTransactiondate, 0.5);
+            new riskinfo().Odindirectdeposit("= 'F1'", lcFolder, out DataTable loFilename, loLdcommon, lcMargin, "odin.txt", "CEG", gdTransactiondate, 0.5);
 
             Assert.Equal("Success", loLdcommon.gcErrormessage);
             Assert.Equal(new[] { "", lcFolder + "\\odin.txt", lcFolder + "\\repledge_odin.txt" }, loFilename.Rows.Cast<DataRow>().Select(loRow => Convert.ToString(loRow["FILENAME"])));
@@ -235,11 +235,11 @@ namespace Tests
         [Fact]
         public void Greekdirectdeposit_writes_the_money_deposit_file_and_counts_its_lines()
         {
-            Segregation();
+            string lcMargin = Segregation();
             string lcFolder = Standin.NewFolder();
             var loLdcommon = Standin.Ldcommon();
 
-            new riskinfo().Greekdirectdeposit("= 'F1'", lcFolder, out DataTable loFilename, loLdcommon, "odinmargin", "greek.txt", "SSEG_MTM", gdTransactiondate, 0.5);
+            new riskinfo().Greekdirectdeposit("= 'F1'", lcFolder, out DataTable loFilename, loLdcommon, lcMargin, "greek.txt", "SSEG_MTM", gdTransactiondate, 0.5);
 
             Assert.Equal("Success", loLdcommon.gcErrormessage);
             Assert.Equal(new[] { "F1;10.5" }, File.ReadAllLines(lcFolder + "\\greek.txt"));
@@ -249,11 +249,11 @@ namespace Tests
         [Fact]
         public void Odindirectdeposit_refuses_a_firm_without_a_direct_deposit_account()
         {
-            Segregation();
+            string lcMargin = Segregation();
             Standin.Execute("delete from lfseg_seggregation where firm_id = 'F1'");
             var loLdcommon = Standin.Ldcommon();
 
-            new riskinfo().Odindirectdeposit("= 'F1'", Standin.NewFolder(), out DataTable loFilename, loLdcommon, "odinmargin", "odin.txt", "CEG", gdTransactiondate, 0.5);
+            new riskinfo().Odindirectdeposit("= 'F1'", Standin.NewFolder(), out DataTable loFilename, loLdcommon, lcMargin, "odin.txt", "CEG", gdTransactiondate, 0.5);
 
             Assert.Equal("No Direct Deposit Account!Verify LFSEG_MONEY_ACCT", loLdcommon.gcErrormessage);
             Assert.Null(loFilename);
@@ -263,10 +263,10 @@ namespace Tests
         [Fact]
         public void Odindirectdeposit_reports_SQL_the_server_refuses_in_the_error_message()
         {
-            Segregation();
+            string lcMargin = Segregation();
             var loLdcommon = Standin.Ldcommon();
 
-            new riskinfo().Odindirectdeposit("IN ('F1')", Standin.NewFolder(), out DataTable loFilename, loLdcommon, "odinmargin", "odin.txt", "CEG", gdTransactiondate, 0.5);
+            new riskinfo().Odindirectdeposit("IN ('F1')", Standin.NewFolder(), out DataTable loFilename, loLdcommon, lcMargin, "odin.txt", "CEG", gdTransactiondate, 0.5);
 
             Assert.Matches("^Error:FUNCTION orcl.FIRM_IDIN does not exist\nMethod:Odindirectdeposit<br>Line:[1-9][0-9]*$", loLdcommon.gcErrormessage);
             Assert.Null(loFilename);
@@ -281,8 +281,8 @@ namespace Tests
             {
                 loLdcommon.gcConn ??= Standin.Ldcommon().gcConn;
                 DataTable loFilename;
-                if (llOdin) new riskinfo().Odindirectdeposit("= 'F1'", Standin.NewFolder(), out loFilename, loLdcommon, "odinmargin", "", "CEG", gdTransactiondate, 0.5);
-                else new riskinfo().Greekdirectdeposit("= 'F1'", Standin.NewFolder(), out loFilename, loLdcommon, "odinmargin", "", "SSEG_MTM", gdTransactiondate, 0.5);
+                if (llOdin) new riskinfo().Odindirectdeposit("= 'F1'", Standin.NewFolder(), out loFilename, loLdcommon, "odinmargin.xml", "", "CEG", gdTransactiondate, 0.5);
+                else new riskinfo().Greekdirectdeposit("= 'F1'", Standin.NewFolder(), out loFilename, loLdcommon, "odinmargin.xml", "", "SSEG_MTM", gdTransactiondate, 0.5);
 
                 Assert.Equal("File Name Required!Invalid Input Parameter", loLdcommon.gcErrormessage);
                 Assert.Null(loFilename);

@@ -65,7 +65,7 @@ namespace riskdetails
                 var strSql = string.Concat("  where FIRM_ID ", tcFirmfilter.Replace("{", "<>"), " AND rownum=1");
                 DataTable tblPRovider = new DataTable();
                 lcSqlcommand = string.Concat(lcSqlcommand, "Select PROVIDER from ");
-                lcSqlcommand = lcSqlcommand + tcMarginfile + strSql;
+                lcSqlcommand = lcSqlcommand + Path.GetFileNameWithoutExtension(tcMarginfile) + strSql;
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
                 int lnRow = loLdcommon.moDataadapter.Fill(tblPRovider);
 
@@ -329,7 +329,7 @@ namespace riskdetails
                 var strSql = string.Concat("  where FIRM_ID ", tcFirmfilter.Replace("{", "<>"), " AND rownum=1");
                 DataTable tblPRovider = new DataTable();
                 lcSqlcommand = string.Concat(lcSqlcommand, "Select PROVIDER from ");
-                lcSqlcommand = lcSqlcommand + tcMarginfile + strSql;
+                lcSqlcommand = lcSqlcommand + Path.GetFileNameWithoutExtension(tcMarginfile) + strSql;
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
                 int lnRow = loLdcommon.moDataadapter.Fill(tblPRovider);
 
