@@ -88,33 +88,31 @@ namespace Stockfileacrossctcl
                     // back later reopens and overwrites its own files.
                     if (concodevalue != System.Convert.ToString(tblSymphonydetails.Rows[intloop]["Livemrktid"]))
                     {
-                        {
-                            // The writers are closed before their FileInfo length is read, so
-                            // buffered lines are flushed and the recorded size is the full file.
-                            if (loSw != null) { loSw.Close(); }
-                            if (loSwsg != null) { loSwsg.Close(); }
-                            loLdcommon.setUserImportFilesstat(System.DateTime.Now, "", lcstockfilename + "-" + tcSymphonyversioncontrol, "", "", 0, intRowcount, lnRowcount, new FileInfo(lcstockfilename).Length, File.GetLastWriteTime(lcstockfilename), 0, 0.0);
-                            loLdcommon.setUserImportFilesstat(System.DateTime.Now, "", lcstockfilenamesg + "-" + tcSymphonyversioncontrol, "", "", 0, intRowcount, lnSrowcount, new FileInfo(lcstockfilenamesg).Length, File.GetLastWriteTime(lcstockfilenamesg), 0, 0.0);
-                            concodevalue = System.Convert.ToString(tblSymphonydetails.Rows[intloop]["Livemrktid"]);
-                            lnRowcount = 0;
-                            lnSrowcount = 0;
+                        // The writers are closed before their FileInfo length is read, so
+                        // buffered lines are flushed and the recorded size is the full file.
+                        if (loSw != null) { loSw.Close(); }
+                        if (loSwsg != null) { loSwsg.Close(); }
+                        loLdcommon.setUserImportFilesstat(System.DateTime.Now, "", lcstockfilename + "-" + tcSymphonyversioncontrol, "", "", 0, intRowcount, lnRowcount, new FileInfo(lcstockfilename).Length, File.GetLastWriteTime(lcstockfilename), 0, 0.0);
+                        loLdcommon.setUserImportFilesstat(System.DateTime.Now, "", lcstockfilenamesg + "-" + tcSymphonyversioncontrol, "", "", 0, intRowcount, lnSrowcount, new FileInfo(lcstockfilenamesg).Length, File.GetLastWriteTime(lcstockfilenamesg), 0, 0.0);
+                        concodevalue = System.Convert.ToString(tblSymphonydetails.Rows[intloop]["Livemrktid"]);
+                        lnRowcount = 0;
+                        lnSrowcount = 0;
 
-                            lcstockfilename = tcPathname + "Symphony_" + System.Convert.ToString(tblSymphonydetails.Rows[intloop]["Livemrktid"]).Trim() + "_US_" + tdPoadate.ToString("yyyy-MM-dd") + ".txt";
-                            lcstockfilenamesg = tcPathname + "Symphony_" + System.Convert.ToString(tblSymphonydetails.Rows[intloop]["Livemrktid"]).Trim() + "_SG_" + tdPoadate.ToString("yyyy-MM-dd") + ".txt";
+                        lcstockfilename = tcPathname + "Symphony_" + System.Convert.ToString(tblSymphonydetails.Rows[intloop]["Livemrktid"]).Trim() + "_US_" + tdPoadate.ToString("yyyy-MM-dd") + ".txt";
+                        lcstockfilenamesg = tcPathname + "Symphony_" + System.Convert.ToString(tblSymphonydetails.Rows[intloop]["Livemrktid"]).Trim() + "_SG_" + tdPoadate.ToString("yyyy-MM-dd") + ".txt";
 
-                            loSw = new StreamWriter(lcstockfilename);
-                            loSwsg = new StreamWriter(lcstockfilenamesg);
+                        loSw = new StreamWriter(lcstockfilename);
+                        loSwsg = new StreamWriter(lcstockfilenamesg);
 
-                            loDatarow = tblSymphonyFilename.NewRow();
-                            loDatarow["filenameout"] = lcstockfilename;
-                            loDatarow["whilecount"] = 0;
-                            tblSymphonyFilename.Rows.Add(loDatarow);
+                        loDatarow = tblSymphonyFilename.NewRow();
+                        loDatarow["filenameout"] = lcstockfilename;
+                        loDatarow["whilecount"] = 0;
+                        tblSymphonyFilename.Rows.Add(loDatarow);
 
-                            loDatarow = tblSymphonyFilename.NewRow();
-                            loDatarow["filenameout"] = lcstockfilenamesg;
-                            loDatarow["whilecount"] = 1;
-                            tblSymphonyFilename.Rows.Add(loDatarow);
-                        }
+                        loDatarow = tblSymphonyFilename.NewRow();
+                        loDatarow["filenameout"] = lcstockfilenamesg;
+                        loDatarow["whilecount"] = 1;
+                        tblSymphonyFilename.Rows.Add(loDatarow);
                     }
                     // Only rows with Intstockfilesr 18 and a LIVE version control are written. All
                     // other rows are skipped, but they still count in intRowcount.
