@@ -13,8 +13,8 @@ namespace riskdetails
         /// <summary>
         /// Writes the direct-deposit file for the margin rows whose PTYCODE belongs to an active
         /// firm in tcFirmfilter, then records import statistics. On success tblFilename holds one
-        /// row with the file path and STATUS 0. On a validation failure it is null and
-        /// gcErrormessage says why. The connection and adapter on loLdcommon are disposed on every
+        /// row with the file path and STATUS 0. On a validation failure or an error it is null
+        /// and gcErrormessage says why. The connection and adapter on loLdcommon are disposed on every
         /// path, so each call needs a new connection.
         /// </summary>
         public void Omnesysdirectdeposit(string tcFirmfilter, string tcFilepath, out DataTable tblFilename, ldclasslibrary loLdcommon, string tcMarginfile, string tcDirectdepositfile, string tcFormulatype, System.DateTime tdTransactiondate)
