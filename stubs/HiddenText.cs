@@ -26,14 +26,6 @@ namespace Ldcommon
     }
 }
 
-namespace A
-{
-    public static class c5017699bd238949a5e6169185bb7bd00
-    {
-        public static string CFS(int tnNumber) => throw Ldcommon.HiddenMessages.Hidden("CFS", tnNumber);
-    }
-}
-
 namespace StnDLL
 {
     public static class clstext
@@ -45,6 +37,11 @@ namespace StnDLL
 namespace riskdetails
 {
     using Ldcommon;
+
+    public static class HiddenStrings
+    {
+        public static string CFS(int tnNumber) => throw HiddenMessages.Hidden("CFS", tnNumber);
+    }
 
     public static class StringTable
     {

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Reflection;
 using Oracle.ManagedDataAccess.Client;
 
-using static A.c5017699bd238949a5e6169185bb7bd00;
+using static riskdetails.HiddenStrings;
 
 namespace riskdetails
 {
