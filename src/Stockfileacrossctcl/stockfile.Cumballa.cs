@@ -1,7 +1,5 @@
 using System;
 using System.Data;
-using System.Data.SqlClient;
-using Microsoft.VisualBasic;
 using System.IO;
 using System.Text.RegularExpressions;
 using BLL;

@@ -1,9 +1,7 @@
 using System;
 using System.Data;
-using Microsoft.VisualBasic;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Diagnostics;
 using System.Reflection;
 
 namespace Stockfileacrossctcl

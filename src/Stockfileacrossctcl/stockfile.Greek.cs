@@ -1,11 +1,7 @@
 using System;
-using Oracle.ManagedDataAccess.Client;
-using System.Data.SqlClient;
 using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
-using System.Security;
-using System.Security.Permissions;
 
 namespace Stockfileacrossctcl
 {

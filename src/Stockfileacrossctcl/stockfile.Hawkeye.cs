@@ -1,9 +1,7 @@
 using System;
-using System.Runtime.InteropServices.ComTypes;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Data;
-using System.Data.OleDb;
 using Ldcommon;
 using BLL;
 

@@ -2,7 +2,6 @@ using Ldcommon;
 using System;
 using System.Data;
 using System.IO;
-using System.Text.RegularExpressions;
 
 namespace Stockfileacrossctcl
 {    

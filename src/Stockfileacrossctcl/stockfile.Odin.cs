@@ -3,8 +3,6 @@ using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Reflection;
-using Oracle.ManagedDataAccess.Client;
-using System.Data.Common;
 using Ldcommon;
 
 

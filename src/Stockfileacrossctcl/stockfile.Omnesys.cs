@@ -3,8 +3,6 @@ using System.Data;
 using System.IO;
 using BLL;
 using System.Text.RegularExpressions;
-using System.Data.SqlClient;
-using Oracle.ManagedDataAccess.Client;
 
 namespace Stockfileacrossctcl
 {

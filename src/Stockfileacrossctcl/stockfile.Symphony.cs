@@ -1,11 +1,9 @@
 namespace Stockfileacrossctcl
 {
     using System;
-    using Microsoft.VisualBasic;
     using System.Data;
     using BLL;
     using System.IO;
-    using Oracle.ManagedDataAccess.Client;
     public  partial class stockfile:BllDisposable
     {
         #region "ACROSS"

@@ -1,5 +1,3 @@
-using Oracle.ManagedDataAccess;
-using Oracle.ManagedDataAccess.Client;
 
 namespace Stockfileacrossctcl
 {

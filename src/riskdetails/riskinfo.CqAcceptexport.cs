@@ -5,8 +5,6 @@ using BLL;
 using Ldcommon;
 using System.Text.RegularExpressions;
 using System.Reflection;
-using Microsoft.VisualBasic.FileIO;
-using System.Net.Mail;
 using Oracle.ManagedDataAccess.Client;
 
 namespace riskdetails

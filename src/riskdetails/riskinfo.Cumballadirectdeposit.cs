@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
 using System.IO;
-using System.Data.SqlClient;
 using System.Reflection;
 using System.Text.RegularExpressions;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Data;
-using Microsoft.VisualBasic;
 using System.Text.RegularExpressions;
-using System.Diagnostics;
 using System.Reflection;
 using Oracle.ManagedDataAccess.Client;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
 using System.IO;
@@ -9,7 +8,6 @@ using System.Linq;
 using BLL;
 using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;
-using System.Collections.Concurrent;
 
 namespace riskdetails
 {

@@ -7,8 +7,6 @@ using System.Text.RegularExpressions;
 using System.Reflection;
 using Oracle.ManagedDataAccess.Client;
 
-using System.Net.Mail;
-using System.IO.Compression;
 
 
 namespace riskdetails {
