@@ -57,7 +57,7 @@ namespace Stockfileacrossctcl
 				// The file is closed before FileInfo reads its length, so the logged size includes
 				// all the written lines.
 				error_file.Close();
-				string strUserName = loLdcommon.setUserImportFilesstat(DateTime.Now, "FECTH REQ ACROSS ERROR FILE", lcFullPath + ".Loc", Convert.ToString(null), Convert.ToString(null), 0, llNRows, llNSnoRows,
+				loLdcommon.setUserImportFilesstat(DateTime.Now, "FECTH REQ ACROSS ERROR FILE", lcFullPath + ".Loc", Convert.ToString(null), Convert.ToString(null), 0, llNRows, llNSnoRows,
 					new FileInfo(lcFullPath).Length, File.GetLastWriteTime(lcFullPath), 0, 0);
 				error_file?.Dispose();
 				error_file = null;

@@ -111,7 +111,7 @@ namespace Stockfileacrossctcl
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(859);
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(946) + loLdcommon.gcFirmnumber + loLdcommon.gcMessages.GetMessage(560);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcCloudsql, loLdcommon.gcConn);
-                int VnHomerecord = loLdcommon.moDataadapter.Fill(llHomeinfo);
+                loLdcommon.moDataadapter.Fill(llHomeinfo);
 
                 if (!String.IsNullOrEmpty(tcFirmfilter.Trim()))
                 {
@@ -150,14 +150,14 @@ namespace Stockfileacrossctcl
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(4505);
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(4580) + lcFirmsummarycondition;
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcCloudsql, loLdcommon.gcConn);
-                int VnResult = loLdcommon.moDataadapter.Fill(llTemp);
+                loLdcommon.moDataadapter.Fill(llTemp);
 
                 lcCloudsql = loLdcommon.gcMessages.GetMessage(4661);
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(4732);
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(4775);
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(4796);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcCloudsql, loLdcommon.gcConn);
-                int VnResult1 = loLdcommon.moDataadapter.Fill(tblFilename);
+                loLdcommon.moDataadapter.Fill(tblFilename);
 
                 lcCloudsql = loLdcommon.gcMessages.GetMessage(4835);
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(4906);
@@ -165,7 +165,7 @@ namespace Stockfileacrossctcl
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(5048);
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(5069);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcCloudsql, loLdcommon.gcConn);
-                int VnResult2 = loLdcommon.moDataadapter.Fill(tblErrorlog);
+                loLdcommon.moDataadapter.Fill(tblErrorlog);
                 tblErrorlog.PrimaryKey = new DataColumn[] { tblErrorlog.Columns["RC_FILE_TYPE"], tblErrorlog.Columns["RC_HEAD_CODE"] };
 
                 string lcBranchclientcriteria = string.Empty;
@@ -1274,7 +1274,7 @@ namespace Stockfileacrossctcl
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(258059);
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(260170);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcCloudsql, loLdcommon.gcConn);
-                int VnResult3 = loLdcommon.moDataadapter.Fill(tblStockdetails);
+                loLdcommon.moDataadapter.Fill(tblStockdetails);
                 if (tblStockdetails.Rows.Count == 0)
                 {
                     loLdcommon.gcErrormessage = loLdcommon.gcMessages.GetMessage(260304);
@@ -1303,7 +1303,7 @@ namespace Stockfileacrossctcl
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(5048);
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(5069);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcCloudsql, loLdcommon.gcConn);
-                int VnResult4 = loLdcommon.moDataadapter.Fill(tblErrorlog);
+                loLdcommon.moDataadapter.Fill(tblErrorlog);
                 tblErrorlog.PrimaryKey = new DataColumn[] { tblErrorlog.Columns["RC_FILE_TYPE"], tblErrorlog.Columns["RC_HEAD_CODE"] };
 
                 string lcRiskfolder = string.Empty;

@@ -81,7 +81,7 @@ public partial class stockfile : BLL.BllDisposable
 
             // Registers the file with status "C", a trailing "|" after the name, the expected and
             // written row counts, the byte size and the last write time.
-            string result_usrimt = loLdcommon.setUserImportFilesstat(DateTime.Now, "C", stockfilename + "|", "", "", 0, numRows, numCounter,
+            loLdcommon.setUserImportFilesstat(DateTime.Now, "C", stockfilename + "|", "", "", 0, numRows, numCounter,
                 new System.IO.FileInfo(stockfilename).Length,
                 File.GetLastWriteTime(stockfilename), 0, 0);
 

@@ -140,13 +140,12 @@ namespace Stockfileacrossctcl
                         if (utw != null) { utw.Close(); }
                         if(stw_scripadvance !=null) {stw_scripadvance.Close();}
 
-                        string lcReturn3 = string.Empty;
-                        lcReturn3 = loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnInteriorrecordcount, (new FileInfo(lcFilename).Length), File.GetLastWriteTime(lcFilename));
+                        loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnInteriorrecordcount, (new FileInfo(lcFilename).Length), File.GetLastWriteTime(lcFilename));
                         
-                        lcReturn3 = loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_shortexcess + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnShortexcessrecordcount, (new FileInfo(lcFilename_shortexcess).Length), File.GetLastWriteTime(lcFilename_shortexcess));
+                        loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_shortexcess + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnShortexcessrecordcount, (new FileInfo(lcFilename_shortexcess).Length), File.GetLastWriteTime(lcFilename_shortexcess));
 
-                        lcReturn3 = loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_unrecon + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnUnreconrecordcount, (new FileInfo(lcFilename_unrecon).Length), File.GetLastWriteTime(lcFilename_unrecon));
-                        lcReturn3 = loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_scripadvance + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnScripadvancecount, (new FileInfo(lcFilename_scripadvance).Length), File.GetLastWriteTime(lcFilename_scripadvance));
+                        loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_unrecon + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnUnreconrecordcount, (new FileInfo(lcFilename_unrecon).Length), File.GetLastWriteTime(lcFilename_unrecon));
+                        loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_scripadvance + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnScripadvancecount, (new FileInfo(lcFilename_scripadvance).Length), File.GetLastWriteTime(lcFilename_scripadvance));
                         // The old code is updated before the counters reset and the new names are
                         // built. This keeps the next row with the same code in this file set.
                         lcUamccode_old = System.Convert.ToString(tblRupeeseeddetails.Rows[lni]["uamc_code"]);
@@ -312,20 +311,20 @@ namespace Stockfileacrossctcl
                 if(stw_scripadvance!=null){stw_scripadvance.Close();}
                 // These calls cover only the last code's file set. Earlier codes were recorded
                 // when their code changed inside the loop.
-                string lcReturn = loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnInteriorrecordcount, (new FileInfo(lcFilename).Length), File.GetLastWriteTime(lcFilename));
-                string lcReturn2 = loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_shortexcess + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnShortexcessrecordcount, (new FileInfo(lcFilename_shortexcess).Length), File.GetLastWriteTime(lcFilename_shortexcess));
-                string lcReturn4 = loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_unrecon + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnUnreconrecordcount, (new FileInfo(lcFilename_unrecon).Length), File.GetLastWriteTime(lcFilename_unrecon));
-                string lcReturn_si= loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_scripadvance + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnScripadvancecount, (new FileInfo(lcFilename_scripadvance).Length), File.GetLastWriteTime(lcFilename_scripadvance));
+                loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnInteriorrecordcount, (new FileInfo(lcFilename).Length), File.GetLastWriteTime(lcFilename));
+                loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_shortexcess + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnShortexcessrecordcount, (new FileInfo(lcFilename_shortexcess).Length), File.GetLastWriteTime(lcFilename_shortexcess));
+                loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_unrecon + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnUnreconrecordcount, (new FileInfo(lcFilename_unrecon).Length), File.GetLastWriteTime(lcFilename_unrecon));
+                loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_scripadvance + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnScripadvancecount, (new FileInfo(lcFilename_scripadvance).Length), File.GetLastWriteTime(lcFilename_scripadvance));
                 // The shared second-server files are recorded once, with counts summed across all
                 // codes.
                 if (tnIpaddress == 1)
                 {
-                    string lcReturn_icwa = loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_icwa + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnInteriorrecordcount_icwa, (new FileInfo(lcFilename_icwa).Length), File.GetLastWriteTime(lcFilename_icwa));
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_icwa + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnInteriorrecordcount_icwa, (new FileInfo(lcFilename_icwa).Length), File.GetLastWriteTime(lcFilename_icwa));
                     
-                    string lcReturn_icwa2 = loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_shortexcess_icwa + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnShortexcessrecordcount_icwa, (new FileInfo(lcFilename_shortexcess_icwa).Length), File.GetLastWriteTime(lcFilename_shortexcess_icwa));
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_shortexcess_icwa + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnShortexcessrecordcount_icwa, (new FileInfo(lcFilename_shortexcess_icwa).Length), File.GetLastWriteTime(lcFilename_shortexcess_icwa));
                     
-                    string lcReturn_icwa3 = loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_unrecon_icwa + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnUnreconrecordcount_icwa, (new FileInfo(lcFilename_unrecon_icwa).Length), File.GetLastWriteTime(lcFilename_unrecon_icwa));
-                    string lcReturn_icwa_si = loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_scripadvance_icwa + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnScripadvancecount_icwa, (new FileInfo(lcFilename_scripadvance_icwa).Length), File.GetLastWriteTime(lcFilename_scripadvance_icwa));
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_unrecon_icwa + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnUnreconrecordcount_icwa, (new FileInfo(lcFilename_unrecon_icwa).Length), File.GetLastWriteTime(lcFilename_unrecon_icwa));
+                    loLdcommon.setUserImportFilesstat(DateTime.Now, Common.variables.connection.gcUsercode, lcFilename_scripadvance_icwa + @"\" + tcRupeeseedversioncontrol + " ", "", "", 0, lnRecordcount, lnScripadvancecount_icwa, (new FileInfo(lcFilename_scripadvance_icwa).Length), File.GetLastWriteTime(lcFilename_scripadvance_icwa));
                 }
                 // The writers are already closed, so this just releases them again before the
                 // references are cleared.

@@ -56,8 +56,7 @@ namespace riskdetails
                 lcString += clstext.gcTextFor(449833);
                 lcString = lcString + clstext.gcTextFor(449987) + lcFirmfilter;
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcString, loLdcommon.gcConn);
-                int tnResult = loLdcommon.moDataadapter.Fill(tblUser);
-                string tcWorkinglist = string.Empty;
+                loLdcommon.moDataadapter.Fill(tblUser);
               
                 short tnGlidlength = Convert.ToInt16(tblUser.Rows[0][clstext.gcTextFor(6060)]);
                 DataTable tblsetup = new DataTable();
@@ -232,7 +231,7 @@ namespace riskdetails
                 lcString = lcString + clstext.gcTextFor(1112384) + lcFirmfilter1;
                 lcString = lcString + clstext.gcTextFor(1117500);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcString, loLdcommon.gcConn);
-                int tnResult = loLdcommon.moDataadapter.Fill(tblUser);
+                loLdcommon.moDataadapter.Fill(tblUser);
                 if (tblUser.Rows.Count == 0)
                 {
                     //No client's selected to list
@@ -261,7 +260,7 @@ namespace riskdetails
                 lcString += clstext.gcTextFor(4775);
                 lcString += clstext.gcTextFor(4796);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcString, loLdcommon.gcConn);
-                int tnResult1 = loLdcommon.moDataadapter.Fill(tblFilename);
+                loLdcommon.moDataadapter.Fill(tblFilename);
                 DataRow loDataRow = tblFilename.NewRow();
                 loDataRow[clstext.gcTextFor(265192)] = loFilenamepath;
                 loDataRow[clstext.gcTextFor(265211)] = 0;
@@ -296,7 +295,7 @@ namespace riskdetails
                 loOutput1?.Dispose();
                 loOutput1 = null;
                 
-                var er = loLdcommon.setUserImportFilesstat(tdTransactiondate, clstext.gcTextFor(1113424), loFilenamepath, clstext.gcTextFor(10812), clstext.gcTextFor(10812), 0, tnTotalCount, tnExportcount, new FileInfo(loFilenamepath).Length, File.GetLastWriteTime(loFilenamepath), 0, 0);
+                loLdcommon.setUserImportFilesstat(tdTransactiondate, clstext.gcTextFor(1113424), loFilenamepath, clstext.gcTextFor(10812), clstext.gcTextFor(10812), 0, tnTotalCount, tnExportcount, new FileInfo(loFilenamepath).Length, File.GetLastWriteTime(loFilenamepath), 0, 0);
 
                 tblMarginnew?.Dispose();
                 tblMarginnew = null;

@@ -117,7 +117,7 @@ namespace riskdetails
                 }
 
                 loLdcommon.moDataadapter = loAdapter;
-                int I = loLdcommon.moDataadapter.Fill(dtCq);
+                loLdcommon.moDataadapter.Fill(dtCq);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();

@@ -43,7 +43,7 @@ namespace riskdetails
                 }
 
                 var loMarginexcelresult = new DataTable();
-                var liXmlReadMode = loMarginexcelresult.ReadXml(tcMarginfile);
+                loMarginexcelresult.ReadXml(tcMarginfile);
 
                 var lcWhere = string.Empty;
                 lcWhere = Valuelbl.Accfirmnumber + tcFirmfilter.Replace(Valuelbl.ColumnNameFirmnumber, Valuelbl.Accfirmnumber) + Valuelbl.Orderby;
@@ -54,7 +54,7 @@ namespace riskdetails
                 lcSQL += " FROM   GTPARAMS WHERE POLICY_CODE = '01' " + lcWhere;
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSQL, loLdcommon.gcConn);
-                var liResult = loLdcommon.moDataadapter.Fill(lotemptable);
+                loLdcommon.moDataadapter.Fill(lotemptable);
 
                 var lcFileName = string.Empty;
 
@@ -82,7 +82,7 @@ namespace riskdetails
                 loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firmnumber", loLdcommon.gcFirmnumber));
 
                 var lotempexcelcumball = new DataTable();
-                var liResulttempexcelcumball = loLdcommon.moDataadapter.Fill(lotempexcelcumball);
+                loLdcommon.moDataadapter.Fill(lotempexcelcumball);
 
                 if (lotempexcelcumball.Rows.Count == 0)
                 {
@@ -121,7 +121,7 @@ namespace riskdetails
                 lcSQL += " WHERE  A.firm_number = B.firm_number(+)  ";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSQL, loLdcommon.gcConn);
-                var liResult2 = loLdcommon.moDataadapter.Fill(tblFilename);
+                loLdcommon.moDataadapter.Fill(tblFilename);
 
                 DataRow loRow;
                 loRow = tblFilename.NewRow();
@@ -245,7 +245,7 @@ namespace riskdetails
                 if (sw != null) { sw.Close(); }
                 if (sw2 != null) { sw2.Close(); }
 
-                var liResultsetUserImport = loLdcommon.setUserImportFilesstat(tdTransactiondate,
+                loLdcommon.setUserImportFilesstat(tdTransactiondate,
                                         OtpCommon.FileType.CMB_margin_allocation.ToString("g")
                                         , lcOutputfile
                                         , Valuelbl.blanks
@@ -254,7 +254,7 @@ namespace riskdetails
 
                 if (tcFormulatype.Trim() == "CUMBALLVAD")
                 {
-                    var liResultsetUserImport2 = loLdcommon.setUserImportFilesstat(tdTransactiondate,
+                    loLdcommon.setUserImportFilesstat(tdTransactiondate,
                                             OtpCommon.FileType.CMB_margin_allocation.ToString("g")
                                             , lcOutputfile2
                                             , Valuelbl.blanks
@@ -323,7 +323,7 @@ namespace riskdetails
 
                     if (sw != null) { sw.Close(); }
 
-                    var liResultsetUserImportdh = loLdcommon.setUserImportFilesstat(tdTransactiondate,
+                    loLdcommon.setUserImportFilesstat(tdTransactiondate,
                                                 OtpCommon.FileType.CMB_margin_allocation.ToString("g")
                                                 , lcOutputfile
                                                 , Valuelbl.blanks
@@ -368,7 +368,7 @@ namespace riskdetails
 
                     if (sw != null) { sw.Close(); }
 
-                    var liResultsetUserImportcdh = loLdcommon.setUserImportFilesstat(tdTransactiondate,
+                    loLdcommon.setUserImportFilesstat(tdTransactiondate,
                                                 OtpCommon.FileType.CMB_margin_allocation.ToString("g")
                                                 , lcOutputfile
                                                 , Valuelbl.blanks

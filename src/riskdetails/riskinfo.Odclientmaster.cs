@@ -505,7 +505,7 @@ namespace riskdetails
                 }
                 // Fill returns the number of rows added, and the check below uses the table's row
                 // count, which is the same value for a new empty table.
-                int lnfill= loLdcommon.moDataadapter.Fill(ladClientmaster);
+                loLdcommon.moDataadapter.Fill(ladClientmaster);
                 // On no rows, the empty table is still handed back so callers get a table with the
                 // query's columns instead of null, and the message is set to the no-records text.
                 if (ladClientmaster.Rows.Count == 0)

@@ -67,9 +67,8 @@ namespace riskdetails
                 lcSqlcommand = string.Concat(lcSqlcommand, "Select PROVIDER from ");
                 lcSqlcommand = lcSqlcommand + Path.GetFileNameWithoutExtension(tcMarginfile) + strSql;
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
-                int lnRow = loLdcommon.moDataadapter.Fill(tblPRovider);
+                loLdcommon.moDataadapter.Fill(tblPRovider);
 
-                var lcProvidertype = string.Empty;
                 short lnProviderCode = Convert.ToInt16(tblPRovider.Rows[0]["PROVIDER"]);
 
                 DataTable tblFirmdirectdepositlog = new DataTable();
@@ -78,7 +77,7 @@ namespace riskdetails
                 lcSqlcommand = lcSqlcommand + lcSqlwhere;
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
-                int lnRow1 = loLdcommon.moDataadapter.Fill(tblFirmdirectdepositlog);
+                loLdcommon.moDataadapter.Fill(tblFirmdirectdepositlog);
 
                 if (tblFirmdirectdepositlog.Rows.Count == 0)
                 {
@@ -111,7 +110,7 @@ namespace riskdetails
                 lcSqlcommand = lcSqlcommand + " FROM DUAL";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
-                var lnRows = loLdcommon.moDataadapter.Fill(tblFilename);
+                loLdcommon.moDataadapter.Fill(tblFilename);
 
                 DataRow dr = tblFilename.NewRow();
                 dr["FILENAME"] = lcFilename;
@@ -149,7 +148,7 @@ namespace riskdetails
                 }
 
                 if (!(file1 == null)) { file1.Close(); }
-                var lcErrorMsg = loLdcommon.setUserImportFilesstat(tdTransactiondate, "0", lcFilename, "", "", 0, lnReccount, lnFilecount,
+                loLdcommon.setUserImportFilesstat(tdTransactiondate, "0", lcFilename, "", "", 0, lnReccount, lnFilecount,
                 new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
 
                 lcFilename = lcFilepath + @"\repledge_";
@@ -199,7 +198,7 @@ namespace riskdetails
 
                 if (!(file1 == null)) { file1.Close(); }
 
-                lcErrorMsg = loLdcommon.setUserImportFilesstat(tdTransactiondate, "0", lcFilename, "", "", 0, lnReccount, lnFilecount,
+                loLdcommon.setUserImportFilesstat(tdTransactiondate, "0", lcFilename, "", "", 0, lnReccount, lnFilecount,
                 new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
 
                 loLdcommon.gcErrormessage = "Success";
@@ -331,9 +330,8 @@ namespace riskdetails
                 lcSqlcommand = string.Concat(lcSqlcommand, "Select PROVIDER from ");
                 lcSqlcommand = lcSqlcommand + Path.GetFileNameWithoutExtension(tcMarginfile) + strSql;
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
-                int lnRow = loLdcommon.moDataadapter.Fill(tblPRovider);
+                loLdcommon.moDataadapter.Fill(tblPRovider);
 
-                var lcProvidertype = string.Empty;
                 short lnProviderCode = Convert.ToInt16(tblPRovider.Rows[0]["PROVIDER"]);
 
                 DataTable tblFirmdirectdepositlog = new DataTable();
@@ -342,7 +340,7 @@ namespace riskdetails
                 lcSqlcommand = lcSqlcommand + lcSqlwhere;
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
-                int lnRow1 = loLdcommon.moDataadapter.Fill(tblFirmdirectdepositlog);
+                loLdcommon.moDataadapter.Fill(tblFirmdirectdepositlog);
 
                 if (tblFirmdirectdepositlog.Rows.Count == 0)
                 {
@@ -375,7 +373,7 @@ namespace riskdetails
                 lcSqlcommand = lcSqlcommand + " FROM DUAL";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
-                var lnRows = loLdcommon.moDataadapter.Fill(tblFilename);
+                loLdcommon.moDataadapter.Fill(tblFilename);
 
                 DataRow dr = tblFilename.NewRow();
                 dr["FILENAME"] = lcFilename;
@@ -416,7 +414,7 @@ namespace riskdetails
                 }
 
                 if (!(file1 == null)) { file1.Close(); }
-                var lcErrorMsg = loLdcommon.setUserImportFilesstat(tdTransactiondate, "0", lcFilename, "", "", 0, lnReccount, lnFilecount,
+                loLdcommon.setUserImportFilesstat(tdTransactiondate, "0", lcFilename, "", "", 0, lnReccount, lnFilecount,
                 new FileInfo(lcFilename).Length, File.GetLastWriteTime(lcFilename), 0, 0);
 
                 loLdcommon.gcErrormessage = "Success";

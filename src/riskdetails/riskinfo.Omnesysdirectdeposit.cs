@@ -71,7 +71,7 @@ namespace riskdetails
                         lcCmd += "SELECT EXCDEFAULTCOMPANY AS KODE_PIALANG FROM EXCHG ";
                         lcCmd = lcCmd + "WHERE EXCDEFAULTCOMPANY IN " + lcfirmcsv;
                         loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcCmd, loLdcommon.gcConn);
-                        int row_count = loLdcommon.moDataadapter.Fill(ltblCompany);
+                        loLdcommon.moDataadapter.Fill(ltblCompany);
                         // Throws when the first row is missing or not numeric, which sends control
                         // to the catch block. A filter with no matching EXCHG row therefore ends
                         // as an error.
@@ -87,7 +87,7 @@ namespace riskdetails
                         lcCmd += ssql;
                         lcCmd += ")";
                         loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcCmd, loLdcommon.gcConn);
-                        int row_count_firm = loLdcommon.moDataadapter.Fill(lblFirm);
+                        loLdcommon.moDataadapter.Fill(lblFirm);
                         if (lblFirm.Rows.Count == 0)
                         {
                             loLdcommon.gcErrormessage = "No active firm found for the selected filter.";
@@ -127,7 +127,7 @@ namespace riskdetails
                         lcCmd += "  FROM DUAL";
                         lcCmd += " WHERE 1 = 0";
                         loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcCmd, loLdcommon.gcConn);
-                        int rlrsel = loLdcommon.moDataadapter.Fill(tblFilename);
+                        loLdcommon.moDataadapter.Fill(tblFilename);
                         DataRow dr = tblFilename.NewRow();
                         dr["FILENAME"] = lcfile;
                         dr["STATUS"] = 0;
@@ -217,7 +217,7 @@ namespace riskdetails
                         }
                         // Passes the stamp OmnesysDirectdeposit together with the row counts, file
                         // size and write time of the finished file.
-                        string lcstat = loLdcommon.setUserImportFilesstat(tdTransactiondate, "OmnesysDirectdeposit", lcfile, "", "", 0, lntotal, linsert, new FileInfo(lcfile).Length, File.GetLastWriteTime(lcfile), 0, 0d);
+                        loLdcommon.setUserImportFilesstat(tdTransactiondate, "OmnesysDirectdeposit", lcfile, "", "", 0, lntotal, linsert, new FileInfo(lcfile).Length, File.GetLastWriteTime(lcfile), 0, 0d);
                         if (lcFile != null)
                         {
                             lcFile.Dispose();

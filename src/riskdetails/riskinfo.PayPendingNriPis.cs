@@ -104,7 +104,7 @@ namespace riskdetails
 
                 // Rows that match no quote raise no error; the count is only the total of rows
                 // updated across all array elements.
-                int rowsEffected = loCommand.ExecuteNonQuery();
+                loCommand.ExecuteNonQuery();
 
                 // Nothing is kept unless this commit runs; any earlier exception leads to the
                 // rollback below.
@@ -182,7 +182,6 @@ namespace riskdetails
                     }
                 }
                 string lcFirmFilter = string.Empty;
-                string lcfileNameFirmstatus = string.Empty;
                 List<OracleParameter> loFirmParameters = new List<OracleParameter>();
                 // A blank filter falls back to the caller's own firm, so the query is always
                 // limited to at least one firm.
@@ -262,7 +261,7 @@ namespace riskdetails
                 {
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add(loFirmParameter);
                 }
-                int lnresult = loLdcommon.moDataadapter.Fill(tblNri); 
+                loLdcommon.moDataadapter.Fill(tblNri); 
 
                 // No file is written when nothing matches, and tblFilename is returned as null.
                 if (tblNri.Rows.Count == 0)
@@ -311,7 +310,6 @@ namespace riskdetails
                     }
                 }
 
-                string lcfilenameall=string.Empty;
                 DataRow tblrow = null;
 
                 // The name takes a month-day-year and 12-hour time stamp so runs at different

@@ -247,7 +247,7 @@ namespace riskdetails
                 lcSql += CFS(1128477) + loLdcommon.gcFirmnumber + CFS(560);
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
-                int lnrowCount = loLdcommon.moDataadapter.Fill(loClients);
+                loLdcommon.moDataadapter.Fill(loClients);
 
                 DataTable loGetbeneficiaryaccount = new DataTable();
                 lcSql = CFS(1133185);
@@ -447,7 +447,7 @@ namespace riskdetails
                     loCmd.Parameters?.Clear();
                     loCmd.Parameters.Add(loClientparam);
 
-                    int llUpdate = loCmd.ExecuteNonQuery();
+                    loCmd.ExecuteNonQuery();
 
                     loCmd.CommandText = CFS(1139574);
                     loCmd.Parameters?.Clear();
@@ -485,11 +485,11 @@ namespace riskdetails
                     loCmd.CommandText += CFS(1139721);
                     loCmd.CommandText += CFS(1139790);
                     loCmd.CommandType = CommandType.Text;
-                    int llFtrgend = loCmd.ExecuteNonQuery();
+                    loCmd.ExecuteNonQuery();
 
                     loCmd.CommandText = CFS(1139797);
                     loCmd.CommandType = CommandType.Text;
-                    int llFtrgend1 = loCmd.ExecuteNonQuery();
+                    loCmd.ExecuteNonQuery();
                 }
 
 

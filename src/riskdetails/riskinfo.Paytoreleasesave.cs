@@ -117,7 +117,7 @@ namespace riskdetails
                 loCommand.BindByName = true;
                 loCommand.Parameters.Add("firmcode", loLdcommon.gcFirmnumber);
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                int Filledcount = loLdcommon.moDataadapter.Fill(loDatasetmastrem);
+                loLdcommon.moDataadapter.Fill(loDatasetmastrem);
                 // The key on glref lets Rows.Find match the party by its voucher code further
                 // down. Duplicate glref values for the firm would make this assignment throw.
                 loDatasetmastrem.PrimaryKey = new DataColumn[] { loDatasetmastrem.Columns["glref"] };
@@ -163,7 +163,7 @@ namespace riskdetails
                 loCommand.BindByName = true;
                 loCommand.Parameters.Add("firmcode", loLdcommon.gcFirmnumber);
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                Filledcount = loLdcommon.moDataadapter.Fill(loDd);
+                loLdcommon.moDataadapter.Fill(loDd);
 
                 int lnX = 0;
                 lcExpfilepath = "";
@@ -298,7 +298,7 @@ namespace riskdetails
                                 }
 
                                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
-                                Filledcount = loLdcommon.moDataadapter.Fill(loClcvoucherno);
+                                loLdcommon.moDataadapter.Fill(loClcvoucherno);
 
                                 if (loClcvoucherno.Rows.Count != 0)
                                 {
@@ -413,7 +413,7 @@ namespace riskdetails
                                 }
 
                                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlcommand, loLdcommon.gcConn);
-                                Filledcount = loLdcommon.moDataadapter.Fill(loClcvoucherno);
+                                loLdcommon.moDataadapter.Fill(loClcvoucherno);
 
                                 if (loClcvoucherno.Rows.Count != 0)
                                 {
@@ -461,7 +461,7 @@ namespace riskdetails
                         loCommand.Parameters.Add("glref", pcBankaccountnumber);
                         loCommand.Parameters.Add("trans", pcFillmatchstring);
                         loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                        Filledcount = loLdcommon.moDataadapter.Fill(loUnitno);
+                        loLdcommon.moDataadapter.Fill(loUnitno);
                         if (loUnitno.Rows.Count == 0)
                         {
                             if (tw != null)
@@ -518,7 +518,7 @@ namespace riskdetails
                             loCommand.Parameters.Add("firmcode", loLdcommon.gcFirmnumber);
                             loCommand.Parameters.Add("trans", Convert.ToString(loDatasetmoludef.Rows[i]["payformulafield"]));
                             loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                            Filledcount = loLdcommon.moDataadapter.Fill(loUncomseq);
+                            loLdcommon.moDataadapter.Fill(loUncomseq);
                             if (loUncomseq.Rows.Count != 0)
                             {
                                 pcPayTo = Convert.ToString(loUncomseq.Rows[0]["narration"]);

@@ -71,7 +71,7 @@ namespace riskdetails
                 query += "\nSELECT COUNT(*) AS NCOUNT";
                 query = query + " " + query2;
                 loLdcommon.moDataadapter = new OracleDataAdapter(query, loLdcommon.gcConn);
-                int d = loLdcommon.moDataadapter.Fill(rs_Count);
+                loLdcommon.moDataadapter.Fill(rs_Count);
                 long lnCount = Convert.ToInt64(rs_Count.Rows[0]["NCOUNT"]);
 
                 DataTable rs_RPSTPDETAIL = new DataTable();
@@ -79,7 +79,7 @@ namespace riskdetails
                 query = "\nSELECT DISTINCT CACCNO" + query3 + "\nORDER BY CACCNO";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(query, loLdcommon.gcConn);
-                int r = loLdcommon.moDataadapter.Fill(rs_RPSTPDETAIL);
+                loLdcommon.moDataadapter.Fill(rs_RPSTPDETAIL);
                 if (rs_RPSTPDETAIL.Rows.Count == 0)
                 {
                     loLdcommon.gcErrormessage = "ไม่พบข้อมูลใน RPSTPDETAIL";
@@ -110,7 +110,7 @@ namespace riskdetails
                           WHERE type='file' AND NAME='รายละเอียดการตั้งหนี้' AND datafield_desc='1. DISPAYSTIPSEQ' ";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(query, loLdcommon.gcConn);
-                int rsHeader = loLdcommon.moDataadapter.Fill(tblFilename);
+                loLdcommon.moDataadapter.Fill(tblFilename);
                 // The file rows carry their path and count beside the configuration columns.
                 tblFilename.Columns.Add("Ph_Path", typeof(string));
                 tblFilename.Columns.Add("Ph_Count", typeof(int));
@@ -153,7 +153,7 @@ namespace riskdetails
                 #endregion
 
                 if (sw != null) sw.Close();
-                string lcUserfilecode = loLdcommon.setUserImportFilesstat(tdTransactiondate,
+                loLdcommon.setUserImportFilesstat(tdTransactiondate,
                         "RISKCUSTRPSTPDETAIL", tcPath, "", "",
                         0, li_nline, li_sline,
                         (new FileInfo(tcPath)).Length, File.GetLastWriteTime(tcPath), 0, 0);
@@ -180,7 +180,7 @@ namespace riskdetails
                     }
 
                     if (sw != null) sw.Close();
-                    lcUserfilecode = loLdcommon.setUserImportFilesstat(tdTransactiondate,
+                    loLdcommon.setUserImportFilesstat(tdTransactiondate,
                         "RISKCUSTMFSTOCK", tcPath, "", "",
                         0, li_nline, li_sline,
                         (new FileInfo(tcPath)).Length, File.GetLastWriteTime(tcPath), 0, 0);
@@ -225,7 +225,7 @@ namespace riskdetails
                     }
                     #endregion
                     if (sw != null) sw.Close();
-                    lcUserfilecode = loLdcommon.setUserImportFilesstat(tdTransactiondate,
+                    loLdcommon.setUserImportFilesstat(tdTransactiondate,
                        "RISKCUSTMFSTOCK", tcPath, "", "",
                        0, li_nline, li_sline,
                        (new FileInfo(tcPath)).Length, File.GetLastWriteTime(tcPath), 0, 0);
