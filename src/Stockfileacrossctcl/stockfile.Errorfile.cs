@@ -73,7 +73,7 @@ namespace Stockfileacrossctcl
 					if (Regex.Match(ex.StackTrace, @":line\s*[0-9]+").Index > 0)
 					{
 						lcErrline =
-						  Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+						  ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6);
 					}
 				}
 

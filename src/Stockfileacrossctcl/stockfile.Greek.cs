@@ -612,7 +612,7 @@ namespace Stockfileacrossctcl
                 {
                     if (Regex.Match(errorname.StackTrace, @"\w+.cs:line \d+$").Index > 0)
                     {
-                        lcErrorMethn = Convert.ToString(errorname.StackTrace.Substring(errorname.StackTrace.IndexOf(@""" :", 0) + 6));
+                        lcErrorMethn = errorname.StackTrace.Substring(errorname.StackTrace.IndexOf(@""" :", 0) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = "FATAL :" + errorname.Message + System.Environment.NewLine + "Error occurred at " +

@@ -447,7 +447,7 @@ namespace Stockfileacrossctcl
                 {
                     if (Regex.Match(ex.StackTrace, @"line \d+").Index > 0)
                     {
-                        methodamt = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        methodamt = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6);
                     }
                 }
                 if (loHwriter != null)

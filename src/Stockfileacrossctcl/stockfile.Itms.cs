@@ -315,7 +315,7 @@ namespace Stockfileacrossctcl
                 string tcErrorPara = string.Empty;
                 // This takes the text after the first "line " in the stack trace. If the trace has
                 // no digit, or its first digit is at index 0, the result is empty.
-                tcErrorPara = System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @"(\d+)") == true ? (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @"(\d+)").Index) > 0 ? Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line ", 0) + 5)) : "" : "";
+                tcErrorPara = System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @"(\d+)") == true ? (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @"(\d+)").Index) > 0 ? ex.StackTrace.Substring(ex.StackTrace.IndexOf("line ", 0) + 5) : "" : "";
                 // Every writer is closed on failure so the files are not held open. Writers never
                 // opened are still null and are skipped.
                 if (loItmsMaintmc_file != null)

@@ -771,7 +771,7 @@ namespace Stockfileacrossctcl
                 {
                     if ((Regex.Match(loErr.StackTrace, @"line\s\d*").Index > 0))
                     {
-                        lcOutput = Convert.ToString(loErr.StackTrace.Substring(loErr.StackTrace.IndexOf("line", 0) + 6));
+                        lcOutput = loErr.StackTrace.Substring(loErr.StackTrace.IndexOf("line", 0) + 6);
                     }
 
                 }

@@ -427,16 +427,16 @@ namespace Stockfileacrossctcl
                                         {
                                             if (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["CASHL"]) == 0)
                                             {
-                                                lnCafvalue2 = Math.Round(Convert.ToDouble(0.01), 2);
+                                                lnCafvalue2 = Math.Round(0.01, 2);
                                             }
                                             else
                                             {
-                                                lnCafvalue2 = Math.Round(Convert.ToDouble(1 - (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]))), 2);
+                                                lnCafvalue2 = Math.Round(1 - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]), 2);
                                             }
                                         }
                                         else
                                         {
-                                            lnCafvalue2 = Math.Round(Convert.ToDouble(1 - (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]))), 2);
+                                            lnCafvalue2 = Math.Round(1 - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]), 2);
                                         }
 
                                         if (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"])) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"]) != 0 || Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) != 0 || Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) != 0)
@@ -505,16 +505,16 @@ namespace Stockfileacrossctcl
                                         {
                                             if (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["CASHL"]) == 0)
                                             {
-                                                lnCafvalue2 = Math.Round(Convert.ToDouble(0.01), 2);
+                                                lnCafvalue2 = Math.Round(0.01, 2);
                                             }
                                             else
                                             {
-                                                lnCafvalue2 = Math.Round(Convert.ToDouble(1 - (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]))), 2);
+                                                lnCafvalue2 = Math.Round(1 - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]), 2);
                                             }
                                         }
                                         else
                                         {
-                                            lnCafvalue2 = Math.Round(Convert.ToDouble(1 - (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]))), 2);
+                                            lnCafvalue2 = Math.Round(1 - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]), 2);
                                         }
 
                                         double lnNoncafvalue = 0;
@@ -626,16 +626,16 @@ namespace Stockfileacrossctcl
                                     {
                                         if (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["CASHL"]) == 0)
                                         {
-                                            lnCafvalue2 = Math.Round(Convert.ToDouble(0.01), 2);
+                                            lnCafvalue2 = Math.Round(0.01, 2);
                                         }
                                         else
                                         {
-                                            lnCafvalue2 = Math.Round(Convert.ToDouble(1 - (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]))), 2);
+                                            lnCafvalue2 = Math.Round(1 - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]), 2);
                                         }
                                     }
                                     else
                                     {
-                                        lnCafvalue2 = Math.Round(Convert.ToDouble(1 - (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]))), 2);
+                                        lnCafvalue2 = Math.Round(1 - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]), 2);
                                     }
 
                                     // A row is written when any of the six quantities is non-zero.
@@ -712,16 +712,16 @@ namespace Stockfileacrossctcl
                                         {
                                             if (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["CASHL"]) == 0)
                                             {
-                                                lnCafvalue2 = Math.Round(Convert.ToDouble(0.01), 2);
+                                                lnCafvalue2 = Math.Round(0.01, 2);
                                             }
                                             else
                                             {
-                                                lnCafvalue2 = Math.Round(Convert.ToDouble(1 - (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]))), 2);
+                                                lnCafvalue2 = Math.Round(1 - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]), 2);
                                             }
                                         }
                                         else
                                         {
-                                            lnCafvalue2 = Math.Round(Convert.ToDouble(1 - (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]))), 2);
+                                            lnCafvalue2 = Math.Round(1 - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]), 2);
                                         }
 
                                         if (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"]) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"]) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"]) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"]) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["MARGINQTY"]) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]) != 0)
@@ -763,16 +763,16 @@ namespace Stockfileacrossctcl
                                         {
                                             if (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["CASHL"]) == 0)
                                             {
-                                                lnCafvalue2 = Math.Round(Convert.ToDouble(0.01), 2);
+                                                lnCafvalue2 = Math.Round(0.01, 2);
                                             }
                                             else
                                             {
-                                                lnCafvalue2 = Math.Round(Convert.ToDouble(1 - (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]))), 2);
+                                                lnCafvalue2 = Math.Round(1 - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]), 2);
                                             }
                                         }
                                         else
                                         {
-                                            lnCafvalue2 = Math.Round(Convert.ToDouble(1 - (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]))), 2);
+                                            lnCafvalue2 = Math.Round(1 - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CAP"]), 2);
                                         }
 
                                         if (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"]) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"]) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"]) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]) != 0)
@@ -976,12 +976,9 @@ namespace Stockfileacrossctcl
                 // beginning "   at X" finds "at" at index 3 and keeps text from index 9.
                 if (Regex.IsMatch(ex.StackTrace, "SavetoDiskfile"))
                 {
-                    Match lcP1 = Regex.Match(ex.StackTrace, "SavetoDiskfile");
-                    if (lcP1.Index > 0)
+                    if (Regex.Match(ex.StackTrace, "SavetoDiskfile").Index > 0)
                     {
-                        string lcP2 = ex.StackTrace;
-                        string lcP3 = lcP2.Substring(ex.StackTrace.IndexOf("at", 0) + 6);
-                        lcErrormessage_Extended = Convert.ToString(lcP3);
+                        lcErrormessage_Extended = ex.StackTrace.Substring(ex.StackTrace.IndexOf("at", 0) + 6);
                     }
                 }
 

@@ -109,7 +109,7 @@ public partial class stockfile : BLL.BllDisposable
             {
                 if (Regex.Match(ex.StackTrace, @"c:\\.*\.cs").Index > 0)
                 {
-                    filename = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("c:\\", 0) + 6));
+                    filename = ex.StackTrace.Substring(ex.StackTrace.IndexOf("c:\\", 0) + 6);
                 }
             }
             // This closes the file handle even after a partial write, so a retry can overwrite the

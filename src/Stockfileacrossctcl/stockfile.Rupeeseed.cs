@@ -356,7 +356,7 @@ namespace Stockfileacrossctcl
                 {
                     if ((Regex.Match(ex.StackTrace, @"^[a-z_]")).Index > 0)
                     {
-                        scode = System.Convert.ToString(ex.StackTrace.Substring((ex.StackTrace.IndexOf(@"l", 0) + 6)));
+                        scode = ex.StackTrace.Substring(ex.StackTrace.IndexOf(@"l", 0) + 6);
                     }
                 }
                 // The writers are closed before the log call so partial files are released even

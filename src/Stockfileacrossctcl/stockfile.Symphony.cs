@@ -129,7 +129,7 @@ namespace Stockfileacrossctcl
                                 }
                                 else
                                 {
-                                    lnFinalprice = System.Math.Round(System.Convert.ToDouble(1 - System.Convert.ToDouble((tblSymphonydetails.Rows[intloop]["cDisc_pert"]))), 2);
+                                    lnFinalprice = System.Math.Round(1 - System.Convert.ToDouble(tblSymphonydetails.Rows[intloop]["cDisc_pert"]), 2);
                                 }
                             }
                             else
@@ -254,7 +254,7 @@ namespace Stockfileacrossctcl
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+").Index > 0)
                     {
-                        errorline = System.Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        errorline = ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6);
                     }
                 }
                 // Every writer that was opened is closed here, so a failure partway through does

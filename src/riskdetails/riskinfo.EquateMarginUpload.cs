@@ -1426,7 +1426,7 @@ namespace riskdetails
                     {
                         // The text after ") in " in the stack trace is appended after a "(line no:
                         // " label.
-                        matchContent1 = Convert.ToString(Ex.StackTrace.Substring((Ex.StackTrace.IndexOf(") in ", 0) + 5)));
+                        matchContent1 = Ex.StackTrace.Substring(Ex.StackTrace.IndexOf(") in ", 0) + 5);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error:" + Ex.Message + Environment.NewLine + "Function:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "(line no: " + matchContent1;

@@ -541,8 +541,8 @@ namespace riskdetails
                     {
 
 
-                        lcLineNo = Convert.ToString(loError.StackTrace.Substring(loError.StackTrace.IndexOf(Resources.General.LineNoTEXT,
-                            0) + 6));
+                        lcLineNo = loError.StackTrace.Substring(loError.StackTrace.IndexOf(Resources.General.LineNoTEXT,
+                            0) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = Resources.General.ErrorOccuredwhiledeclaringClientdetails + loError.Message +

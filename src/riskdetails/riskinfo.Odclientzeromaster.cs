@@ -334,7 +334,7 @@ namespace riskdetails
                 {
                     if (Regex.Match(ex.StackTrace, StringTable.Get(268344)).Index > 0)
                     {
-                        lcDBErrMsg = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(StringTable.Get(268355), 0) + 6));
+                        lcDBErrMsg = ex.StackTrace.Substring(ex.StackTrace.IndexOf(StringTable.Get(268355), 0) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = StringTable.Get(268368) + ex.Message + Environment.NewLine + StringTable.Get(268415) + MethodBase.GetCurrentMethod().Name + StringTable.Get(430215) + lcDBErrMsg;

@@ -128,7 +128,7 @@ namespace riskdetails
                 // "x.cs:line 92" gives "92" plus any later frames.
                 if (Regex.IsMatch(e.StackTrace, @":line [0-9]+"))
                     if (Regex.Match(e.StackTrace, @":line [0-9]+").Index > 0)
-                        lcErrorLine1 = Convert.ToString(e.StackTrace.Substring((e.StackTrace.IndexOf(@":line", 0) + 6)));
+                        lcErrorLine1 = e.StackTrace.Substring(e.StackTrace.IndexOf(@":line", 0) + 6);
 
                 loLdcommon.gcErrormessage = "1000: " + e.Message + Environment.NewLine + "Program: " + MethodBase.GetCurrentMethod().Name + "---" + lcErrorLine1;
 
@@ -296,7 +296,7 @@ namespace riskdetails
                         string lcErrorLine1 = string.Empty;
                         if (Regex.IsMatch(e.StackTrace, @":line [0-9]+"))
                             if (Regex.Match(e.StackTrace, @":line [0-9]+").Index > 0)
-                                lcErrorLine1 = Convert.ToString(e.StackTrace.Substring((e.StackTrace.IndexOf(@":line", 0) + 6)));
+                                lcErrorLine1 = e.StackTrace.Substring(e.StackTrace.IndexOf(@":line", 0) + 6);
 
                         loLdcommon.gcErrormessage = "Could not find path : " + FilePathName + " and unable to create one";
 
@@ -314,7 +314,7 @@ namespace riskdetails
 
                 // The name takes a month-day-year and 12-hour time stamp so runs at different
                 // moments write separate files.
-                string lcFileName = @"NewApplicationExtract" + System.Convert.ToString(DateTime.Now.ToString("MMddyyyyhh.mm.ss") )+ @".csv";
+                string lcFileName = @"NewApplicationExtract" + DateTime.Now.ToString("MMddyyyyhh.mm.ss") + @".csv";
                 lcFileName = FilePathName +@"\" + lcFileName;
 
                 // The full path is handed back through tblFilename so the caller can find the
@@ -349,7 +349,7 @@ namespace riskdetails
                 string lcErrorLine1 = string.Empty;
                 if (Regex.IsMatch(e.StackTrace, @":line [0-9]+"))
                     if (Regex.Match(e.StackTrace, @":line [0-9]+").Index > 0)
-                        lcErrorLine1 = Convert.ToString(e.StackTrace.Substring((e.StackTrace.IndexOf(@":line", 0) + 6)));
+                        lcErrorLine1 = e.StackTrace.Substring(e.StackTrace.IndexOf(@":line", 0) + 6);
 
                 loLdcommon.gcErrormessage = "1000: " + e.Message + Environment.NewLine + "Program: " + MethodBase.GetCurrentMethod().Name + "---" + lcErrorLine1;
 

@@ -821,7 +821,7 @@ namespace riskdetails
                 if (Regex.IsMatch(lo.StackTrace, CFS(268344)))
                 {
                     if (Regex.Match(lo.StackTrace, CFS(268344)).Index > 0)
-                        lcMethodName = Convert.ToString(lo.StackTrace.Substring(lo.StackTrace.IndexOf(CFS(268355), 0) + 6));
+                        lcMethodName = lo.StackTrace.Substring(lo.StackTrace.IndexOf(CFS(268355), 0) + 6);
 
                 }
                 loLdcommon.gcErrormessage = CFS(268368) + lo.Message + Environment.NewLine + CFS(268415) + MethodBase.GetCurrentMethod().Name + CFS(430215) + lcMethodName;

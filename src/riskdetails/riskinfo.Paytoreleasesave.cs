@@ -631,7 +631,7 @@ namespace riskdetails
                 {
                     if (Regex.Match(ex.StackTrace, @"line").Index > 0)
                     {
-                        lcLineno = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        lcLineno = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error while Processing: " + ex.Message + Environment.NewLine + "Method:" + MethodBase.GetCurrentMethod().Name + "() LineNo :" + lcLineno;
