@@ -32,18 +32,18 @@ namespace Stockfileacrossctcl
         /// </summary>
         public void Cumballafilewrite(ldclasslibrary loLdcommon, System.Data.DataTable tblCumballadetails, string tcCumballaversioncontrol, double tnAboveage, int tnIgnoreCashapprovedscrip, DateTime tdPoadate, int tnIpaddress, string tcPathname, string tcExportdatafor, ref System.Data.DataTable tblCumballaFilename, int tnProductbreakup, string tcExchangeOperation, int tnFirstoperation, int tnSecondoperation)
         {
-            StreamWriter loSw_Cumballa = null;
-            StreamWriter loSw_Cumballa1 = null;
-            StreamWriter loSw_Cumballa2 = null;
-            StreamWriter loSw_Cumballa3 = null;
-            StreamWriter loSw_Cumballa4 = null;
-            StreamWriter loSw_Cumballa5 = null;
-            StreamWriter loSw_Cumballa1_Cl = null;
-            StreamWriter loSw_Cumballa2_Cl = null;
-            StreamWriter loSw_Cumballa3_Cl = null;
-            StreamWriter loSw_Cumballa4_Cl = null;
-            StreamWriter loSw_Cumballa5_Cl = null;
-            StreamWriter loSw_Cumballa6_Cl = null;
+            StreamWriter loSw_Cumballadetail = null;
+            StreamWriter loSw_Billdetail = null;
+            StreamWriter loSw_Argdetail = null;
+            StreamWriter loSw_Scripdetail = null;
+            StreamWriter loSw_Cummarybreakup = null;
+            StreamWriter loSw_Notionalbreakup = null;
+            StreamWriter loSw_Cumballadetail_Cloud = null;
+            StreamWriter loSw_Billdetail_Cloud = null;
+            StreamWriter loSw_Argdetail_Cloud = null;
+            StreamWriter loSw_Scripdetail_Cloud = null;
+            StreamWriter loSw_Cummarybreakup_Cloud = null;
+            StreamWriter loSw_Notionalbreakup_Cloud = null;
             bool lnIncNotional = false;
 
             if (tcExchangeOperation.Trim() != "NSEFO")
@@ -164,53 +164,53 @@ namespace Stockfileacrossctcl
                     loRows["fileno"] = 1;
                     tblCumballaFilename.Rows.Add(loRows);
 
-                    loSw_Cumballa1_Cl = new StreamWriter(lcCumballadetailpath_Cloud);
+                    loSw_Cumballadetail_Cloud = new StreamWriter(lcCumballadetailpath_Cloud);
                     if (tcCumballaversioncontrol.Trim() == "NEW" || tcCumballaversioncontrol.Trim() == "NEWCL")
                     {
-                        loSw_Cumballa1_Cl.WriteLine(cgCumballaheader);
+                        loSw_Cumballadetail_Cloud.WriteLine(cgCumballaheader);
                     }
                     else
                     {
-                        loSw_Cumballa1_Cl.WriteLine(cgOldcumballaheader);
+                        loSw_Cumballadetail_Cloud.WriteLine(cgOldcumballaheader);
                     }
-                    loSw_Cumballa2_Cl = new StreamWriter(lcBilldetailpath_Cloud);
-                    loSw_Cumballa2_Cl.WriteLine(cgBillheader);
-                    loSw_Cumballa3_Cl = new StreamWriter(lcArgdetailpath_Cloud);
-                    loSw_Cumballa3_Cl.WriteLine(tcCumballaversioncontrol.Trim() == "NEWCL" ? cgClsummaryheader : cgArgmntheader);
-                    loSw_Cumballa4_Cl = new StreamWriter(lcScripdetailpath_Cloud);
-                    loSw_Cumballa4_Cl.WriteLine(cgScripsummaryheader);
-                    loSw_Cumballa5_Cl = new StreamWriter(lcCummarybreakuppath_Cloud);
-                    loSw_Cumballa5_Cl.WriteLine(cgCumsummaryheader);
-                    loSw_Cumballa6_Cl = new StreamWriter(lcNotionalbreakuppath_Cloud);
-                    loSw_Cumballa6_Cl.WriteLine(cgNotionalheader);
+                    loSw_Billdetail_Cloud = new StreamWriter(lcBilldetailpath_Cloud);
+                    loSw_Billdetail_Cloud.WriteLine(cgBillheader);
+                    loSw_Argdetail_Cloud = new StreamWriter(lcArgdetailpath_Cloud);
+                    loSw_Argdetail_Cloud.WriteLine(tcCumballaversioncontrol.Trim() == "NEWCL" ? cgClsummaryheader : cgArgmntheader);
+                    loSw_Scripdetail_Cloud = new StreamWriter(lcScripdetailpath_Cloud);
+                    loSw_Scripdetail_Cloud.WriteLine(cgScripsummaryheader);
+                    loSw_Cummarybreakup_Cloud = new StreamWriter(lcCummarybreakuppath_Cloud);
+                    loSw_Cummarybreakup_Cloud.WriteLine(cgCumsummaryheader);
+                    loSw_Notionalbreakup_Cloud = new StreamWriter(lcNotionalbreakuppath_Cloud);
+                    loSw_Notionalbreakup_Cloud.WriteLine(cgNotionalheader);
                 }
 
-                loSw_Cumballa = new StreamWriter(lcCumballadetailpath);
+                loSw_Cumballadetail = new StreamWriter(lcCumballadetailpath);
                 if (tcCumballaversioncontrol.Trim() == "NEW" || tcCumballaversioncontrol.Trim() == "NEWCL")
                 {
-                    loSw_Cumballa.WriteLine(cgCumballaheader);
+                    loSw_Cumballadetail.WriteLine(cgCumballaheader);
                 }
                 else
                 {
-                    loSw_Cumballa.WriteLine(cgOldcumballaheader);
+                    loSw_Cumballadetail.WriteLine(cgOldcumballaheader);
                 }
-                loSw_Cumballa1 = new StreamWriter(lcBilldetailpath);
-                loSw_Cumballa1.WriteLine(cgBillheader);
-                loSw_Cumballa2 = new StreamWriter(lcArgdetailpath);
+                loSw_Billdetail = new StreamWriter(lcBilldetailpath);
+                loSw_Billdetail.WriteLine(cgBillheader);
+                loSw_Argdetail = new StreamWriter(lcArgdetailpath);
                 if (tcCumballaversioncontrol.Trim() == "NEWCL")
                 {
-                    loSw_Cumballa2.WriteLine(cgClsummaryheader);
+                    loSw_Argdetail.WriteLine(cgClsummaryheader);
                 }
                 else
                 {
-                    loSw_Cumballa2.WriteLine(cgArgmntheader);
+                    loSw_Argdetail.WriteLine(cgArgmntheader);
                 }
-                loSw_Cumballa3 = new StreamWriter(lcScripdetailpath);
-                loSw_Cumballa3.WriteLine(cgScripsummaryheader);
-                loSw_Cumballa4 = new StreamWriter(lcCummarybreakuppath);
-                loSw_Cumballa4.WriteLine(cgCumsummaryheader);
-                loSw_Cumballa5 = new StreamWriter(lcNotionalbreakuppath);
-                loSw_Cumballa5.WriteLine(cgNotionalheader);
+                loSw_Scripdetail = new StreamWriter(lcScripdetailpath);
+                loSw_Scripdetail.WriteLine(cgScripsummaryheader);
+                loSw_Cummarybreakup = new StreamWriter(lcCummarybreakuppath);
+                loSw_Cummarybreakup.WriteLine(cgCumsummaryheader);
+                loSw_Notionalbreakup = new StreamWriter(lcNotionalbreakuppath);
+                loSw_Notionalbreakup.WriteLine(cgNotionalheader);
 
                 long lnTradenorow = tblCumballadetails.Rows.Count;
                 string lcPartycode = Convert.ToString(tblCumballadetails.Rows[0]["FIRMCODE"]);
@@ -220,37 +220,37 @@ namespace Stockfileacrossctcl
                     // when that firm appears again.
                     if (lcPartycode !=Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"]))
                     {
-                        if (loSw_Cumballa != null)
+                        if (loSw_Cumballadetail != null)
                         {
-                            loSw_Cumballa.Close();
+                            loSw_Cumballadetail.Close();
                         }
 
                         // Closing before the status calls matters. FileInfo.Length and the write
                         // time are read right after, and unflushed buffered text would not yet
                         // count toward the size.
-                        if (loSw_Cumballa1 != null)
+                        if (loSw_Billdetail != null)
                         {
-                            loSw_Cumballa1.Close();
+                            loSw_Billdetail.Close();
                         }
 
-                        if (loSw_Cumballa2 != null)
+                        if (loSw_Argdetail != null)
                         {
-                            loSw_Cumballa2.Close();
+                            loSw_Argdetail.Close();
                         }
 
-                        if (loSw_Cumballa3 != null)
+                        if (loSw_Scripdetail != null)
                         {
-                            loSw_Cumballa3.Close();
+                            loSw_Scripdetail.Close();
                         }
 
-                        if (loSw_Cumballa4 != null)
+                        if (loSw_Cummarybreakup != null)
                         {
-                            loSw_Cumballa4.Close();
+                            loSw_Cummarybreakup.Close();
                         }
 
-                        if (loSw_Cumballa5 != null)
+                        if (loSw_Notionalbreakup != null)
                         {
-                            loSw_Cumballa5.Close();
+                            loSw_Notionalbreakup.Close();
                         }
 
                         // The status is registered against lnTradenorow, the total row count of
@@ -282,26 +282,26 @@ namespace Stockfileacrossctcl
                         lcCummarybreakuppath = tcPathname + @"\" + Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"]).Trim() + "_bkcmsm_" + tnFirstoperation.ToString() + "_" + tdPoadate.ToString("yyMMdd") + ".txt";
                         lcNotionalbreakuppath = tcPathname + @"\" + Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"]).Trim() + "_bkcmsm_" + tnSecondoperation.ToString() + "_" + tdPoadate.ToString("yyMMdd") + ".txt";
 
-                        loSw_Cumballa = new StreamWriter(lcCumballadetailpath);
+                        loSw_Cumballadetail = new StreamWriter(lcCumballadetailpath);
                         // The headers are chosen as for the first firm's files, further up.
                         if (tcCumballaversioncontrol.Trim() == "NEW" || tcCumballaversioncontrol.Trim() == "NEWCL")
                         {
-                            loSw_Cumballa.WriteLine(cgCumballaheader1);
+                            loSw_Cumballadetail.WriteLine(cgCumballaheader1);
                         }
                         else
                         {
-                            loSw_Cumballa.WriteLine(cgOldcumballaheader);
+                            loSw_Cumballadetail.WriteLine(cgOldcumballaheader);
                         }
-                        loSw_Cumballa1 = new StreamWriter(lcBilldetailpath);
-                        loSw_Cumballa1.WriteLine(cgBillheader);
-                        loSw_Cumballa2 = new StreamWriter(lcArgdetailpath);
-                        loSw_Cumballa2.WriteLine(tcCumballaversioncontrol.Trim() == "NEWCL" ? cgClsummaryheader : cgArgmntheader);
-                        loSw_Cumballa3 = new StreamWriter(lcScripdetailpath);
-                        loSw_Cumballa3.WriteLine(cgScripsummaryheader);
-                        loSw_Cumballa4 = new StreamWriter(lcCummarybreakuppath);
-                        loSw_Cumballa4.WriteLine(cgCumsummaryheader);
-                        loSw_Cumballa5 = new StreamWriter(lcNotionalbreakuppath);
-                        loSw_Cumballa5.WriteLine(cgNotionalheader);
+                        loSw_Billdetail = new StreamWriter(lcBilldetailpath);
+                        loSw_Billdetail.WriteLine(cgBillheader);
+                        loSw_Argdetail = new StreamWriter(lcArgdetailpath);
+                        loSw_Argdetail.WriteLine(tcCumballaversioncontrol.Trim() == "NEWCL" ? cgClsummaryheader : cgArgmntheader);
+                        loSw_Scripdetail = new StreamWriter(lcScripdetailpath);
+                        loSw_Scripdetail.WriteLine(cgScripsummaryheader);
+                        loSw_Cummarybreakup = new StreamWriter(lcCummarybreakuppath);
+                        loSw_Cummarybreakup.WriteLine(cgCumsummaryheader);
+                        loSw_Notionalbreakup = new StreamWriter(lcNotionalbreakuppath);
+                        loSw_Notionalbreakup.WriteLine(cgNotionalheader);
 
                         System.Data.DataRow loFilenameRows;
                         loFilenameRows = tblCumballaFilename.NewRow();
@@ -377,7 +377,7 @@ namespace Stockfileacrossctcl
                                 // BUYQTY 100.7 and NETQTY -30.2 give 100 + (-31) = 69. The C/P
                                 // flag is C only when floored NETQTY is above 0, so a zero net
                                 // quantity is written as P.
-                                loSw_Cumballa.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                loSw_Cumballadetail.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                 Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                 Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["BUYQTY"])) + Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["NETQTY"]))) + "," +
                                 (Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["NETQTY"])) > 0 ? "C" : "P") + "," +
@@ -396,7 +396,7 @@ namespace Stockfileacrossctcl
                                 // change.
                                 if (tnIpaddress == 1)
                                 {
-                                    loSw_Cumballa1_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Cumballadetail_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                     Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["BUYQTY"])) + Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["NETQTY"]))) + "," +
                                     (Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["NETQTY"])) > 0 ? "C" : "P") + "," +
@@ -416,7 +416,7 @@ namespace Stockfileacrossctcl
                             // fourth column.
                             if (Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["ARGQTY"])) != 0)
                             {
-                                loSw_Cumballa1.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                loSw_Billdetail.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                 Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                 Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["ARGQTY"]))) + ",A," +
                                 Convert.ToString(lnMarkupValue) + "," +
@@ -428,7 +428,7 @@ namespace Stockfileacrossctcl
 
                                 if (tnIpaddress == 1)
                                 {
-                                    loSw_Cumballa2_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Billdetail_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                     Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["ARGQTY"]))) + ",A," +
                                     Convert.ToString(lnMarkupValue) + "," +
@@ -444,7 +444,7 @@ namespace Stockfileacrossctcl
                             // once after the markup. The field order must match cgArgmntheader.
                             if (Convert.ToInt16(tblCumballadetails.Rows[lnCtrow]["FLAG"]) == 1)
                             {
-                                loSw_Cumballa2.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                loSw_Argdetail.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                 Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                 Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["NETQTY"])).ToString() + "," +
                                 (Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["NETQTY"])) > 0 ? "C" : "P") + "," +
@@ -457,7 +457,7 @@ namespace Stockfileacrossctcl
 
                                 if (tnIpaddress == 1)
                                 {
-                                    loSw_Cumballa3_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Argdetail_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                     Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["NETQTY"])).ToString() + "," +
                                     (Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["NETQTY"])) > 0 ? "C" : "P") + "," +
@@ -475,7 +475,7 @@ namespace Stockfileacrossctcl
                             // ends with a trailing comma, which leaves an empty last field.
                             if (Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["HOSTNOTIONAL"]) != 0)
                             {
-                                loSw_Cumballa3.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                loSw_Scripdetail.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                 Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + ",N," +
                                 Convert.ToString(lnMarkupValue) + "," +
                                 Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["HOSTNOTIONAL"])).ToString() + "," +
@@ -484,7 +484,7 @@ namespace Stockfileacrossctcl
 
                                 if (tnIpaddress == 1)
                                 {
-                                    loSw_Cumballa4_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Scripdetail_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + ",N," +
                                     Convert.ToString(lnMarkupValue) + "," +
                                     Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["HOSTNOTIONAL"])).ToString() + "," +
@@ -522,7 +522,7 @@ namespace Stockfileacrossctcl
                                 // a plain text comparison. When it matches, only floor(BUYQTY) is
                                 // written. Otherwise the column is floor(BUYQTY) + floor(FANDO) -
                                 // floor(SHORTQTY). For example, 100 + 20 - 15 = 105.
-                                loSw_Cumballa.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                loSw_Cumballadetail.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                 Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                 (string.Format("{0:0.00}", tblCumballadetails.Rows[lnCtrow]["EXPIRYDATE"]) == "NSEFO" ? Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["BUYQTY"]))) : Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["BUYQTY"])) + Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["FANDO"])) - Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["SHORTQTY"])))) + ",P,C," +
                                 Convert.ToString(lnMarkupValue) + "," +
@@ -535,7 +535,7 @@ namespace Stockfileacrossctcl
 
                                 if (tnIpaddress == 1)
                                 {
-                                    loSw_Cumballa1_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Cumballadetail_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                     (string.Format("{0:0.00}", tblCumballadetails.Rows[lnCtrow]["EXPIRYDATE"]) == "NSEFO" ? Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["BUYQTY"]))) : Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["BUYQTY"])) + Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["FANDO"])) - Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["SHORTQTY"])))) + ",P,C," +
                                     Convert.ToString(lnMarkupValue) + "," +
@@ -553,7 +553,7 @@ namespace Stockfileacrossctcl
                             // qualifying rows.
                             if (Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["SHORTQTY"])) != 0)
                             {
-                                loSw_Cumballa.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                loSw_Cumballadetail.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                 Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                 Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["SHORTQTY"]))) + ",P,C," +
                                 Convert.ToString(lnMarkupValue) + "," +
@@ -566,7 +566,7 @@ namespace Stockfileacrossctcl
 
                                 if (tnIpaddress == 1)
                                 {
-                                    loSw_Cumballa1_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Cumballadetail_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                     Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["SHORTQTY"]))) + ",P,C," +
                                     Convert.ToString(lnMarkupValue) + "," +
@@ -584,7 +584,7 @@ namespace Stockfileacrossctcl
                             // to write the line.
                             if (Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["ARGQTY"])) != 0 || Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["FANDO_ARGQTY"])) != 0)
                             {
-                                loSw_Cumballa1.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                loSw_Billdetail.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                 Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                 Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["ARGQTY"])) + Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["FANDO_ARGQTY"]))) + ",A," +
                                 Convert.ToString(lnMarkupValue) + "," +
@@ -596,7 +596,7 @@ namespace Stockfileacrossctcl
 
                                 if (tnIpaddress == 1)
                                 {
-                                    loSw_Cumballa2_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Billdetail_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                     Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["ARGQTY"])) + Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["FANDO_ARGQTY"]))) + ",A," +
                                     Convert.ToString(lnMarkupValue) + "," +
@@ -610,7 +610,7 @@ namespace Stockfileacrossctcl
 
                             if (Convert.ToInt16(tblCumballadetails.Rows[lnCtrow]["FLAG"]) == 1)
                             {
-                                loSw_Cumballa2.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                loSw_Argdetail.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                 Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                 Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["NETQTY"])).ToString() + "," +
                                 (Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["NETQTY"])) > 0 ? "C" : "P") + "," +
@@ -623,7 +623,7 @@ namespace Stockfileacrossctcl
 
                                 if (tnIpaddress == 1)
                                 {
-                                    loSw_Cumballa3_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Argdetail_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                     Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["NETQTY"])).ToString() + "," +
                                     (Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["NETQTY"])) > 0 ? "C" : "P") + "," +
@@ -638,7 +638,7 @@ namespace Stockfileacrossctcl
 
                             if (Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["HOSTNOTIONAL"]) != 0)
                             {
-                                loSw_Cumballa3.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                loSw_Scripdetail.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                 Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + ",N," +
                                 Convert.ToString(lnMarkupValue) + "," +
                                 Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["HOSTNOTIONAL"])).ToString() + "," +
@@ -647,7 +647,7 @@ namespace Stockfileacrossctcl
 
                                 if (tnIpaddress == 1)
                                 {
-                                    loSw_Cumballa4_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Scripdetail_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + ",N," +
                                     Convert.ToString(lnMarkupValue) + "," +
                                     Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["HOSTNOTIONAL"])).ToString() + "," +
@@ -671,7 +671,7 @@ namespace Stockfileacrossctcl
                                     // example, 250 / 100000 gives 0.0025. The zero guard cannot
                                     // trigger, because floor(TURNOVER) was already non-zero, which
                                     // also rules out TURNOVER values in 0..1.
-                                    loSw_Cumballa4.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Cummarybreakup.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]).Trim() : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) + "," +
                                     (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? "" : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMNAME"])) + "," +
                                     Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["TURNOVER"])).ToString() + "," +
@@ -681,7 +681,7 @@ namespace Stockfileacrossctcl
 
                                     if (tnIpaddress == 1)
                                     {
-                                        loSw_Cumballa5_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                        loSw_Cummarybreakup_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                         (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]).Trim() : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) + "," +
                                         (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? "" : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMNAME"])) + "," +
                                         Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["TURNOVER"])).ToString() + "," +
@@ -692,7 +692,7 @@ namespace Stockfileacrossctcl
                                 }
                                 else
                                 {
-                                    loSw_Cumballa5.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Notionalbreakup.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]).Trim() : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) + "," +
                                     (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? "" : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMNAME"])) + "," +
                                     Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["TURNOVER"])).ToString() + "," +
@@ -702,7 +702,7 @@ namespace Stockfileacrossctcl
 
                                     if (tnIpaddress == 1)
                                     {
-                                        loSw_Cumballa6_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                        loSw_Notionalbreakup_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                         (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]).Trim() : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) + "," +
                                         (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? "" : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMNAME"])) + "," +
                                         Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["TURNOVER"])).ToString() + "," +
@@ -744,7 +744,7 @@ namespace Stockfileacrossctcl
                                     // PRODCODE 0, and 0 otherwise. SHORTQTY is also written raw,
                                     // unfloored, in the seventh column. The Y/N flag is N only for
                                     // PRODCODE 0.
-                                    loSw_Cumballa.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Cumballadetail.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                     Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["BUYQTY"]))) + "," +
                                     Convert.ToString(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["EXPIRYDATE"]) == "NSEFO" && Convert.ToInt32(tblCumballadetails.Rows[lnCtrow]["PRODCODE"]) == 0 ? Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["SHORTQTY"]) : 0) + "," +
@@ -759,7 +759,7 @@ namespace Stockfileacrossctcl
 
                                     if (tnIpaddress == 1)
                                     {
-                                        loSw_Cumballa1_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                        loSw_Cumballadetail_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                         Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                         Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["BUYQTY"]))) + "," +
                                         Convert.ToString(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["EXPIRYDATE"]) == "NSEFO" && Convert.ToInt32(tblCumballadetails.Rows[lnCtrow]["PRODCODE"]) == 0 ? Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["SHORTQTY"]) : 0) + "," +
@@ -779,7 +779,7 @@ namespace Stockfileacrossctcl
                             {
                                 if (Convert.ToInt32(tblCumballadetails.Rows[lnCtrow]["HOSTFLAG"]) == 0)
                                 {
-                                    loSw_Cumballa1.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Billdetail.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                     Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["ARGQTY"])) + Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["FANDO_ARGQTY"]))) + ",A," +
                                     Convert.ToString(lnMarkupValue) + "," +
@@ -790,7 +790,7 @@ namespace Stockfileacrossctcl
 
                                     if (tnIpaddress == 1)
                                     {
-                                        loSw_Cumballa2_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                        loSw_Billdetail_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                         Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                         Convert.ToString(Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["ARGQTY"])) + Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["FANDO_ARGQTY"]))) + ",A," +
                                         Convert.ToString(lnMarkupValue) + "," +
@@ -809,7 +809,7 @@ namespace Stockfileacrossctcl
                             {
                                 if (Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["FULLPROFIT"]) != 0 || Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["INTRADAYARG"]) != 0)
                                 {
-                                    loSw_Cumballa2.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Argdetail.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                     Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["FULLPROFIT"]).ToString() + "," +
                                     Convert.ToString(lnMarkupValue) + "," +
@@ -818,7 +818,7 @@ namespace Stockfileacrossctcl
 
                                     if (tnIpaddress == 1)
                                     {
-                                        loSw_Cumballa3_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                        loSw_Argdetail_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                         Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]) + "," +
                                         Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["FULLPROFIT"]).ToString() + "," +
                                         Convert.ToString(lnMarkupValue) + "," +
@@ -832,7 +832,7 @@ namespace Stockfileacrossctcl
                             {
                                 if (!lnIncNotional)
                                 {
-                                    loSw_Cumballa4.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Cummarybreakup.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]).Trim() : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) + "," +
                                     (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? "" : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMNAME"])) + "," +
                                     Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["TURNOVER"])).ToString() + "," +
@@ -842,7 +842,7 @@ namespace Stockfileacrossctcl
 
                                     if (tnIpaddress == 1)
                                     {
-                                        loSw_Cumballa5_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                        loSw_Cummarybreakup_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                         (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]).Trim() : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) + "," +
                                         (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? "" : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMNAME"])) + "," +
                                         Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["TURNOVER"])).ToString() + "," +
@@ -853,7 +853,7 @@ namespace Stockfileacrossctcl
                                 }
                                 else
                                 {
-                                    loSw_Cumballa5.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                    loSw_Notionalbreakup.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]).Trim() : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) + "," +
                                     (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? "" : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMNAME"])) + "," +
                                     Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["TURNOVER"])).ToString() + "," +
@@ -863,7 +863,7 @@ namespace Stockfileacrossctcl
 
                                     if (tnIpaddress == 1)
                                     {
-                                        loSw_Cumballa6_Cl.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
+                                        loSw_Notionalbreakup_Cloud.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                         (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]).Trim() : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) + "," +
                                         (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? "" : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["FIRMNAME"])) + "," +
                                         Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["TURNOVER"])).ToString() + "," +
@@ -879,64 +879,64 @@ namespace Stockfileacrossctcl
 
                 // Closing every writer flushes the buffered text before the file sizes below are
                 // read. Closing a writer that was already closed is harmless.
-                if (loSw_Cumballa != null)
+                if (loSw_Cumballadetail != null)
                 {
-                    loSw_Cumballa.Close();
+                    loSw_Cumballadetail.Close();
                 }
 
-                if (loSw_Cumballa1_Cl != null)
+                if (loSw_Cumballadetail_Cloud != null)
                 {
-                    loSw_Cumballa1_Cl.Close();
+                    loSw_Cumballadetail_Cloud.Close();
                 }
 
-                if (loSw_Cumballa1 != null)
+                if (loSw_Billdetail != null)
                 {
-                    loSw_Cumballa1.Close();
+                    loSw_Billdetail.Close();
                 }
 
-                if (loSw_Cumballa2_Cl != null)
+                if (loSw_Billdetail_Cloud != null)
                 {
-                    loSw_Cumballa2_Cl.Close();
+                    loSw_Billdetail_Cloud.Close();
                 }
 
-                if (loSw_Cumballa2 != null)
+                if (loSw_Argdetail != null)
                 {
-                    loSw_Cumballa2.Close();
+                    loSw_Argdetail.Close();
                 }
 
-                if (loSw_Cumballa3_Cl != null)
+                if (loSw_Argdetail_Cloud != null)
                 {
-                    loSw_Cumballa3_Cl.Close();
+                    loSw_Argdetail_Cloud.Close();
                 }
 
-                if (loSw_Cumballa3 != null)
+                if (loSw_Scripdetail != null)
                 {
-                    loSw_Cumballa3.Close();
+                    loSw_Scripdetail.Close();
                 }
 
-                if (loSw_Cumballa4_Cl != null)
+                if (loSw_Scripdetail_Cloud != null)
                 {
-                    loSw_Cumballa4_Cl.Close();
+                    loSw_Scripdetail_Cloud.Close();
                 }
 
-                if (loSw_Cumballa4 != null)
+                if (loSw_Cummarybreakup != null)
                 {
-                    loSw_Cumballa4.Close();
+                    loSw_Cummarybreakup.Close();
                 }
 
-                if (loSw_Cumballa5_Cl != null)
+                if (loSw_Cummarybreakup_Cloud != null)
                 {
-                    loSw_Cumballa5_Cl.Close();
+                    loSw_Cummarybreakup_Cloud.Close();
                 }
 
-                if (loSw_Cumballa5 != null)
+                if (loSw_Notionalbreakup != null)
                 {
-                    loSw_Cumballa5.Close();
+                    loSw_Notionalbreakup.Close();
                 }
 
-                if (loSw_Cumballa6_Cl != null)
+                if (loSw_Notionalbreakup_Cloud != null)
                 {
-                    loSw_Cumballa6_Cl.Close();
+                    loSw_Notionalbreakup_Cloud.Close();
                 }
 
                 // These calls register the files of the last firm only. Earlier firms were
@@ -965,31 +965,31 @@ namespace Stockfileacrossctcl
                 // After Close this Dispose has no further effect on the file. Setting the
                 // references to null lets the catch block's cleanup skip them if the status calls
                 // fail later.
-                loSw_Cumballa?.Dispose();
-                loSw_Cumballa1_Cl?.Dispose();
-                loSw_Cumballa1?.Dispose();
-                loSw_Cumballa2_Cl?.Dispose();
-                loSw_Cumballa2?.Dispose();
-                loSw_Cumballa3_Cl?.Dispose();
-                loSw_Cumballa3?.Dispose();
-                loSw_Cumballa4_Cl?.Dispose();
-                loSw_Cumballa4?.Dispose();
-                loSw_Cumballa5_Cl?.Dispose();
-                loSw_Cumballa5?.Dispose();
-                loSw_Cumballa6_Cl?.Dispose();
+                loSw_Cumballadetail?.Dispose();
+                loSw_Cumballadetail_Cloud?.Dispose();
+                loSw_Billdetail?.Dispose();
+                loSw_Billdetail_Cloud?.Dispose();
+                loSw_Argdetail?.Dispose();
+                loSw_Argdetail_Cloud?.Dispose();
+                loSw_Scripdetail?.Dispose();
+                loSw_Scripdetail_Cloud?.Dispose();
+                loSw_Cummarybreakup?.Dispose();
+                loSw_Cummarybreakup_Cloud?.Dispose();
+                loSw_Notionalbreakup?.Dispose();
+                loSw_Notionalbreakup_Cloud?.Dispose();
 
-                loSw_Cumballa = null;
-                loSw_Cumballa1_Cl = null;
-                loSw_Cumballa1 = null;
-                loSw_Cumballa2_Cl = null;
-                loSw_Cumballa2 = null;
-                loSw_Cumballa3_Cl = null;
-                loSw_Cumballa3 = null;
-                loSw_Cumballa4_Cl = null;
-                loSw_Cumballa4 = null;
-                loSw_Cumballa5_Cl = null;
-                loSw_Cumballa5 = null;
-                loSw_Cumballa6_Cl = null;
+                loSw_Cumballadetail = null;
+                loSw_Cumballadetail_Cloud = null;
+                loSw_Billdetail = null;
+                loSw_Billdetail_Cloud = null;
+                loSw_Argdetail = null;
+                loSw_Argdetail_Cloud = null;
+                loSw_Scripdetail = null;
+                loSw_Scripdetail_Cloud = null;
+                loSw_Cummarybreakup = null;
+                loSw_Cummarybreakup_Cloud = null;
+                loSw_Notionalbreakup = null;
+                loSw_Notionalbreakup_Cloud = null;
 
                 // This only clears the local parameter. The caller's table is untouched.
                 tblCumballadetails = null;
@@ -1019,54 +1019,54 @@ namespace Stockfileacrossctcl
                 // Closing the writers releases the handles so a rerun can recreate the same file
                 // names. Files already written stay on disk half-filled, and no status is
                 // registered for them.
-                if (loSw_Cumballa != null)
-                { loSw_Cumballa.Close(); }
+                if (loSw_Cumballadetail != null)
+                { loSw_Cumballadetail.Close(); }
 
-                if (loSw_Cumballa1_Cl != null)
-                { loSw_Cumballa1_Cl.Close(); }
+                if (loSw_Cumballadetail_Cloud != null)
+                { loSw_Cumballadetail_Cloud.Close(); }
 
-                if (loSw_Cumballa1 != null)
-                { loSw_Cumballa1.Close(); }
+                if (loSw_Billdetail != null)
+                { loSw_Billdetail.Close(); }
 
-                if (loSw_Cumballa2_Cl != null)
-                { loSw_Cumballa2_Cl.Close(); }
+                if (loSw_Billdetail_Cloud != null)
+                { loSw_Billdetail_Cloud.Close(); }
 
-                if (loSw_Cumballa2 != null)
-                { loSw_Cumballa2.Close(); }
+                if (loSw_Argdetail != null)
+                { loSw_Argdetail.Close(); }
 
-                if (loSw_Cumballa3_Cl != null)
-                { loSw_Cumballa3_Cl.Close(); }
+                if (loSw_Argdetail_Cloud != null)
+                { loSw_Argdetail_Cloud.Close(); }
 
-                if (loSw_Cumballa3 != null)
-                { loSw_Cumballa3.Close(); }
+                if (loSw_Scripdetail != null)
+                { loSw_Scripdetail.Close(); }
 
-                if (loSw_Cumballa4_Cl != null)
-                { loSw_Cumballa4_Cl.Close(); }
+                if (loSw_Scripdetail_Cloud != null)
+                { loSw_Scripdetail_Cloud.Close(); }
 
-                if (loSw_Cumballa4 != null)
-                { loSw_Cumballa4.Close(); }
+                if (loSw_Cummarybreakup != null)
+                { loSw_Cummarybreakup.Close(); }
 
-                if (loSw_Cumballa5_Cl != null)
-                { loSw_Cumballa5_Cl.Close(); }
+                if (loSw_Cummarybreakup_Cloud != null)
+                { loSw_Cummarybreakup_Cloud.Close(); }
 
-                if (loSw_Cumballa5 != null)
-                { loSw_Cumballa5.Close(); }
+                if (loSw_Notionalbreakup != null)
+                { loSw_Notionalbreakup.Close(); }
 
-                if (loSw_Cumballa6_Cl != null)
-                { loSw_Cumballa6_Cl.Close(); }
+                if (loSw_Notionalbreakup_Cloud != null)
+                { loSw_Notionalbreakup_Cloud.Close(); }
 
-                loSw_Cumballa?.Dispose();
-                loSw_Cumballa1_Cl?.Dispose();
-                loSw_Cumballa1?.Dispose();
-                loSw_Cumballa2_Cl?.Dispose();
-                loSw_Cumballa2?.Dispose();
-                loSw_Cumballa3_Cl?.Dispose();
-                loSw_Cumballa3?.Dispose();
-                loSw_Cumballa4_Cl?.Dispose();
-                loSw_Cumballa4?.Dispose();
-                loSw_Cumballa5_Cl?.Dispose();
-                loSw_Cumballa5?.Dispose();
-                loSw_Cumballa6_Cl?.Dispose();
+                loSw_Cumballadetail?.Dispose();
+                loSw_Cumballadetail_Cloud?.Dispose();
+                loSw_Billdetail?.Dispose();
+                loSw_Billdetail_Cloud?.Dispose();
+                loSw_Argdetail?.Dispose();
+                loSw_Argdetail_Cloud?.Dispose();
+                loSw_Scripdetail?.Dispose();
+                loSw_Scripdetail_Cloud?.Dispose();
+                loSw_Cummarybreakup?.Dispose();
+                loSw_Cummarybreakup_Cloud?.Dispose();
+                loSw_Notionalbreakup?.Dispose();
+                loSw_Notionalbreakup_Cloud?.Dispose();
 
 
                 // The error text overwrites gcErrormessage, and that is how the caller sees the

@@ -23,18 +23,18 @@ namespace Stockfileacrossctcl
         /// </summary>
         public void Greekfilewrite(Ldcommon.ldclasslibrary loLdcommon, DataTable tblGreekdetails, String tcGreekversioncontrol, double tnAboveage, int tnIgnoreCashapprovedscrip, DateTime tdPoadate, int tnIpaddress, string tcPathname, string tcExportdatafor, ref DataTable tblGreekFilename, int tnFirstoperation, int tnSecondoperation, string tcMembercode, string tcExchangeOperation)
         {
-            StreamWriter swdp11 = null;
-            StreamWriter swdp12 = null;
-            StreamWriter swdp20 = null;
-            StreamWriter swdp21 = null;
-            StreamWriter swdp3 = null;
-            StreamWriter swdp4 = null;
-            StreamWriter ncdp11 = null;
-            StreamWriter ncdp12 = null;
-            StreamWriter ncdp20 = null;
-            StreamWriter ncdp21 = null;
-            StreamWriter ncdp3 = null;
-            StreamWriter ncdp4 = null;
+            StreamWriter loCompanyfile = null;
+            StreamWriter loComparisonfile = null;
+            StreamWriter loCmpcashapprovedfile = null;
+            StreamWriter loComparisoncashapprovedfile = null;
+            StreamWriter loCommoditysummaryfile = null;
+            StreamWriter loCommoditydetailfile = null;
+            StreamWriter loLocalcompanyfile = null;
+            StreamWriter loLocalcomparisonfile = null;
+            StreamWriter loLocalcmpcashapprovedfile = null;
+            StreamWriter loLocalcomparisoncashapprovedfile = null;
+            StreamWriter loLocalcommoditysummaryfile = null;
+            StreamWriter loLocalcommoditydetailfile = null;
             Boolean lbPortclient = false;
 
             // Any value other than "E", after trimming, sends option lines to the second-operation
@@ -170,45 +170,45 @@ namespace Stockfileacrossctcl
 
 
 
-                    ncdp11 = new StreamWriter(Loclcompanyfilename);
-                    ncdp11.WriteLine("Series,Tradingsymbol,ISIN,Date,Expiry date,Option Type,Strike Price,Delta,Dummy,UNDPC");
+                    loLocalcompanyfile = new StreamWriter(Loclcompanyfilename);
+                    loLocalcompanyfile.WriteLine("Series,Tradingsymbol,ISIN,Date,Expiry date,Option Type,Strike Price,Delta,Dummy,UNDPC");
 
-                    ncdp12 = new StreamWriter(Lococmparisonfilename);
-                    ncdp12.WriteLine("Series,Tradingsymbol,UI_Tradingsymbol,ISIN,UI_ISIN,Date,Dummy,Product,UI_Product,Expiry date,UI_Expiry date,Option Type,UI_Option Type,Strike Price,UI_Strike Price,Price,UI_Price,Move,Price Change,Days to Expiry,Client Cat,Delta,UI_Delta,Dummy,UI_Dummy,UNDPC,UI_UNDPC");
+                    loLocalcomparisonfile = new StreamWriter(Lococmparisonfilename);
+                    loLocalcomparisonfile.WriteLine("Series,Tradingsymbol,UI_Tradingsymbol,ISIN,UI_ISIN,Date,Dummy,Product,UI_Product,Expiry date,UI_Expiry date,Option Type,UI_Option Type,Strike Price,UI_Strike Price,Price,UI_Price,Move,Price Change,Days to Expiry,Client Cat,Delta,UI_Delta,Dummy,UI_Dummy,UNDPC,UI_UNDPC");
 
-                    ncdp20 = new StreamWriter(Loclcmpcashapprovedfilename);
-                    ncdp20.WriteLine("Series,Tradingsymbol,ISIN,Date,Expiry date,Option Type,Strike Price,Delta,Dummy,UNDPC");
+                    loLocalcmpcashapprovedfile = new StreamWriter(Loclcmpcashapprovedfilename);
+                    loLocalcmpcashapprovedfile.WriteLine("Series,Tradingsymbol,ISIN,Date,Expiry date,Option Type,Strike Price,Delta,Dummy,UNDPC");
 
-                    ncdp21 = new StreamWriter(Lococomparisoncashapprovedfilename);
-                    ncdp21.WriteLine("Series,Tradingsymbol,UI_Tradingsymbol,ISIN,UI_ISIN,Date,Dummy,Product,UI_Product,Expiry date,UI_Expiry date,Option Type,UI_Option Type,Strike Price,UI_Strike Price,Price,UI_Price,Move,Price Change,Days to Expiry,Client Cat,Delta,UI_Delta,Dummy,UI_Dummy,UNDPC,UI_UNDPC");
+                    loLocalcomparisoncashapprovedfile = new StreamWriter(Lococomparisoncashapprovedfilename);
+                    loLocalcomparisoncashapprovedfile.WriteLine("Series,Tradingsymbol,UI_Tradingsymbol,ISIN,UI_ISIN,Date,Dummy,Product,UI_Product,Expiry date,UI_Expiry date,Option Type,UI_Option Type,Strike Price,UI_Strike Price,Price,UI_Price,Move,Price Change,Days to Expiry,Client Cat,Delta,UI_Delta,Dummy,UI_Dummy,UNDPC,UI_UNDPC");
 
-                    ncdp3 = new StreamWriter(Locloccommoditysummaryfilename);
-                    ncdp3.WriteLine("CCPNO,MEMBERCODE,CLIENTTYPE,CONTRACTDATE,INSTRUMENT TYPE,UNDERLYING,EXPIRE DATE,VALUES");
+                    loLocalcommoditysummaryfile = new StreamWriter(Locloccommoditysummaryfilename);
+                    loLocalcommoditysummaryfile.WriteLine("CCPNO,MEMBERCODE,CLIENTTYPE,CONTRACTDATE,INSTRUMENT TYPE,UNDERLYING,EXPIRE DATE,VALUES");
 
-                    ncdp4 = new StreamWriter(Loccommoditydetailfilename);
-                    ncdp4.WriteLine("CCPNO,MEMBERCODE,CLIENTTYPE,CONTRACTDATE,INSTRUMENT TYPE,UNDERLYING,EXPIRE DATE,VALUES");
+                    loLocalcommoditydetailfile = new StreamWriter(Loccommoditydetailfilename);
+                    loLocalcommoditydetailfile.WriteLine("CCPNO,MEMBERCODE,CLIENTTYPE,CONTRACTDATE,INSTRUMENT TYPE,UNDERLYING,EXPIRE DATE,VALUES");
 
                 }
 
                 // The default StreamWriter constructor creates the file or truncates an existing
                 // one, so a rerun for the same date replaces earlier output.
-                swdp11 = new StreamWriter(Lccompanyfilename);
-                swdp11.WriteLine("Series,Tradingsymbol,ISIN,Date,Expiry date,Option Type,Strike Price,Delta,Dummy,UNDPC");
+                loCompanyfile = new StreamWriter(Lccompanyfilename);
+                loCompanyfile.WriteLine("Series,Tradingsymbol,ISIN,Date,Expiry date,Option Type,Strike Price,Delta,Dummy,UNDPC");
 
-                swdp12 = new StreamWriter(Locomparisonfilename);
-                swdp12.WriteLine("Series,Tradingsymbol,UI_Tradingsymbol,ISIN,UI_ISIN,Date,Dummy,Product,UI_Product,Expiry date,UI_Expiry date,Option Type,UI_Option Type,Strike Price,UI_Strike Price,Price,UI_Price,Move,Price Change,Days to Expiry,Client Cat,Delta,UI_Delta,Dummy,UI_Dummy,UNDPC,UI_UNDPC");
+                loComparisonfile = new StreamWriter(Locomparisonfilename);
+                loComparisonfile.WriteLine("Series,Tradingsymbol,UI_Tradingsymbol,ISIN,UI_ISIN,Date,Dummy,Product,UI_Product,Expiry date,UI_Expiry date,Option Type,UI_Option Type,Strike Price,UI_Strike Price,Price,UI_Price,Move,Price Change,Days to Expiry,Client Cat,Delta,UI_Delta,Dummy,UI_Dummy,UNDPC,UI_UNDPC");
 
-                swdp20 = new StreamWriter(Lccmpcashapprovedfilename);
-                swdp20.WriteLine("Series,Tradingsymbol,ISIN,Date,Expiry date,Option Type,Strike Price,Delta,Dummy,UNDPC");
+                loCmpcashapprovedfile = new StreamWriter(Lccmpcashapprovedfilename);
+                loCmpcashapprovedfile.WriteLine("Series,Tradingsymbol,ISIN,Date,Expiry date,Option Type,Strike Price,Delta,Dummy,UNDPC");
 
-                swdp21 = new StreamWriter(Lccomparisoncashapprovedfilename);
-                swdp21.WriteLine("Series,Tradingsymbol,UI_Tradingsymbol,ISIN,UI_ISIN,Date,Dummy,Product,UI_Product,Expiry date,UI_Expiry date,Option Type,UI_Option Type,Strike Price,UI_Strike Price,Price,UI_Price,Move,Price Change,Days to Expiry,Client Cat,Delta,UI_Delta,Dummy,UI_Dummy,UNDPC,UI_UNDPC");
+                loComparisoncashapprovedfile = new StreamWriter(Lccomparisoncashapprovedfilename);
+                loComparisoncashapprovedfile.WriteLine("Series,Tradingsymbol,UI_Tradingsymbol,ISIN,UI_ISIN,Date,Dummy,Product,UI_Product,Expiry date,UI_Expiry date,Option Type,UI_Option Type,Strike Price,UI_Strike Price,Price,UI_Price,Move,Price Change,Days to Expiry,Client Cat,Delta,UI_Delta,Dummy,UI_Dummy,UNDPC,UI_UNDPC");
 
-                swdp3 = new StreamWriter(Lccommoditysummaryfilename);
-                swdp3.WriteLine("CCPNO,MEMBERCODE,CLIENTTYPE,CONTRACTDATE,INSTRUMENT TYPE,UNDERLYING,EXPIRE DATE,VALUES");
+                loCommoditysummaryfile = new StreamWriter(Lccommoditysummaryfilename);
+                loCommoditysummaryfile.WriteLine("CCPNO,MEMBERCODE,CLIENTTYPE,CONTRACTDATE,INSTRUMENT TYPE,UNDERLYING,EXPIRE DATE,VALUES");
 
-                swdp4 = new StreamWriter(Lccommoditydetailfilename);
-                swdp4.WriteLine("CCPNO,MEMBERCODE,CLIENTTYPE,CONTRACTDATE,INSTRUMENT TYPE,UNDERLYING,EXPIRE DATE,VALUES");
+                loCommoditydetailfile = new StreamWriter(Lccommoditydetailfilename);
+                loCommoditydetailfile.WriteLine("CCPNO,MEMBERCODE,CLIENTTYPE,CONTRACTDATE,INSTRUMENT TYPE,UNDERLYING,EXPIRE DATE,VALUES");
 
 
                 // The group key is compared untrimmed, but file names use the trimmed code. Two
@@ -225,13 +225,13 @@ namespace Stockfileacrossctcl
                         // The writers must be closed before logging, so that FileInfo.Length and
                         // the last write time reflect the flushed content rather than a partly
                         // buffered file.
-                        if (swdp11 != null)
-                            swdp11.Close();
-                        if (swdp12 != null) swdp12.Close();
-                        if (swdp20 != null) swdp20.Close();
-                        if (swdp21 != null) swdp21.Close();
-                        if (swdp3 != null) swdp3.Close();
-                        if (swdp4 != null) swdp4.Close();
+                        if (loCompanyfile != null)
+                            loCompanyfile.Close();
+                        if (loComparisonfile != null) loComparisonfile.Close();
+                        if (loCmpcashapprovedfile != null) loCmpcashapprovedfile.Close();
+                        if (loComparisoncashapprovedfile != null) loComparisoncashapprovedfile.Close();
+                        if (loCommoditysummaryfile != null) loCommoditysummaryfile.Close();
+                        if (loCommoditydetailfile != null) loCommoditydetailfile.Close();
                         loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Wrote", Lccompanyfilename + @"_" + tcGreekversioncontrol + ".", "", "", 0, tsarowcount, recordcount, new FileInfo(Lccompanyfilename).Length, File.GetLastWriteTime(Lccompanyfilename), 0, 0);
 
                         loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Wrote", Locomparisonfilename + @"_" + tcGreekversioncontrol + ".", "", "", 0, tsarowcount, clrecordcount, new FileInfo(Locomparisonfilename).Length, File.GetLastWriteTime(Locomparisonfilename), 0, 0);
@@ -265,23 +265,23 @@ namespace Stockfileacrossctcl
 
                         Lccommoditydetailfilename = tcPathname + @"\" + Convert.ToString(tblGreekdetails.Rows[i]["Code"]).Trim() + @"_Hdg_" + tnSecondoperation.ToString() + "_" + tdPoadate.ToString("ddMMyy") + @".txt";
 
-                        swdp11 = new StreamWriter(Lccompanyfilename);
-                        swdp11.WriteLine("Series,Tradingsymbol,ISIN,Date,Expiry date,Option Type,Strike Price,Delta,Dummy,UNDPC");
+                        loCompanyfile = new StreamWriter(Lccompanyfilename);
+                        loCompanyfile.WriteLine("Series,Tradingsymbol,ISIN,Date,Expiry date,Option Type,Strike Price,Delta,Dummy,UNDPC");
 
-                        swdp12 = new StreamWriter(Locomparisonfilename);
-                        swdp12.WriteLine("Series,Tradingsymbol,UI_Tradingsymbol,ISIN,UI_ISIN,Date,Dummy,Product,UI_Product,Expiry date,UI_Expiry date,Option Type,UI_Option Type,Strike Price,UI_Strike Price,Price,UI_Price,Move,Price Change,Days to Expiry,Client Cat,Delta,UI_Delta,Dummy,UI_Dummy,UNDPC,UI_UNDPC");
+                        loComparisonfile = new StreamWriter(Locomparisonfilename);
+                        loComparisonfile.WriteLine("Series,Tradingsymbol,UI_Tradingsymbol,ISIN,UI_ISIN,Date,Dummy,Product,UI_Product,Expiry date,UI_Expiry date,Option Type,UI_Option Type,Strike Price,UI_Strike Price,Price,UI_Price,Move,Price Change,Days to Expiry,Client Cat,Delta,UI_Delta,Dummy,UI_Dummy,UNDPC,UI_UNDPC");
 
-                        swdp20 = new StreamWriter(Lccmpcashapprovedfilename);
-                        swdp20.WriteLine("Series,Tradingsymbol,ISIN,Date,Expiry date,Option Type,Strike Price,Delta,Dummy,UNDPC");
+                        loCmpcashapprovedfile = new StreamWriter(Lccmpcashapprovedfilename);
+                        loCmpcashapprovedfile.WriteLine("Series,Tradingsymbol,ISIN,Date,Expiry date,Option Type,Strike Price,Delta,Dummy,UNDPC");
 
-                        swdp21 = new StreamWriter(Lccomparisoncashapprovedfilename);
-                        swdp21.WriteLine("Series,Tradingsymbol,UI_Tradingsymbol,ISIN,UI_ISIN,Date,Dummy,Product,UI_Product,Expiry date,UI_Expiry date,Option Type,UI_Option Type,Strike Price,UI_Strike Price,Price,UI_Price,Move,Price Change,Days to Expiry,Client Cat,Delta,UI_Delta,Dummy,UI_Dummy,UNDPC,UI_UNDPC");
+                        loComparisoncashapprovedfile = new StreamWriter(Lccomparisoncashapprovedfilename);
+                        loComparisoncashapprovedfile.WriteLine("Series,Tradingsymbol,UI_Tradingsymbol,ISIN,UI_ISIN,Date,Dummy,Product,UI_Product,Expiry date,UI_Expiry date,Option Type,UI_Option Type,Strike Price,UI_Strike Price,Price,UI_Price,Move,Price Change,Days to Expiry,Client Cat,Delta,UI_Delta,Dummy,UI_Dummy,UNDPC,UI_UNDPC");
 
-                        swdp3 = new StreamWriter(Lccommoditysummaryfilename);
-                        swdp3.WriteLine("CCPNO,MEMBERCODE,CLIENTTYPE,CONTRACTDATE,INSTRUMENT TYPE,UNDERLYING,EXPIRE DATE,VALUES");
+                        loCommoditysummaryfile = new StreamWriter(Lccommoditysummaryfilename);
+                        loCommoditysummaryfile.WriteLine("CCPNO,MEMBERCODE,CLIENTTYPE,CONTRACTDATE,INSTRUMENT TYPE,UNDERLYING,EXPIRE DATE,VALUES");
 
-                        swdp4 = new StreamWriter(Lccommoditydetailfilename);
-                        swdp4.WriteLine("CCPNO,MEMBERCODE,CLIENTTYPE,CONTRACTDATE,INSTRUMENT TYPE,UNDERLYING,EXPIRE DATE,VALUES");
+                        loCommoditydetailfile = new StreamWriter(Lccommoditydetailfilename);
+                        loCommoditydetailfile.WriteLine("CCPNO,MEMBERCODE,CLIENTTYPE,CONTRACTDATE,INSTRUMENT TYPE,UNDERLYING,EXPIRE DATE,VALUES");
 
                         // Each new client adds six more rows to tblGreekFilename, so the table
                         // ends with six rows per distinct code, plus six for the local copies.
@@ -343,13 +343,13 @@ namespace Stockfileacrossctcl
                                         {
                                             String lcHedgeline = tblGreekdetails.Rows[i]["Tokenid"].ToString().Trim() + "," + tblGreekdetails.Rows[i]["Tokenid"].ToString().Trim() + ",EQ," + Math.Floor(Convert.ToDouble(tblGreekdetails.Rows[i]["Spos"])).ToString() + ",XX," + Convert.ToString(lnUNDHV) + "," + Convert.ToString(tblGreekdetails.Rows[i]["BPV"]) + ",XX," + Convert.ToString(Convert.ToDouble(tblGreekdetails.Rows[i]["uul"])) + ",XX," + Convert.ToString(Convert.ToDouble(tblGreekdetails.Rows[i]["uul"])) + ",XX,";
 
-                                            swdp11.WriteLine(lcHedgeline);
+                                            loCompanyfile.WriteLine(lcHedgeline);
 
                                             recordcount++;
 
                                             if (tnIpaddress == 1)
                                             {
-                                                ncdp11.WriteLine(lcHedgeline);
+                                                loLocalcompanyfile.WriteLine(lcHedgeline);
 
                                                 spstockslocal++;
                                             }
@@ -365,13 +365,13 @@ namespace Stockfileacrossctcl
                                         {
                                             String lcComparisonline = tblGreekdetails.Rows[i]["Tokenid"].ToString().Trim() + "," + tblGreekdetails.Rows[i]["Tokenid"].ToString().Trim() + ",EQ," + Convert.ToString(lnNetpos) + ",EQ-UI," + Convert.ToString(lnUNDHV) + "," + Convert.ToString(tblGreekdetails.Rows[i]["BPV"]) + "," + Convert.ToString(lnNetpos);
 
-                                            swdp12.WriteLine(lcComparisonline);
+                                            loComparisonfile.WriteLine(lcComparisonline);
 
                                             clrecordcount++;
 
                                             if (tnIpaddress == 1)
                                             {
-                                                ncdp12.WriteLine(lcComparisonline);
+                                                loLocalcomparisonfile.WriteLine(lcComparisonline);
 
                                                 otstocks++;
                                             }
@@ -390,13 +390,13 @@ namespace Stockfileacrossctcl
                                             {
                                                 String lcCashline = tblGreekdetails.Rows[i]["Tokenid"].ToString().Trim() + "," + tblGreekdetails.Rows[i]["Tokenid"].ToString().Trim() + ",EQ," + Math.Floor(Convert.ToDouble(tblGreekdetails.Rows[i]["Spos"])).ToString() + ",XX," + Convert.ToString(lnUNDHV) + "," + Convert.ToString(tblGreekdetails.Rows[i]["BPV"]) + ",XX," + Convert.ToString(Convert.ToDouble(tblGreekdetails.Rows[i]["uul"])) + ",XX," + Convert.ToString(Convert.ToDouble(tblGreekdetails.Rows[i]["uul"])) + ",XX,";
 
-                                                swdp20.WriteLine(lcCashline);
+                                                loCmpcashapprovedfile.WriteLine(lcCashline);
 
                                                 secordcount++;
 
                                                 if (tnIpaddress == 1)
                                                 {
-                                                    ncdp20.WriteLine(lcCashline);
+                                                    loLocalcmpcashapprovedfile.WriteLine(lcCashline);
 
                                                     otstockslocal++;
                                                 }
@@ -420,13 +420,13 @@ namespace Stockfileacrossctcl
                                         {
                                             String lcCashcomparisonline = tblGreekdetails.Rows[i]["Tokenid"].ToString().Trim() + "," + tblGreekdetails.Rows[i]["Tokenid"].ToString().Trim() + ",EQ," + Convert.ToString(lnNetpos) + ",EQ-UI," + Convert.ToString(lnUNDHV) + "," + Convert.ToString(tblGreekdetails.Rows[i]["BPV"]) + "," + Convert.ToString(lnNetpos);
 
-                                            swdp21.WriteLine(lcCashcomparisonline);
+                                            loComparisoncashapprovedfile.WriteLine(lcCashcomparisonline);
 
                                             otrecordcount++;
 
                                             if (tnIpaddress == 1)
                                             {
-                                                ncdp21.WriteLine(lcCashcomparisonline);
+                                                loLocalcomparisoncashapprovedfile.WriteLine(lcCashcomparisonline);
 
                                                 adcldrecordcount++;
                                             }
@@ -448,23 +448,23 @@ namespace Stockfileacrossctcl
                                         // literal differs between the two.
                                         if (lbPortclient == false)
                                         {
-                                            swdp3.WriteLine(lcOptionline + ",ALEX MORGAN," + tcMembercode);
+                                            loCommoditysummaryfile.WriteLine(lcOptionline + ",ALEX MORGAN," + tcMembercode);
                                             mtrecordcount++;
 
                                             if (tnIpaddress == 1)
                                             {
-                                                ncdp3.WriteLine(lcOptionline + ",ALEX MORGAN," + tcMembercode);
+                                                loLocalcommoditysummaryfile.WriteLine(lcOptionline + ",ALEX MORGAN," + tcMembercode);
                                                 cursecordcount++;
                                             }
                                         }
                                         else
                                         {
-                                            swdp4.WriteLine(lcOptionline + ",XX," + tcMembercode);
+                                            loCommoditydetailfile.WriteLine(lcOptionline + ",XX," + tcMembercode);
                                             spstocks++;
 
                                             if (tnIpaddress == 1)
                                             {
-                                                ncdp4.WriteLine(lcOptionline + ",XX," + tcMembercode);
+                                                loLocalcommoditydetailfile.WriteLine(lcOptionline + ",XX," + tcMembercode);
                                                 otrecoscount++;
                                             }
                                         }
@@ -476,30 +476,30 @@ namespace Stockfileacrossctcl
                 }
                 // After the loop, the last client's writers are still open. They are closed here
                 // before the final logging, for the same size-accuracy reason as in the loop.
-                if (swdp11 != null)
-                    swdp11.Close();
-                if (ncdp11 != null)
-                    ncdp11.Close();
-                if (swdp12 != null)
-                    swdp12.Close();
-                if (ncdp12 != null)
-                    ncdp12.Close();
-                if (swdp20 != null)
-                    swdp20.Close();
-                if (ncdp20 != null)
-                    ncdp20.Close();
-                if (swdp21 != null)
-                    swdp21.Close();
-                if (ncdp21 != null)
-                    ncdp21.Close();
-                if (swdp3 != null)
-                    swdp3.Close();
-                if (ncdp3 != null)
-                    ncdp3.Close();
-                if (swdp4 != null)
-                    swdp4.Close();
-                if (ncdp4 != null)
-                    ncdp4.Close();
+                if (loCompanyfile != null)
+                    loCompanyfile.Close();
+                if (loLocalcompanyfile != null)
+                    loLocalcompanyfile.Close();
+                if (loComparisonfile != null)
+                    loComparisonfile.Close();
+                if (loLocalcomparisonfile != null)
+                    loLocalcomparisonfile.Close();
+                if (loCmpcashapprovedfile != null)
+                    loCmpcashapprovedfile.Close();
+                if (loLocalcmpcashapprovedfile != null)
+                    loLocalcmpcashapprovedfile.Close();
+                if (loComparisoncashapprovedfile != null)
+                    loComparisoncashapprovedfile.Close();
+                if (loLocalcomparisoncashapprovedfile != null)
+                    loLocalcomparisoncashapprovedfile.Close();
+                if (loCommoditysummaryfile != null)
+                    loCommoditysummaryfile.Close();
+                if (loLocalcommoditysummaryfile != null)
+                    loLocalcommoditysummaryfile.Close();
+                if (loCommoditydetailfile != null)
+                    loCommoditydetailfile.Close();
+                if (loLocalcommoditydetailfile != null)
+                    loLocalcommoditydetailfile.Close();
                 // These entries log the last client only. Earlier clients were logged when their
                 // code changed.
                 loLdcommon.setUserImportFilesstat(System.DateTime.Now, "Wrote", Lccompanyfilename + @"_" + tcGreekversioncontrol + ".", "", "", 0, tsarowcount, recordcount, new FileInfo(Lccompanyfilename).Length, File.GetLastWriteTime(Lccompanyfilename), 0, 0);
@@ -531,65 +531,65 @@ namespace Stockfileacrossctcl
 
                 // Dispose after Close has no further effect on a StreamWriter. Setting the
                 // variables to null keeps the catch block from touching them again.
-                if (swdp11 != null)
+                if (loCompanyfile != null)
                 {
-                    swdp11.Dispose();
-                    swdp11 = null;
+                    loCompanyfile.Dispose();
+                    loCompanyfile = null;
                 }
-                if (ncdp11 != null)
+                if (loLocalcompanyfile != null)
                 {
-                    ncdp11.Dispose();
-                    ncdp11 = null;
+                    loLocalcompanyfile.Dispose();
+                    loLocalcompanyfile = null;
                 }
-                if (swdp12 != null)
+                if (loComparisonfile != null)
                 {
-                    swdp12.Dispose();
-                    swdp12 = null;
+                    loComparisonfile.Dispose();
+                    loComparisonfile = null;
                 }
-                if (ncdp12 != null)
+                if (loLocalcomparisonfile != null)
                 {
-                    ncdp12.Dispose();
-                    ncdp12 = null;
+                    loLocalcomparisonfile.Dispose();
+                    loLocalcomparisonfile = null;
                 }
-                if (swdp20 != null)
+                if (loCmpcashapprovedfile != null)
                 {
-                    swdp20.Dispose();
-                    swdp20 = null;
+                    loCmpcashapprovedfile.Dispose();
+                    loCmpcashapprovedfile = null;
                 }
-                if (ncdp20 != null)
+                if (loLocalcmpcashapprovedfile != null)
                 {
-                    ncdp20.Dispose();
-                    ncdp20 = null;
+                    loLocalcmpcashapprovedfile.Dispose();
+                    loLocalcmpcashapprovedfile = null;
                 }
-                if (swdp21 != null)
+                if (loComparisoncashapprovedfile != null)
                 {
-                    swdp21.Dispose();
-                    swdp21 = null;
+                    loComparisoncashapprovedfile.Dispose();
+                    loComparisoncashapprovedfile = null;
                 }
-                if (ncdp21 != null)
+                if (loLocalcomparisoncashapprovedfile != null)
                 {
-                    ncdp21.Dispose();
-                    ncdp21 = null;
+                    loLocalcomparisoncashapprovedfile.Dispose();
+                    loLocalcomparisoncashapprovedfile = null;
                 }
-                if (swdp3 != null)
+                if (loCommoditysummaryfile != null)
                 {
-                    swdp3.Dispose();
-                    swdp3 = null;
+                    loCommoditysummaryfile.Dispose();
+                    loCommoditysummaryfile = null;
                 }
-                if (ncdp3 != null)
+                if (loLocalcommoditysummaryfile != null)
                 {
-                    ncdp3.Dispose();
-                    ncdp3 = null;
+                    loLocalcommoditysummaryfile.Dispose();
+                    loLocalcommoditysummaryfile = null;
                 }
-                if (swdp4 != null)
+                if (loCommoditydetailfile != null)
                 {
-                    swdp4.Dispose();
-                    swdp4 = null;
+                    loCommoditydetailfile.Dispose();
+                    loCommoditydetailfile = null;
                 }
-                if (ncdp4 != null)
+                if (loLocalcommoditydetailfile != null)
                 {
-                    ncdp4.Dispose();
-                    ncdp4 = null;
+                    loLocalcommoditydetailfile.Dispose();
+                    loLocalcommoditydetailfile = null;
                 }
                 tblGreekdetails = null;
 
@@ -622,83 +622,83 @@ namespace Stockfileacrossctcl
                 // Close is called on every writer that was opened, so partly written files are
                 // released. The files themselves stay on disk with whatever was flushed, and their
                 // rows stay in tblGreekFilename.
-                if (swdp11 != null)
+                if (loCompanyfile != null)
                 {
-                    swdp11.Close();
+                    loCompanyfile.Close();
                 }
-                if (ncdp11 != null)
+                if (loLocalcompanyfile != null)
                 {
-                    ncdp11.Close();
+                    loLocalcompanyfile.Close();
                 }
-                if (swdp12 != null)
+                if (loComparisonfile != null)
                 {
-                    swdp12.Close();
+                    loComparisonfile.Close();
                 }
-                if (ncdp12 != null)
+                if (loLocalcomparisonfile != null)
                 {
-                    ncdp12.Close();
+                    loLocalcomparisonfile.Close();
                 }
-                if (swdp20 != null)
+                if (loCmpcashapprovedfile != null)
                 {
-                    swdp20.Close();
+                    loCmpcashapprovedfile.Close();
                 }
-                if (ncdp20 != null)
+                if (loLocalcmpcashapprovedfile != null)
                 {
-                    ncdp20.Close();
+                    loLocalcmpcashapprovedfile.Close();
                 }
-                if (swdp21 != null)
+                if (loComparisoncashapprovedfile != null)
                 {
-                    swdp21.Close();
+                    loComparisoncashapprovedfile.Close();
                 }
-                if (ncdp21 != null)
+                if (loLocalcomparisoncashapprovedfile != null)
                 {
-                    ncdp21.Close();
+                    loLocalcomparisoncashapprovedfile.Close();
                 }
-                if (swdp3 != null)
+                if (loCommoditysummaryfile != null)
                 {
-                    swdp3.Close();
+                    loCommoditysummaryfile.Close();
                 }
-                if (ncdp3 != null)
+                if (loLocalcommoditysummaryfile != null)
                 {
-                    ncdp3.Close();
+                    loLocalcommoditysummaryfile.Close();
                 }
-                if (swdp4 != null)
+                if (loCommoditydetailfile != null)
                 {
-                    swdp4.Close();
+                    loCommoditydetailfile.Close();
                 }
-                if (ncdp4 != null)
+                if (loLocalcommoditydetailfile != null)
                 {
-                    ncdp4.Close();
+                    loLocalcommoditydetailfile.Close();
                 }
-                if (swdp11 != null)
+                if (loCompanyfile != null)
 
-                    swdp11.Dispose();
-                if (ncdp11 != null)
-                    ncdp11.Dispose();
+                    loCompanyfile.Dispose();
+                if (loLocalcompanyfile != null)
+                    loLocalcompanyfile.Dispose();
 
-                if (swdp12 != null)
-                    swdp12.Dispose();
-                if (ncdp12 != null)
-                    ncdp12.Dispose();
+                if (loComparisonfile != null)
+                    loComparisonfile.Dispose();
+                if (loLocalcomparisonfile != null)
+                    loLocalcomparisonfile.Dispose();
 
-                if (swdp20 != null)
-                    swdp20.Dispose();
-                if (ncdp20 != null)
-                    ncdp20.Dispose();
-                if (swdp21 != null)
-                    swdp21.Dispose();
-                if (ncdp21 != null)
-                    ncdp21.Dispose();
+                if (loCmpcashapprovedfile != null)
+                    loCmpcashapprovedfile.Dispose();
+                if (loLocalcmpcashapprovedfile != null)
+                    loLocalcmpcashapprovedfile.Dispose();
+                if (loComparisoncashapprovedfile != null)
+                    loComparisoncashapprovedfile.Dispose();
+                if (loLocalcomparisoncashapprovedfile != null)
+                    loLocalcomparisoncashapprovedfile.Dispose();
 
-                if (swdp3 != null)
-                    swdp3.Dispose();
-                if (ncdp3 != null)
-                    ncdp3.Dispose();
+                if (loCommoditysummaryfile != null)
+                    loCommoditysummaryfile.Dispose();
+                if (loLocalcommoditysummaryfile != null)
+                    loLocalcommoditysummaryfile.Dispose();
 
-                if (swdp4 != null)
-                    swdp4.Dispose();
-                if (ncdp4 != null)
-                    ncdp4.Dispose();
+                if (loCommoditydetailfile != null)
+                    loCommoditydetailfile.Dispose();
+                if (loLocalcommoditydetailfile != null)
+                    loLocalcommoditydetailfile.Dispose();
                 // The shared connection is closed only on failure, so later database work through
                 // loLdcommon has to reopen it.
                 if (loLdcommon.gcConn.State == ConnectionState.Open)

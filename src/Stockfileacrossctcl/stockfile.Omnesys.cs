@@ -20,20 +20,20 @@ namespace Stockfileacrossctcl
         /// </summary>
         public void Omnesysfilewrite(Ldcommon.ldclasslibrary loLdcommon, DataTable tblOmnesysdetails, string tcOmnesysversioncontrol, double tnAboveage, int tnIgnoreCashapprovedscrip, DateTime tdPoadate, int tnIpaddress, string tcPathname, string tcExportdatafor, ref DataTable tblOmnesysFilename, int tnFirstoperation, int tnSecondoperation, string tcMembercode, string tcExchangeOperation)
         {
-            StreamWriter StreamWriter = null;
-            StreamWriter StreamWriter1 = null;
-            StreamWriter StreamWriter2 = null;
-            StreamWriter StreamWriter3 = null;
-            StreamWriter StreamWriter4 = null;
-            StreamWriter StreamWriter5 = null;
-            StreamWriter StreamWriter6 = null;
-            StreamWriter StreamWriter7 = null;
-            StreamWriter StreamWriter8 = null;
-            StreamWriter StreamWriter9 = null;
-            StreamWriter StreamWriter10 = null;
-            StreamWriter StreamWriter11 = null;
-            StreamWriter StreamWriter12 = null;
-            StreamWriter StreamWriter13 = null;
+            StreamWriter loFormfile = null;
+            StreamWriter loCfile = null;
+            StreamWriter loUponfile = null;
+            StreamWriter loExcessfile = null;
+            StreamWriter loUponfirstfile = null;
+            StreamWriter loUponsecondfile = null;
+            StreamWriter loGt0file = null;
+            StreamWriter loIpgt0file = null;
+            StreamWriter loIpuponfile = null;
+            StreamWriter loIpexcessfile = null;
+            StreamWriter loIpupon2file = null;
+            StreamWriter loIpexcess2file = null;
+            StreamWriter loIpupon2firstfile = null;
+            StreamWriter loIpupon2secondfile = null;
             bool lbRecordfiltered = false;
 
             // Only exchange operation "B" sends CDPL rows to the first-operation file. Every other
@@ -181,67 +181,67 @@ namespace Stockfileacrossctcl
                     // new StreamWriter(path) creates the file or overwrites an existing one. A run
                     // on the same date and path replaces the earlier output instead of adding to
                     // it.
-                    StreamWriter8 = new StreamWriter(lcUpone);
-                    StreamWriter8.WriteLine("UPON");
-                    StreamWriter9 = new StreamWriter(lcExcess);
+                    loIpuponfile = new StreamWriter(lcUpone);
+                    loIpuponfile.WriteLine("UPON");
+                    loIpexcessfile = new StreamWriter(lcExcess);
                     if (tcOmnesysversioncontrol.Trim() == "R")
                     {
-                        StreamWriter9.WriteLine("EXCESS REMAT");
+                        loIpexcessfile.WriteLine("EXCESS REMAT");
                     }
                     else
                     {
-                        StreamWriter9.WriteLine("EXCESS");
+                        loIpexcessfile.WriteLine("EXCESS");
                     }
-                    StreamWriter10 = new StreamWriter(lcUpone2);
+                    loIpupon2file = new StreamWriter(lcUpone2);
                     if (tcOmnesysversioncontrol.Trim() == "R")
                     {
-                        StreamWriter10.WriteLine("UPON 2 REMAT");
+                        loIpupon2file.WriteLine("UPON 2 REMAT");
                     }
                     else
                     {
-                        StreamWriter10.WriteLine("UPON");
+                        loIpupon2file.WriteLine("UPON");
                     }
-                    StreamWriter11 = new StreamWriter(lcExcess2);
-                    StreamWriter11.WriteLine("EXCESS");
-                    StreamWriter12 = new StreamWriter(lcUpone2_1);
-                    StreamWriter12.WriteLine("UPON OPERATION1");
-                    StreamWriter13 = new StreamWriter(lcUpone2_2);
-                    StreamWriter13.WriteLine("UPON OPERATION2");
-                    StreamWriter7 = new StreamWriter(lcGt0);
-                    StreamWriter7.WriteLine("EXCESS REMAT");
+                    loIpexcess2file = new StreamWriter(lcExcess2);
+                    loIpexcess2file.WriteLine("EXCESS");
+                    loIpupon2firstfile = new StreamWriter(lcUpone2_1);
+                    loIpupon2firstfile.WriteLine("UPON OPERATION1");
+                    loIpupon2secondfile = new StreamWriter(lcUpone2_2);
+                    loIpupon2secondfile.WriteLine("UPON OPERATION2");
+                    loIpgt0file = new StreamWriter(lcGt0);
+                    loIpgt0file.WriteLine("EXCESS REMAT");
                 }
 
                 // The per-form files are opened after the IP copies. A failure opening any of them
                 // leaves the copies already opened with only their header line; the catch block
                 // closes them.
-                StreamWriter = new StreamWriter(lcFileloc);
-                StreamWriter.WriteLine("UPON");
-                StreamWriter1 = new StreamWriter(lcFileloc1);
+                loFormfile = new StreamWriter(lcFileloc);
+                loFormfile.WriteLine("UPON");
+                loCfile = new StreamWriter(lcFileloc1);
                 if (tcOmnesysversioncontrol.Trim() == "R")
                 {
-                    StreamWriter1.WriteLine("EXCESS REMAT");
+                    loCfile.WriteLine("EXCESS REMAT");
                 }
                 else
                 {
-                    StreamWriter1.WriteLine("EXCESS");
+                    loCfile.WriteLine("EXCESS");
                 }
-                StreamWriter2 = new StreamWriter(lcFileloc2);
+                loUponfile = new StreamWriter(lcFileloc2);
                 if (tcOmnesysversioncontrol.Trim() == "R")
                 {
-                    StreamWriter2.WriteLine("UPON 2 REMAT");
+                    loUponfile.WriteLine("UPON 2 REMAT");
                 }
                 else
                 {
-                    StreamWriter2.WriteLine("UPON");
+                    loUponfile.WriteLine("UPON");
                 }
-                StreamWriter3 = new StreamWriter(lcFileloc3);
-                StreamWriter3.WriteLine("EXCESS");
-                StreamWriter4 = new StreamWriter(lcFileloc4);
-                StreamWriter4.WriteLine("UPON OPERATION1");
-                StreamWriter5 = new StreamWriter(lcFileloc5);
-                StreamWriter5.WriteLine("UPON OPERATION2");
-                StreamWriter6 = new StreamWriter(lcFileloc6);
-                StreamWriter6.WriteLine("EXCESS REMAT");
+                loExcessfile = new StreamWriter(lcFileloc3);
+                loExcessfile.WriteLine("EXCESS");
+                loUponfirstfile = new StreamWriter(lcFileloc4);
+                loUponfirstfile.WriteLine("UPON OPERATION1");
+                loUponsecondfile = new StreamWriter(lcFileloc5);
+                loUponsecondfile.WriteLine("UPON OPERATION2");
+                loGt0file = new StreamWriter(lcFileloc6);
+                loGt0file.WriteLine("EXCESS REMAT");
 
                 // This is the count of the whole table, taken once. Every stats call, including
                 // the per-form ones, logs this total rather than the number of rows in that form's
@@ -262,39 +262,39 @@ namespace Stockfileacrossctcl
                         // The previous group's writers are closed here, before its stats are
                         // logged below. FileInfo.Length and the last write time only reflect
                         // buffered lines once the writer has flushed on Close.
-                        if (StreamWriter != null)
+                        if (loFormfile != null)
                         {
-                            StreamWriter.Close();
+                            loFormfile.Close();
                         }
 
-                        if (StreamWriter1 != null)
+                        if (loCfile != null)
                         {
-                            StreamWriter1.Close();
+                            loCfile.Close();
                         }
 
-                        if (StreamWriter2 != null)
+                        if (loUponfile != null)
                         {
-                            StreamWriter2.Close();
+                            loUponfile.Close();
                         }
 
-                        if (StreamWriter3 != null)
+                        if (loExcessfile != null)
                         {
-                            StreamWriter3.Close();
+                            loExcessfile.Close();
                         }
 
-                        if (StreamWriter4 != null)
+                        if (loUponfirstfile != null)
                         {
-                            StreamWriter4.Close();
+                            loUponfirstfile.Close();
                         }
 
-                        if (StreamWriter5 != null)
+                        if (loUponsecondfile != null)
                         {
-                            StreamWriter5.Close();
+                            loUponsecondfile.Close();
                         }
 
-                        if (StreamWriter6 != null)
+                        if (loGt0file != null)
                         {
-                            StreamWriter6.Close();
+                            loGt0file.Close();
                         }
 
                         // This logs the group that is ending. It must run before the counters are
@@ -331,34 +331,34 @@ namespace Stockfileacrossctcl
                         // The new group's writers open before their names are recorded, the
                         // reverse of the first group, so a failed open here leaves that group's
                         // names out of tblOmnesysFilename.
-                        StreamWriter = new StreamWriter(lcFileloc);
-                        StreamWriter.WriteLine("UPON");
-                        StreamWriter1 = new StreamWriter(lcFileloc1);
+                        loFormfile = new StreamWriter(lcFileloc);
+                        loFormfile.WriteLine("UPON");
+                        loCfile = new StreamWriter(lcFileloc1);
                         if (tcOmnesysversioncontrol.Trim() == "R")
                         {
-                            StreamWriter1.WriteLine("EXCESS REMAT");
+                            loCfile.WriteLine("EXCESS REMAT");
                         }
                         else
                         {
-                            StreamWriter1.WriteLine("EXCESS");
+                            loCfile.WriteLine("EXCESS");
                         }
-                        StreamWriter2 = new StreamWriter(lcFileloc2);
+                        loUponfile = new StreamWriter(lcFileloc2);
                         if (tcOmnesysversioncontrol.Trim() == "R")
                         {
-                            StreamWriter2.WriteLine("UPON 2 REMAT");
+                            loUponfile.WriteLine("UPON 2 REMAT");
                         }
                         else
                         {
-                            StreamWriter2.WriteLine("UPON");
+                            loUponfile.WriteLine("UPON");
                         }
-                        StreamWriter3 = new StreamWriter(lcFileloc3);
-                        StreamWriter3.WriteLine("EXCESS");
-                        StreamWriter4 = new StreamWriter(lcFileloc4);
-                        StreamWriter4.WriteLine("UPON OPERATION1");
-                        StreamWriter5 = new StreamWriter(lcFileloc5);
-                        StreamWriter5.WriteLine("UPON OPERATION2");
-                        StreamWriter6 = new StreamWriter(lcFileloc6);
-                        StreamWriter6.WriteLine("EXCESS REMAT");
+                        loExcessfile = new StreamWriter(lcFileloc3);
+                        loExcessfile.WriteLine("EXCESS");
+                        loUponfirstfile = new StreamWriter(lcFileloc4);
+                        loUponfirstfile.WriteLine("UPON OPERATION1");
+                        loUponsecondfile = new StreamWriter(lcFileloc5);
+                        loUponsecondfile.WriteLine("UPON OPERATION2");
+                        loGt0file = new StreamWriter(lcFileloc6);
+                        loGt0file.WriteLine("EXCESS REMAT");
 
                         row = tblOmnesysFilename.NewRow();
                         row["FILENAME"] = lcFileloc;
@@ -457,11 +457,11 @@ namespace Stockfileacrossctcl
                                                     // separator a value such as 0.75 comes out as
                                                     // "0,75". Such a value would then clash with no
                                                     // delimiter, since the fields are split on "|".
-                                                    StreamWriter1.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]))) + "|||Underlying Shares Open Offer||" + lnCafvalue2 + "|~");
+                                                    loCfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]))) + "|||Underlying Shares Open Offer||" + lnCafvalue2 + "|~");
                                                     lnExcessrecords += 1;
                                                     if (tnIpaddress == 1)
                                                     {
-                                                        StreamWriter9.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]))) + "|||Underlying Shares Open Offer||" + lnCafvalue2 + "|~");
+                                                        loIpexcessfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]))) + "|||Underlying Shares Open Offer||" + lnCafvalue2 + "|~");
                                                         lnIpadddressexcessrecords += 1;
                                                     }
                                                 }
@@ -471,11 +471,11 @@ namespace Stockfileacrossctcl
                                                 // The INV column is written as "0" when NCLDPBIND is
                                                 // 1, otherwise as INV itself. GAF is written
                                                 // unfloored here, unlike the other quantity columns.
-                                                StreamWriter.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]) + "|||Underlying Shares Missing|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Convert.ToString(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"])) : "0") + "|" + lnCafvalue2 + "|CL||A|~");
+                                                loFormfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]) + "|||Underlying Shares Missing|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Convert.ToString(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"])) : "0") + "|" + lnCafvalue2 + "|CL||A|~");
                                                 lnUponrecords += 1;
                                                 if (tnIpaddress == 1)
                                                 {
-                                                    StreamWriter8.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]) + "|||Underlying Shares Missing|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Convert.ToString(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"])) : "0") + "|" + lnCafvalue2 + "|CL||A|~");
+                                                    loIpuponfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]) + "|||Underlying Shares Missing|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Convert.ToString(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"])) : "0") + "|" + lnCafvalue2 + "|CL||A|~");
                                                     lnIpadddressadduponrecords += 1;
                                                 }
                                             }
@@ -489,11 +489,11 @@ namespace Stockfileacrossctcl
                                         {
                                             if (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPB"]) != 1 && Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["BUYERIND"]) != 1)
                                             {
-                                                StreamWriter1.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["BUYERIND"]) != 1 ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) : 0)) + "|||Underlying Shares Open Offer||" + lnCafvalue2 + "|~");
+                                                loCfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["BUYERIND"]) != 1 ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) : 0)) + "|||Underlying Shares Open Offer||" + lnCafvalue2 + "|~");
                                                 lnExcessrecords += 1;
                                                 if (tnIpaddress == 1)
                                                 {
-                                                    StreamWriter9.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["BUYERIND"]) != 1 ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) : 0)) + "|||Underlying Shares Open Offer||" + lnCafvalue2 + "|~");
+                                                    loIpexcessfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["BUYERIND"]) != 1 ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) : 0)) + "|||Underlying Shares Open Offer||" + lnCafvalue2 + "|~");
                                                     lnIpadddressexcessrecords += 1;
                                                 }
                                             }
@@ -529,24 +529,24 @@ namespace Stockfileacrossctcl
                                             // column to "0".
                                             if (Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CLTATYPE"]) == "S")
                                             {
-                                                StreamWriter2.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"])) : Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"]))
+                                                loUponfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"])) : Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"]))
                                                 + "|||Underlying Shares Missing|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Convert.ToString(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"])) : "0") + "|" + lnCafvalue2 + "|CL||A|~");
                                                 lnUponcasherecords += 1;
                                                 if (tnIpaddress == 1)
                                                 {
-                                                    StreamWriter10.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"])) : Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"]))
+                                                    loIpupon2file.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"])) : Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"]))
                                                     + "|||Underlying Shares Missing|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Convert.ToString(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"])) : "0") + "|" + lnCafvalue2 + "|CL||A|~");
                                                     lnIpadddressexcesscasherecords += 1;
                                                 }
                                             }
                                             else
                                             {
-                                                StreamWriter2.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|Rem|" + lnCafvalue2 + "|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Convert.ToString(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"])) : "0") + "|"
+                                                loUponfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|Rem|" + lnCafvalue2 + "|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Convert.ToString(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"])) : "0") + "|"
                                                 + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"])) : Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"]))) + "||Close Remat||A|~");
                                                 lnUponcasherecords += 1;
                                                 if (tnIpaddress == 1)
                                                 {
-                                                    StreamWriter10.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|Rem|" + lnCafvalue2 + "|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Convert.ToString(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"])) : "0") + "|"
+                                                    loIpupon2file.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|Rem|" + lnCafvalue2 + "|" + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Convert.ToString(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"])) : "0") + "|"
                                                     + (Convert.ToInt16(tblOmnesysdetails.Rows[lnCounter]["NCLDPBIND"]) != 1 ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"])) : Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["INV"]))) + "||Close Remat||A|~");
                                                     lnIpadddressexcesscasherecords += 1;
                                                 }
@@ -558,11 +558,11 @@ namespace Stockfileacrossctcl
                                         // floor(6.0) = 6.
                                         if (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) + lnNoncafvalue != 0)
                                         {
-                                            StreamWriter3.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) + lnNoncafvalue) + "|||Underlying Shares Open Offer||" + lnCafvalue2 + "|~");
+                                            loExcessfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) + lnNoncafvalue) + "|||Underlying Shares Open Offer||" + lnCafvalue2 + "|~");
                                             lnExcesscasherecords += 1;
                                             if (tnIpaddress == 1)
                                             {
-                                                StreamWriter11.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) + lnNoncafvalue) + "|||Underlying Shares Open Offer||" + lnCafvalue2 + "|~");
+                                                loIpexcess2file.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["BALSCRIPS"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) + lnNoncafvalue) + "|||Underlying Shares Open Offer||" + lnCafvalue2 + "|~");
                                                 lnIpadddressexcessshares += 1;
                                             }
                                         }
@@ -581,21 +581,21 @@ namespace Stockfileacrossctcl
                                             // The "N" layout writes the CDPCLEXCHOLDERC amount
                                             // itself with two decimals and ends with a long run of
                                             // fixed empty and "0" columns.
-                                            StreamWriter4.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + string.Format("{0:0.00}", Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||A||NA||||||||||||||0|||||||||||||||||||||||0|~");
+                                            loUponfirstfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + string.Format("{0:0.00}", Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||A||NA||||||||||||||0|||||||||||||||||||||||0|~");
                                             lnOutofpoarecords += 1;
                                             if (tnIpaddress == 1)
                                             {
-                                                StreamWriter12.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + string.Format("{0:0.00}", Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||A||NA||||||||||||||0|||||||||||||||||||||||0|~");
+                                                loIpupon2firstfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + string.Format("{0:0.00}", Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||A||NA||||||||||||||0|||||||||||||||||||||||0|~");
                                                 lnIpadddressaddoperation1 += 1;
                                             }
                                         }
                                         else
                                         {
-                                            StreamWriter5.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + string.Format("{0:0.00}", Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||A||NA||||||||||||||0|||||||||||||||||||||||0|~");
+                                            loUponsecondfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + string.Format("{0:0.00}", Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||A||NA||||||||||||||0|||||||||||||||||||||||0|~");
                                             lnOutofpoashares += 1;
                                             if (tnIpaddress == 1)
                                             {
-                                                StreamWriter13.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + string.Format("{0:0.00}", Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||A||NA||||||||||||||0|||||||||||||||||||||||0|~");
+                                                loIpupon2secondfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + string.Format("{0:0.00}", Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||A||NA||||||||||||||0|||||||||||||||||||||||0|~");
                                                 lnIpadddressoutofpoarecords += 1;
                                             }
                                         }
@@ -607,11 +607,11 @@ namespace Stockfileacrossctcl
                                     // hold just their header line.
                                     if (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]) != 0)
                                     {
-                                        StreamWriter6.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["GAF"]) + "||A|~");
+                                        loGt0file.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["GAF"]) + "||A|~");
                                         lnGreaterthanzerorecords += 1;
                                         if (tnIpaddress == 1)
                                         {
-                                            StreamWriter7.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["GAF"]) + "||A|~");
+                                            loIpgt0file.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["GAF"]) + "||A|~");
                                             lnIpadddressgreaterthanzerorecords += 1;
                                         }
                                     }
@@ -645,12 +645,12 @@ namespace Stockfileacrossctcl
                                     // for a sell those columns are "0".
                                     if (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"]) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"]) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"]) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"]) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["MARGINQTY"]) != 0 || Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]) != 0)
                                     {
-                                        StreamWriter.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["BUYSELL"]) == "S" ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"]) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"])).ToString() : "0") + "||" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"]) + "|" + lnCafvalue2 + "||"
+                                        loFormfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["BUYSELL"]) == "S" ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"]) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"])).ToString() : "0") + "||" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"]) + "|" + lnCafvalue2 + "||"
                                             + (Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["BUYSELL"]) == "B" ? Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"]) : 0) + "|" + lnLogincasheamt + "|" + (Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["BUYSELL"]) == "B" ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"])).ToString() : "0") + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SEGMENT"]));
                                         lnUponrecords += 1;
                                         if (tnIpaddress == 1)
                                         {
-                                            StreamWriter8.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["BUYSELL"]) == "S" ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"]) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"])).ToString() : "0") + "||" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"]) + "|" + lnCafvalue2 + "||"
+                                            loIpuponfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + (Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["BUYSELL"]) == "S" ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"]) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"])).ToString() : "0") + "||" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"]) + "|" + lnCafvalue2 + "||"
                                                 + (Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["BUYSELL"]) == "B" ? Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"]) : 0) + "|" + lnLogincasheamt + "|" + (Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["BUYSELL"]) == "B" ? Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"])).ToString() : "0") + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SEGMENT"]));
                                             lnIpadddressadduponrecords += 1;
                                         }
@@ -660,11 +660,11 @@ namespace Stockfileacrossctcl
                                     // here, with CLTADIFF floored, so 7.8 gives 7.
                                     if (Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["BUYSELL"]) == "S" && Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"]) != 0)
                                     {
-                                        StreamWriter3.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) + "||" + lnCafvalue2 + "|" + lnLogincasheamt + "||" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SEGMENT"]));
+                                        loExcessfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) + "||" + lnCafvalue2 + "|" + lnLogincasheamt + "||" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SEGMENT"]));
                                         lnExcesscasherecords += 1;
                                         if (tnIpaddress == 1)
                                         {
-                                            StreamWriter11.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) + "||" + lnCafvalue2 + "|" + lnLogincasheamt + "||" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SEGMENT"]));
+                                            loIpexcess2file.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"])) + "||" + lnCafvalue2 + "|" + lnLogincasheamt + "||" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SEGMENT"]));
                                             lnIpadddressexcessshares += 1;
                                         }
                                     }
@@ -673,24 +673,24 @@ namespace Stockfileacrossctcl
                                     {
                                         if (lbRecordfiltered == false)
                                         {
-                                            StreamWriter4.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
+                                            loUponfirstfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
                                                 + string.Format("{0:0.00}", (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"]) == 0 ? 0 : Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"]) / Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"]))) + "||");
                                             lnOutofpoarecords += 1;
                                             if (tnIpaddress == 1)
                                             {
-                                                StreamWriter12.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
+                                                loIpupon2firstfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
                                                     + string.Format("{0:0.00}", (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"]) == 0 ? 0 : Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"]) / Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"]))) + "||");
                                                 lnIpadddressaddoperation1 += 1;
                                             }
                                         }
                                         else
                                         {
-                                            StreamWriter5.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
+                                            loUponsecondfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
                                                 + string.Format("{0:0.00}", (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"]) == 0 ? 0 : Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"]) / Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"]))) + "||");
                                             lnOutofpoashares += 1;
                                             if (tnIpaddress == 1)
                                             {
-                                                StreamWriter13.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
+                                                loIpupon2secondfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
                                                     + string.Format("{0:0.00}", (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"]) == 0 ? 0 : Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"]) / Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"]))) + "||");
                                                 lnIpadddressoutofpoarecords += 1;
                                             }
@@ -731,13 +731,13 @@ namespace Stockfileacrossctcl
                                             // CLTADIFF 0.4 and PLEDGEQTY 1 give floor(10.5 + 2 +
                                             // 0.4 + 1) = 13. GAF - SOLDQTY is written twice,
                                             // unfloored, and may be negative.
-                                            StreamWriter.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"]) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"]) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"]))
+                                            loFormfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"]) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"]) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"]))
                                                 + "|||Underlying Shares Missing|" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"]) + "|" + lnCafvalue2 + "|" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["MARGINQTY"]) + "|" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["MARGINQTY"]) + "|" + lnLogincasheamt + "|"
                                                 + (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]) - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["SOLDQTY"])) + "|" + (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]) - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["SOLDQTY"])) + "||" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["HAIRCUT"]));
                                             lnUponrecords += 1;
                                             if (tnIpaddress == 1)
                                             {
-                                                StreamWriter8.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"]) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"]) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"]))
+                                                loIpuponfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"]) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"]) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"]))
                                                     + "|||Underlying Shares Missing|" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["PLEDGEQTY"]) + "|" + lnCafvalue2 + "|" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["MARGINQTY"]) + "|" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["MARGINQTY"]) + "|" + lnLogincasheamt + "|"
                                                     + (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]) - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["SOLDQTY"])) + "|" + (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"]) - Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["SOLDQTY"])) + "||" + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["HAIRCUT"]));
                                                 lnIpadddressadduponrecords += 1;
@@ -748,11 +748,11 @@ namespace Stockfileacrossctcl
                                         // floored, so 4.9 gives 4.
                                         if (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["SOLDQTY"]) != 0)
                                         {
-                                            StreamWriter1.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["SOLDQTY"])) + "||");
+                                            loCfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["SOLDQTY"])) + "||");
                                             lnExcessrecords += 1;
                                             if (tnIpaddress == 1)
                                             {
-                                                StreamWriter9.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["SOLDQTY"])) + "||");
+                                                loIpexcessfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["SOLDQTY"])) + "||");
                                                 lnIpadddressexcessrecords += 1;
                                             }
                                         }
@@ -781,13 +781,13 @@ namespace Stockfileacrossctcl
                                             // spaces, pick "E" for "EQ" and "O" for anything else.
                                             // A one-letter or empty series pads to two characters,
                                             // so Substring cannot fail, and it gives "O".
-                                            StreamWriter2.WriteLine("[" + (tblOmnesysdetails.Rows[lnCounter]["SERIES"].ToString().Trim().PadRight(2, ' ').Substring(0, 2) == "EQ" ? "E" : "O") + "|" + tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SERIES"]) + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|"
+                                            loUponfile.WriteLine("[" + (tblOmnesysdetails.Rows[lnCounter]["SERIES"].ToString().Trim().PadRight(2, ' ').Substring(0, 2) == "EQ" ? "E" : "O") + "|" + tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SERIES"]) + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|"
                                                 + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "|"
                                                 + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"]) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"]) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"])) + "|");
                                             lnUponcasherecords += 1;
                                             if (tnIpaddress == 1)
                                             {
-                                                StreamWriter10.WriteLine("[" + (tblOmnesysdetails.Rows[lnCounter]["SERIES"].ToString().Trim().PadRight(2, ' ').Substring(0, 2) == "EQ" ? "E" : "O") + "|" + tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SERIES"]) + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|"
+                                                loIpupon2file.WriteLine("[" + (tblOmnesysdetails.Rows[lnCounter]["SERIES"].ToString().Trim().PadRight(2, ' ').Substring(0, 2) == "EQ" ? "E" : "O") + "|" + tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SERIES"]) + "|" + Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["CTCLTRANSPOANO"]) + "|"
                                                     + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "|"
                                                     + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["NETQTY"]) + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["DETO"])) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CLTADIFF"]) + Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["GAF"])) + "|");
                                                 lnIpadddressexcesscasherecords += 1;
@@ -799,24 +799,24 @@ namespace Stockfileacrossctcl
                                     {
                                         if (lbRecordfiltered == false)
                                         {
-                                            StreamWriter4.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
+                                            loUponfirstfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
                                                 + (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"]) == 0 ? 0 : Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"]) / Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||");
                                             lnOutofpoarecords += 1;
                                             if (tnIpaddress == 1)
                                             {
-                                                StreamWriter12.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
+                                                loIpupon2firstfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
                                                     + (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"]) == 0 ? 0 : Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"]) / Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||");
                                                 lnIpadddressaddoperation1 += 1;
                                             }
                                         }
                                         else
                                         {
-                                            StreamWriter5.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
+                                            loUponsecondfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
                                                 + (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"]) == 0 ? 0 : Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"]) / Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||");
                                             lnOutofpoashares += 1;
                                             if (tnIpaddress == 1)
                                             {
-                                                StreamWriter13.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
+                                                loIpupon2secondfile.WriteLine(tblOmnesysdetails.Rows[lnCounter]["CLTACCODE"].ToString().Trim() + "|IEO|" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["SCRIPCODE"]).Trim() : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) + "||" + (string.IsNullOrEmpty(Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINCODE"]).Trim()) ? "" : Convert.ToString(tblOmnesysdetails.Rows[lnCounter]["ISINNAME"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||" + Math.Floor(Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"])) + "||"
                                                     + (Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"]) == 0 ? 0 : Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPCLEXCHOLDERC"]) / Convert.ToDouble(tblOmnesysdetails.Rows[lnCounter]["CDPL"])) + "||");
                                                 lnIpadddressoutofpoarecords += 1;
                                             }
@@ -831,74 +831,74 @@ namespace Stockfileacrossctcl
                 // This closes the last group's files and the IP copies together. It must come
                 // before the stats below, which read each file's length and last write time from
                 // disk.
-                if (StreamWriter != null)
+                if (loFormfile != null)
                 {
-                    StreamWriter.Close();
+                    loFormfile.Close();
                 }
 
-                if (StreamWriter8 != null)
+                if (loIpuponfile != null)
                 {
-                    StreamWriter8.Close();
+                    loIpuponfile.Close();
                 }
 
-                if (StreamWriter1 != null)
+                if (loCfile != null)
                 {
-                    StreamWriter1.Close();
+                    loCfile.Close();
                 }
 
-                if (StreamWriter9 != null)
+                if (loIpexcessfile != null)
                 {
-                    StreamWriter9.Close();
+                    loIpexcessfile.Close();
                 }
 
-                if (StreamWriter2 != null)
+                if (loUponfile != null)
                 {
-                    StreamWriter2.Close();
+                    loUponfile.Close();
                 }
 
-                if (StreamWriter10 != null)
+                if (loIpupon2file != null)
                 {
-                    StreamWriter10.Close();
+                    loIpupon2file.Close();
                 }
 
-                if (StreamWriter3 != null)
+                if (loExcessfile != null)
                 {
-                    StreamWriter3.Close();
+                    loExcessfile.Close();
                 }
 
-                if (StreamWriter11 != null)
+                if (loIpexcess2file != null)
                 {
-                    StreamWriter11.Close();
+                    loIpexcess2file.Close();
                 }
 
-                if (StreamWriter4 != null)
+                if (loUponfirstfile != null)
                 {
-                    StreamWriter4.Close();
+                    loUponfirstfile.Close();
                 }
 
-                if (StreamWriter12 != null)
+                if (loIpupon2firstfile != null)
                 {
-                    StreamWriter12.Close();
+                    loIpupon2firstfile.Close();
                 }
 
-                if (StreamWriter5 != null)
+                if (loUponsecondfile != null)
                 {
-                    StreamWriter5.Close();
+                    loUponsecondfile.Close();
                 }
 
-                if (StreamWriter13 != null)
+                if (loIpupon2secondfile != null)
                 {
-                    StreamWriter13.Close();
+                    loIpupon2secondfile.Close();
                 }
 
-                if (StreamWriter6 != null)
+                if (loGt0file != null)
                 {
-                    StreamWriter6.Close();
+                    loGt0file.Close();
                 }
 
-                if (StreamWriter7 != null)
+                if (loIpgt0file != null)
                 {
-                    StreamWriter7.Close();
+                    loIpgt0file.Close();
                 }
 
                 //####################### LAST FILE WRITING ################################
@@ -928,36 +928,36 @@ namespace Stockfileacrossctcl
 
                 // Close already releases each writer, and calling Dispose on a closed StreamWriter
                 // does nothing more, so this pass has no further effect on the files.
-                StreamWriter?.Dispose();
-                StreamWriter1?.Dispose();
-                StreamWriter2?.Dispose();
-                StreamWriter3?.Dispose();
-                StreamWriter4?.Dispose();
-                StreamWriter5?.Dispose();
-                StreamWriter6?.Dispose();
-                StreamWriter7?.Dispose();
-                StreamWriter8?.Dispose();
-                StreamWriter9?.Dispose();
-                StreamWriter10?.Dispose();
-                StreamWriter11?.Dispose();
-                StreamWriter12?.Dispose();
-                StreamWriter13?.Dispose();
+                loFormfile?.Dispose();
+                loCfile?.Dispose();
+                loUponfile?.Dispose();
+                loExcessfile?.Dispose();
+                loUponfirstfile?.Dispose();
+                loUponsecondfile?.Dispose();
+                loGt0file?.Dispose();
+                loIpgt0file?.Dispose();
+                loIpuponfile?.Dispose();
+                loIpexcessfile?.Dispose();
+                loIpupon2file?.Dispose();
+                loIpexcess2file?.Dispose();
+                loIpupon2firstfile?.Dispose();
+                loIpupon2secondfile?.Dispose();
                 #endregion
                 //---------------------------------------------------------------------------
-                StreamWriter = null;
-                StreamWriter1 = null;
-                StreamWriter2 = null;
-                StreamWriter3 = null;
-                StreamWriter4 = null;
-                StreamWriter5 = null;
-                StreamWriter6 = null;
-                StreamWriter7 = null;
-                StreamWriter8 = null;
-                StreamWriter9 = null;
-                StreamWriter10 = null;
-                StreamWriter11 = null;
-                StreamWriter12 = null;
-                StreamWriter13 = null;
+                loFormfile = null;
+                loCfile = null;
+                loUponfile = null;
+                loExcessfile = null;
+                loUponfirstfile = null;
+                loUponsecondfile = null;
+                loGt0file = null;
+                loIpgt0file = null;
+                loIpuponfile = null;
+                loIpexcessfile = null;
+                loIpupon2file = null;
+                loIpexcess2file = null;
+                loIpupon2firstfile = null;
+                loIpupon2secondfile = null;
                 // Only the local reference is cleared; the caller's table is untouched.
                 tblOmnesysdetails = null;
 
@@ -985,91 +985,91 @@ namespace Stockfileacrossctcl
                 // Writers are closed here so their handles are released even when the failure came
                 // partway through a group. Writers that were never opened are still null and are
                 // skipped.
-                if (StreamWriter != null)
+                if (loFormfile != null)
                 {
-                    StreamWriter.Close();
+                    loFormfile.Close();
                 }
 
-                if (StreamWriter8 != null)
+                if (loIpuponfile != null)
                 {
-                    StreamWriter8.Close();
+                    loIpuponfile.Close();
                 }
 
-                if (StreamWriter1 != null)
+                if (loCfile != null)
                 {
-                    StreamWriter1.Close();
+                    loCfile.Close();
                 }
 
-                if (StreamWriter9 != null)
+                if (loIpexcessfile != null)
                 {
-                    StreamWriter9.Close();
+                    loIpexcessfile.Close();
                 }
 
-                if (StreamWriter2 != null)
+                if (loUponfile != null)
                 {
-                    StreamWriter2.Close();
+                    loUponfile.Close();
                 }
 
-                if (StreamWriter10 != null)
+                if (loIpupon2file != null)
                 {
-                    StreamWriter10.Close();
+                    loIpupon2file.Close();
                 }
 
-                if (StreamWriter3 != null)
+                if (loExcessfile != null)
                 {
-                    StreamWriter3.Close();
+                    loExcessfile.Close();
                 }
 
-                if (StreamWriter11 != null)
+                if (loIpexcess2file != null)
                 {
-                    StreamWriter11.Close();
+                    loIpexcess2file.Close();
                 }
 
-                if (StreamWriter4 != null)
+                if (loUponfirstfile != null)
                 {
-                    StreamWriter4.Close();
+                    loUponfirstfile.Close();
                 }
 
-                if (StreamWriter12 != null)
+                if (loIpupon2firstfile != null)
                 {
-                    StreamWriter12.Close();
+                    loIpupon2firstfile.Close();
                 }
 
-                if (StreamWriter5 != null)
+                if (loUponsecondfile != null)
                 {
-                    StreamWriter5.Close();
+                    loUponsecondfile.Close();
                 }
 
-                if (StreamWriter13 != null)
+                if (loIpupon2secondfile != null)
                 {
-                    StreamWriter13.Close();
+                    loIpupon2secondfile.Close();
                 }
 
-                if (StreamWriter6 != null)
+                if (loGt0file != null)
                 {
-                    StreamWriter6.Close();
+                    loGt0file.Close();
                 }
 
-                if (StreamWriter7 != null)
+                if (loIpgt0file != null)
                 {
-                    StreamWriter7.Close();
+                    loIpgt0file.Close();
                 }
 
 
-                StreamWriter?.Dispose();
-                StreamWriter1?.Dispose();
-                StreamWriter2?.Dispose();
-                StreamWriter3?.Dispose();
-                StreamWriter4?.Dispose();
-                StreamWriter5?.Dispose();
-                StreamWriter6?.Dispose();
-                StreamWriter7?.Dispose();
-                StreamWriter8?.Dispose();
-                StreamWriter9?.Dispose();
-                StreamWriter10?.Dispose();
-                StreamWriter11?.Dispose();
-                StreamWriter12?.Dispose();
-                StreamWriter13?.Dispose();
+                loFormfile?.Dispose();
+                loCfile?.Dispose();
+                loUponfile?.Dispose();
+                loExcessfile?.Dispose();
+                loUponfirstfile?.Dispose();
+                loUponsecondfile?.Dispose();
+                loGt0file?.Dispose();
+                loIpgt0file?.Dispose();
+                loIpuponfile?.Dispose();
+                loIpexcessfile?.Dispose();
+                loIpupon2file?.Dispose();
+                loIpexcess2file?.Dispose();
+                loIpupon2firstfile?.Dispose();
+                loIpupon2secondfile?.Dispose();
 
                 // The message replaces any earlier value of gcErrormessage, so the "Interface
                 // file" check on success never sees it within this run. It names the method
