@@ -1,7 +1,7 @@
 // Stand-ins for the holders of text that the code hides from its reader (numbered or named
 // lookups). They exist so that the files compile. None of them decodes anything or gives text in
 // place of the hidden one: every member throws NotSupportedException, so the jobs built on them
-// stop there (see ../shared/JOBS.md, "Cannot work").
+// stop there (the README lists them among the jobs that cannot work).
 using System;
 
 namespace Ldcommon
