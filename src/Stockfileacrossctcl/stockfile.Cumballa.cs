@@ -44,11 +44,11 @@ namespace Stockfileacrossctcl
             StreamWriter loSw_Scripdetail_Cloud = null;
             StreamWriter loSw_Cummarybreakup_Cloud = null;
             StreamWriter loSw_Notionalbreakup_Cloud = null;
-            bool lnIncNotional = false;
+            bool llIncNotional = false;
 
             if (tcExchangeOperation.Trim() != "NSEFO")
             {
-                lnIncNotional = true;
+                llIncNotional = true;
             }
 
             try
@@ -658,11 +658,11 @@ namespace Stockfileacrossctcl
 
                             // Turnover lines go to the first breakup file (tnFirstoperation) only
                             // when tcExchangeOperation is NSEFO. For any other exchange they go to
-                            // the second breakup file (tnSecondoperation). lnIncNotional is fixed
+                            // the second breakup file (tnSecondoperation). llIncNotional is fixed
                             // for the whole call.
                             if (Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["TURNOVER"])) != 0)
                             {
-                                if (!lnIncNotional)
+                                if (!llIncNotional)
                                 {
                                     // When CP_ACATYPE is blank it falls back to ACATYPE and leaves
                                     // the name column empty. When it is present, FIRMNAME is
@@ -830,7 +830,7 @@ namespace Stockfileacrossctcl
 
                             if (Math.Floor(Convert.ToDouble(tblCumballadetails.Rows[lnCtrow]["TURNOVER"])) != 0)
                             {
-                                if (!lnIncNotional)
+                                if (!llIncNotional)
                                 {
                                     loSw_Cummarybreakup.WriteLine(tblCumballadetails.Rows[lnCtrow]["FIRMCODE"].ToString().Trim() + "," +
                                     (string.IsNullOrEmpty(Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) ? Convert.ToString(tblCumballadetails.Rows[lnCtrow]["ACATYPE"]).Trim() : Convert.ToString(tblCumballadetails.Rows[lnCtrow]["CP_ACATYPE"]).Trim()) + "," +

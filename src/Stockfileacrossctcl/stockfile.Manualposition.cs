@@ -55,7 +55,7 @@ namespace Stockfileacrossctcl
                 VsecondExchange = 8;
             }
 
-            DataTable llTemp = new DataTable();
+            DataTable loTemp = new DataTable();
             DataTable tblTrial = new DataTable();
             StreamWriter loFirstwritetextfile = null;
             StreamWriter loSecondwritetextfile = null;
@@ -105,13 +105,13 @@ namespace Stockfileacrossctcl
                 string lcFirmsummarycondition = string.Empty;
                 string lcFirmouclipactcondition = string.Empty;
 
-                DataTable llHomeinfo = new DataTable();
+                DataTable loHomeinfo = new DataTable();
 
                 lcCloudsql = loLdcommon.gcMessages.GetMessage(565);
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(859);
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(946) + loLdcommon.gcFirmnumber + loLdcommon.gcMessages.GetMessage(560);
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcCloudsql, loLdcommon.gcConn);
-                loLdcommon.moDataadapter.Fill(llHomeinfo);
+                loLdcommon.moDataadapter.Fill(loHomeinfo);
 
                 if (!String.IsNullOrEmpty(tcFirmfilter.Trim()))
                 {
@@ -150,7 +150,7 @@ namespace Stockfileacrossctcl
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(4505);
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(4580) + lcFirmsummarycondition;
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcCloudsql, loLdcommon.gcConn);
-                loLdcommon.moDataadapter.Fill(llTemp);
+                loLdcommon.moDataadapter.Fill(loTemp);
 
                 lcCloudsql = loLdcommon.gcMessages.GetMessage(4661);
                 lcCloudsql += loLdcommon.gcMessages.GetMessage(4732);
@@ -269,7 +269,7 @@ namespace Stockfileacrossctcl
                     }
                 }
 
-                if (System.Convert.ToDouble(llTemp.Rows[0]["TOTLESSCOUNTER"]) != 0)
+                if (System.Convert.ToDouble(loTemp.Rows[0]["TOTLESSCOUNTER"]) != 0)
                 {
                     lcPoasubquery += loLdcommon.gcMessages.GetMessage(6087);
                     lcPoasubquery += loLdcommon.gcMessages.GetMessage(6110);
@@ -1286,14 +1286,14 @@ namespace Stockfileacrossctcl
                     tblStockdetails = null;
                     if (tblTrial != null) tblTrial.Dispose();
                     tblTrial = null;
-                    if (llTemp != null) llTemp.Dispose();
-                    llTemp = null;
+                    if (loTemp != null) loTemp.Dispose();
+                    loTemp = null;
                     if (tblFilename != null) tblFilename.Dispose();
                     tblFilename = null;
                     if (tblErrorlog != null) tblErrorlog.Dispose();
                     tblErrorlog = null;
-                    if (llHomeinfo != null) llHomeinfo.Dispose();
-                    llHomeinfo = null;
+                    if (loHomeinfo != null) loHomeinfo.Dispose();
+                    loHomeinfo = null;
                     return;
                 }
 
@@ -1465,7 +1465,7 @@ namespace Stockfileacrossctcl
                         VQTY = System.Convert.ToDouble(tblStockdetails.Rows[lnRow]["VQUANTITY"]) + System.Convert.ToDouble(tblStockdetails.Rows[lnRow]["SQUANTITY"]);
                     }
                     VPQUANTITY = System.Convert.ToDouble(tblStockdetails.Rows[lnRow]["PQUANTITY"]);
-                    double lcHairCut = 0;
+                    double lnHaircut = 0;
 
                     if (tnStocklogic == 1)
                     {
@@ -1508,15 +1508,15 @@ namespace Stockfileacrossctcl
                             lcRHC = lcRHC * kk;
                             if (mm != 0)
                             {
-                                lcHairCut = (100 - Math.Round((lcRHC / mm) * 100, 2));
+                                lnHaircut = (100 - Math.Round((lcRHC / mm) * 100, 2));
                             }
                             else
                             {
-                                lcHairCut = 0;
+                                lnHaircut = 0;
                             }
                             if (VQTY + VNEPOQTY + VPQUANTITY <= oo)
                             {
-                                lcHairCut = 100 - (kk * 100);
+                                lnHaircut = 100 - (kk * 100);
                             }
                         }
                         else
@@ -1540,15 +1540,15 @@ namespace Stockfileacrossctcl
                             lcRHC = lcRHC * rr;
                             if (mm != 0)
                             {
-                                lcHairCut = (100 - Math.Round((lcRHC / mm) * 100, 2));
+                                lnHaircut = (100 - Math.Round((lcRHC / mm) * 100, 2));
                             }
                             else
                             {
-                                lcHairCut = 0;
+                                lnHaircut = 0;
                             }
                             if (VQTY + VNEPOQTY + VPQUANTITY <= oo)
                             {
-                                lcHairCut = 100 - (rr * 100);
+                                lnHaircut = 100 - (rr * 100);
                             }
                         }
                         if (llLotset > 1)
@@ -1560,7 +1560,7 @@ namespace Stockfileacrossctcl
                     }
                     else if (Convert.ToDouble(tblStockdetails.Rows[lnRow][loLdcommon.gcMessages.GetMessage(266531)]) != 0)
                     {
-                        lcHairCut = Math.Round(100 - (Convert.ToDouble(tblStockdetails.Rows[lnRow][loLdcommon.gcMessages.GetMessage(266531)]) * 100), 2);
+                        lnHaircut = Math.Round(100 - (Convert.ToDouble(tblStockdetails.Rows[lnRow][loLdcommon.gcMessages.GetMessage(266531)]) * 100), 2);
                     }
                     VQTY = VQTY - System.Convert.ToDouble(tblStockdetails.Rows[lnRow]["NOOFDAYSQTY"]);
 
@@ -1608,13 +1608,13 @@ namespace Stockfileacrossctcl
                                     }
                                 }
 
-                                if (tnStocklogic == 1 && lcHairCut != 0)
+                                if (tnStocklogic == 1 && lnHaircut != 0)
                                 {
-                                    VMARGINRATE = lcHairCut;
+                                    VMARGINRATE = lnHaircut;
                                 }
-                                else if (tnStocklogic == 0 && lcHairCut != 0)
+                                else if (tnStocklogic == 0 && lnHaircut != 0)
                                 {
-                                    VMARGINRATE = lcHairCut;
+                                    VMARGINRATE = lnHaircut;
                                 }
                                 if (tnCfshaircut == 1)
                                 {
@@ -1814,8 +1814,8 @@ namespace Stockfileacrossctcl
                 loSecondwritetextfile = null;
                 loFirstIPwritetextfile = null;
                 loSecondIPwritetextfile = null;
-                llTemp = null;
-                llHomeinfo = null;
+                loTemp = null;
+                loHomeinfo = null;
 
                 return;
             }

@@ -64,10 +64,10 @@ namespace Stockfileacrossctcl
                 }
 
                 // Only the literal "-1", after trimming, turns exchange operation off.
-                bool lcexchangeoperation=false;
+                bool llExchangeoperation=false;
                 if (tcExchangeOperation.Trim() != "-1")
                 {
-                    lcexchangeoperation = true;
+                    llExchangeoperation = true;
                 }
 
                 // File rows are added before any file is opened. If opening fails, the caller's
@@ -560,7 +560,7 @@ namespace Stockfileacrossctcl
                                         // tcExchangeOperation "-1" means records go to the
                                         // global-net file. Any other value sends them to the
                                         // global-total file. A single run never writes both.
-                                        if (!lcexchangeoperation)
+                                        if (!llExchangeoperation)
                                         {
                                             // A row with an NSE symbol is tagged with
                                             // tnFirstoperation, shows the NSE symbol and includes

@@ -91,7 +91,7 @@ namespace riskdetails
                         return;
                     }
                 }
-                string loFilenamepath = lcFilepath + clstext.gcTextFor(265129) + tcDirectdepositfile;
+                string lcFilenamepath = lcFilepath + clstext.gcTextFor(265129) + tcDirectdepositfile;
                 lcString = clstext.gcTextFor(4661);
                 lcString +=clstext.gcTextFor(4732);
                 lcString += clstext.gcTextFor(4775);
@@ -99,11 +99,11 @@ namespace riskdetails
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcString, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(tblFilename);
                 DataRow loDataRow = tblFilename.NewRow();
-                loDataRow[clstext.gcTextFor(265192)] = loFilenamepath;
+                loDataRow[clstext.gcTextFor(265192)] = lcFilenamepath;
                 loDataRow[clstext.gcTextFor(265211)] = 0;
                 tblFilename.Rows.Add(loDataRow);
 
-                loOutput1 = new StreamWriter(loFilenamepath);
+                loOutput1 = new StreamWriter(lcFilenamepath);
                 long tnTotalCount = 0;
                 long tnExportcount = 0;
                 for (int lncounter = 0; lncounter <= tblMarginnew.Rows.Count - 1; lncounter++)
@@ -128,7 +128,7 @@ namespace riskdetails
                 }
 
                 if (loOutput1 != null) loOutput1.Close();
-                loLdcommon.setUserImportFilesstat(tdTransactiondate, clstext.gcTextFor(1113424), loFilenamepath, clstext.gcTextFor(10812), clstext.gcTextFor(10812), 0, tnTotalCount, tnExportcount, new FileInfo(loFilenamepath).Length, File.GetLastWriteTime(loFilenamepath), 0, 0);
+                loLdcommon.setUserImportFilesstat(tdTransactiondate, clstext.gcTextFor(1113424), lcFilenamepath, clstext.gcTextFor(10812), clstext.gcTextFor(10812), 0, tnTotalCount, tnExportcount, new FileInfo(lcFilenamepath).Length, File.GetLastWriteTime(lcFilenamepath), 0, 0);
 
                 loLdcommon.gcErrormessage = clstext.gcTextFor(268337);
                 if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
@@ -254,7 +254,7 @@ namespace riskdetails
                         return;
                     }
                 }
-                string loFilenamepath = lcFilepath + clstext.gcTextFor(265129) + tcDirectdepositfile;
+                string lcFilenamepath = lcFilepath + clstext.gcTextFor(265129) + tcDirectdepositfile;
                 lcString = clstext.gcTextFor(4661);
                 lcString += clstext.gcTextFor(4732);
                 lcString += clstext.gcTextFor(4775);
@@ -262,11 +262,11 @@ namespace riskdetails
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcString, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(tblFilename);
                 DataRow loDataRow = tblFilename.NewRow();
-                loDataRow[clstext.gcTextFor(265192)] = loFilenamepath;
+                loDataRow[clstext.gcTextFor(265192)] = lcFilenamepath;
                 loDataRow[clstext.gcTextFor(265211)] = 0;
                 tblFilename.Rows.Add(loDataRow);
 
-                loOutput1 = new StreamWriter(loFilenamepath);
+                loOutput1 = new StreamWriter(lcFilenamepath);
                 long tnTotalCount = 0;
                 long tnExportcount = 0;
                 for (int lncounter = 0; lncounter <= tblMarginnew.Rows.Count - 1; lncounter++)
@@ -295,7 +295,7 @@ namespace riskdetails
                 loOutput1?.Dispose();
                 loOutput1 = null;
                 
-                loLdcommon.setUserImportFilesstat(tdTransactiondate, clstext.gcTextFor(1113424), loFilenamepath, clstext.gcTextFor(10812), clstext.gcTextFor(10812), 0, tnTotalCount, tnExportcount, new FileInfo(loFilenamepath).Length, File.GetLastWriteTime(loFilenamepath), 0, 0);
+                loLdcommon.setUserImportFilesstat(tdTransactiondate, clstext.gcTextFor(1113424), lcFilenamepath, clstext.gcTextFor(10812), clstext.gcTextFor(10812), 0, tnTotalCount, tnExportcount, new FileInfo(lcFilenamepath).Length, File.GetLastWriteTime(lcFilenamepath), 0, 0);
 
                 tblMarginnew?.Dispose();
                 tblMarginnew = null;

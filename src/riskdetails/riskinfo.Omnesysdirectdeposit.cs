@@ -20,7 +20,7 @@ namespace riskdetails
         public void Omnesysdirectdeposit(string tcFirmfilter, string tcFilepath, out DataTable tblFilename, ldclasslibrary loLdcommon, string tcMarginfile, string tcDirectdepositfile, string tcFormulatype, System.DateTime tdTransactiondate)
         {
             tblFilename = new DataTable();
-            StreamWriter lcFile = null;
+            StreamWriter loFile = null;
             string lcCmd = string.Empty;
             try
             {
@@ -76,8 +76,8 @@ namespace riskdetails
                         // to the catch block. A filter with no matching EXCHG row therefore ends
                         // as an error.
                         Convert.ToInt16(ltblCompany.Rows[0]["KODE_PIALANG"]);
-                        DataTable lblFirm = new DataTable();
-                        // This opening parenthesis is closed by the one appended at line 75. The
+                        DataTable ltblFirm = new DataTable();
+                        // This opening parenthesis is closed by the one appended after it. The
                         // space after each comma only pads the literals' separators.
                         string ssql = "(SELECT PTYCODE FROM PARTYROLE WHERE PARTYROLE = 'C' AND PTYCODE IN ('" + tcFirmfilter.Replace("'", "''").Replace(",", "', '") + "')";
                         lcCmd = "SELECT PTYCODE";
@@ -87,8 +87,8 @@ namespace riskdetails
                         lcCmd += ssql;
                         lcCmd += ")";
                         loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcCmd, loLdcommon.gcConn);
-                        loLdcommon.moDataadapter.Fill(lblFirm);
-                        if (lblFirm.Rows.Count == 0)
+                        loLdcommon.moDataadapter.Fill(ltblFirm);
+                        if (ltblFirm.Rows.Count == 0)
                         {
                             loLdcommon.gcErrormessage = "No active firm found for the selected filter.";
                             if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -98,9 +98,9 @@ namespace riskdetails
                             tblFilename = null;
                             return;
                         }
-                        // Rows.Find at line 129 needs this primary key, so it must be set before
-                        // the loop.
-                        lblFirm.PrimaryKey = new DataColumn[] { lblFirm.Columns["PTYCODE"] };
+                        // Rows.Find in the loop below needs this primary key, so it must be set
+                        // before the loop.
+                        ltblFirm.PrimaryKey = new DataColumn[] { ltblFirm.Columns["PTYCODE"] };
                         string lcpath;
                         // A blank path falls back to the user's temp directory.
                         if (tcFilepath.Trim() == "")
@@ -132,16 +132,16 @@ namespace riskdetails
                         dr["FILENAME"] = lcfile;
                         dr["STATUS"] = 0;
                         tblFilename.Rows.Add(dr);
-                        lcFile = new StreamWriter(lcfile);
+                        loFile = new StreamWriter(lcfile);
                         // WITHDRAW gets a three-column header. Every other formula, including
                         // DETAIL, gets the two-column one.
                         if (tcFormulatype.Trim() == "WITHDRAW")
                         {
-                            lcFile.WriteLine("ACCOUNT;AMOUNT;REMARK");
+                            loFile.WriteLine("ACCOUNT;AMOUNT;REMARK");
                         }
                         else
                         {
-                            lcFile.WriteLine("ACCOUNT;AMOUNT");
+                            loFile.WriteLine("ACCOUNT;AMOUNT");
                         }
                         long lntotal = 0L;
                         long linsert = 0L;
@@ -151,7 +151,7 @@ namespace riskdetails
                         while (i <= (ltblMargin.Rows.Count - 1))
                         {
                             lntotal += 1L;
-                            if (lblFirm.Rows.Find(new object[] { ltblMargin.Rows[i]["PTYCODE"] }) != null)
+                            if (ltblFirm.Rows.Find(new object[] { ltblMargin.Rows[i]["PTYCODE"] }) != null)
                             {
                                 string lcformula = tcFormulatype.Trim();
                                 if (lcformula == "TOTAL")
@@ -160,13 +160,13 @@ namespace riskdetails
                                     // unrealized -30 and premium 5 give 75.
                                     if (((Convert.ToDouble(ltblMargin.Rows[i]["LEDGERBALANCE"]) + Convert.ToDouble(ltblMargin.Rows[i]["UNREALIZEDPL"])) + Convert.ToDouble(ltblMargin.Rows[i]["PREMIUM"])) != 0.0)
                                     {
-                                        lcFile.WriteLine(Convert.ToString(ltblMargin.Rows[i]["DDB_ACCOUNTCODE"]).Trim() + ";" + Convert.ToString((Convert.ToDouble(ltblMargin.Rows[i]["LEDGERBALANCE"]) + Convert.ToDouble(ltblMargin.Rows[i]["UNREALIZEDPL"])) + Convert.ToDouble(ltblMargin.Rows[i]["PREMIUM"])));
+                                        loFile.WriteLine(Convert.ToString(ltblMargin.Rows[i]["DDB_ACCOUNTCODE"]).Trim() + ";" + Convert.ToString((Convert.ToDouble(ltblMargin.Rows[i]["LEDGERBALANCE"]) + Convert.ToDouble(ltblMargin.Rows[i]["UNREALIZEDPL"])) + Convert.ToDouble(ltblMargin.Rows[i]["PREMIUM"])));
                                         linsert += 1L;
                                     }
                                 }
                                 else if (lcformula == "CASH")
                                 {
-                                    lcFile.WriteLine(Convert.ToString(ltblMargin.Rows[i]["DDB_ACCOUNTCODE"]).Trim() + ";" + Convert.ToString(Convert.ToDouble(ltblMargin.Rows[i]["CASHBALANCE"])));
+                                    loFile.WriteLine(Convert.ToString(ltblMargin.Rows[i]["DDB_ACCOUNTCODE"]).Trim() + ";" + Convert.ToString(Convert.ToDouble(ltblMargin.Rows[i]["CASHBALANCE"])));
                                     linsert += 1L;
                                 }
                                 else if (lcformula == "WITHDRAW")
@@ -174,7 +174,7 @@ namespace riskdetails
                                     // WITHDRAW joins account and amount with a comma and ends the
                                     // line with a semicolon, unlike the other formulas. The amount
                                     // is negated, so init 200 and add 50 give -250.
-                                    lcFile.WriteLine(Convert.ToString(ltblMargin.Rows[i]["DDB_ACCOUNTCODE"]).Trim() + "," + Convert.ToString((Convert.ToDouble(ltblMargin.Rows[i]["DDB_AMOUNTINIT"]) + Convert.ToDouble(ltblMargin.Rows[i]["DDB_AMOUNTADD"])) * -1.0) + ";");
+                                    loFile.WriteLine(Convert.ToString(ltblMargin.Rows[i]["DDB_ACCOUNTCODE"]).Trim() + "," + Convert.ToString((Convert.ToDouble(ltblMargin.Rows[i]["DDB_AMOUNTINIT"]) + Convert.ToDouble(ltblMargin.Rows[i]["DDB_AMOUNTADD"])) * -1.0) + ";");
                                     linsert += 1L;
                                 }
                                 else if (lcformula == "COLLATERAL")
@@ -183,7 +183,7 @@ namespace riskdetails
                                     // rows are still counted in lntotal.
                                     if (ltblMargin.Columns.Contains("COLLATERALVALUE"))
                                     {
-                                        lcFile.WriteLine(Convert.ToString(ltblMargin.Rows[i]["DDB_ACCOUNTCODE"]).Trim() + ";" + Convert.ToString(Convert.ToDouble(ltblMargin.Rows[i]["COLLATERALVALUE"])));
+                                        loFile.WriteLine(Convert.ToString(ltblMargin.Rows[i]["DDB_ACCOUNTCODE"]).Trim() + ";" + Convert.ToString(Convert.ToDouble(ltblMargin.Rows[i]["COLLATERALVALUE"])));
                                         linsert += 1L;
                                     }
                                 }
@@ -194,7 +194,7 @@ namespace riskdetails
                                     // 50 = 550 is written as -550.
                                     if ((Convert.ToDouble(ltblMargin.Rows[i]["NETLIQUIDITY"]) + (Convert.ToDouble(ltblMargin.Rows[i]["INITIALMARGIN"]) * -1.0) + (Convert.ToDouble(ltblMargin.Rows[i]["MAINTENANCEMARGIN"]) * -1.0) + Convert.ToDouble(ltblMargin.Rows[i]["EXPOSURE"])) != 0.0)
                                     {
-                                        lcFile.WriteLine(Convert.ToString(ltblMargin.Rows[i]["DDB_ACCOUNTCODE"]).Trim() + ";" + Convert.ToString((Convert.ToDouble(ltblMargin.Rows[i]["NETLIQUIDITY"]) + (Convert.ToDouble(ltblMargin.Rows[i]["INITIALMARGIN"]) * -1.0) + (Convert.ToDouble(ltblMargin.Rows[i]["MAINTENANCEMARGIN"]) * -1.0) + Convert.ToDouble(ltblMargin.Rows[i]["EXPOSURE"])) * -1.0));
+                                        loFile.WriteLine(Convert.ToString(ltblMargin.Rows[i]["DDB_ACCOUNTCODE"]).Trim() + ";" + Convert.ToString((Convert.ToDouble(ltblMargin.Rows[i]["NETLIQUIDITY"]) + (Convert.ToDouble(ltblMargin.Rows[i]["INITIALMARGIN"]) * -1.0) + (Convert.ToDouble(ltblMargin.Rows[i]["MAINTENANCEMARGIN"]) * -1.0) + Convert.ToDouble(ltblMargin.Rows[i]["EXPOSURE"])) * -1.0));
                                         linsert += 1L;
                                     }
                                 }
@@ -203,7 +203,7 @@ namespace riskdetails
                                     // DETAIL writes seven fields. The last one is total minus add,
                                     // so total 500 and add 120 give 380.
                                     double lnsummargin = Convert.ToDouble(ltblMargin.Rows[i]["DDB_TOTALAMOUNT"]) - Convert.ToDouble(ltblMargin.Rows[i]["DDB_AMOUNTADD"]);
-                                    lcFile.WriteLine(Convert.ToString(ltblMargin.Rows[i]["DDB_ACCOUNTCODE"]).Trim() + ";" + ((Convert.ToDouble(ltblMargin.Rows[i]["ACTIVE"]) == 1.0) ? "Y" : "") + ";" + Convert.ToString(Convert.ToDouble(ltblMargin.Rows[i]["DDB_AMOUNTINIT"]) * -1.0) + ";" + Convert.ToString(Convert.ToDouble(ltblMargin.Rows[i]["LIMIT"])) + ";" + Convert.ToString(ltblMargin.Rows[i]["REMARKS"]) + ";" + Convert.ToString(Convert.ToDouble(ltblMargin.Rows[i]["EQUITY"]) - Convert.ToDouble(ltblMargin.Rows[i]["EXPOSURE"])) + ";" + Convert.ToString(lnsummargin) + ";");
+                                    loFile.WriteLine(Convert.ToString(ltblMargin.Rows[i]["DDB_ACCOUNTCODE"]).Trim() + ";" + ((Convert.ToDouble(ltblMargin.Rows[i]["ACTIVE"]) == 1.0) ? "Y" : "") + ";" + Convert.ToString(Convert.ToDouble(ltblMargin.Rows[i]["DDB_AMOUNTINIT"]) * -1.0) + ";" + Convert.ToString(Convert.ToDouble(ltblMargin.Rows[i]["LIMIT"])) + ";" + Convert.ToString(ltblMargin.Rows[i]["REMARKS"]) + ";" + Convert.ToString(Convert.ToDouble(ltblMargin.Rows[i]["EQUITY"]) - Convert.ToDouble(ltblMargin.Rows[i]["EXPOSURE"])) + ";" + Convert.ToString(lnsummargin) + ";");
                                     linsert += 1L;
                                 }
                             }
@@ -211,23 +211,23 @@ namespace riskdetails
                         }
                         // The writer is closed before the statistics call so that FileInfo.Length
                         // and the write time reflect the flushed content.
-                        if (lcFile != null)
+                        if (loFile != null)
                         {
-                            lcFile.Close();
+                            loFile.Close();
                         }
                         // Passes the stamp OmnesysDirectdeposit together with the row counts, file
                         // size and write time of the finished file.
                         loLdcommon.setUserImportFilesstat(tdTransactiondate, "OmnesysDirectdeposit", lcfile, "", "", 0, lntotal, linsert, new FileInfo(lcfile).Length, File.GetLastWriteTime(lcfile), 0, 0d);
-                        if (lcFile != null)
+                        if (loFile != null)
                         {
-                            lcFile.Dispose();
+                            loFile.Dispose();
                         }
-                        lcFile = null;
-                        if (lblFirm != null)
+                        loFile = null;
+                        if (ltblFirm != null)
                         {
-                            lblFirm.Dispose();
+                            ltblFirm.Dispose();
                         }
-                        lblFirm = null;
+                        ltblFirm = null;
                         if (ltblCompany != null)
                         {
                             ltblCompany.Dispose();
@@ -259,15 +259,15 @@ namespace riskdetails
                         lnposition = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
-                if (lcFile != null)
+                if (loFile != null)
                 {
-                    lcFile.Close();
+                    loFile.Close();
                 }
-                if (lcFile != null)
+                if (loFile != null)
                 {
-                    lcFile.Dispose();
+                    loFile.Dispose();
                 }
-                lcFile = null;
+                loFile = null;
                 tblFilename = null;
                 loLdcommon.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + "Method: " + MethodBase.GetCurrentMethod().Name + " : " + lnposition.ToString();
                 loLdcommon.WriteToErrorLog("Omnesysdirectdeposit", ex.StackTrace, loLdcommon.gcErrormessage, tcFirmfilter, "", lcCmd);

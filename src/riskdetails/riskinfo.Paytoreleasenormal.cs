@@ -717,9 +717,9 @@ namespace riskdetails
                             // An account listed in the transfer mode file forces the mode, both on
                             // the risk row and in lctransferconfig. A forced mode is not changed
                             // by the limit checks below.
-                            for (int lopt = 0; lopt <= loTransfermode.Rows.Count - 1; lopt++)
+                            for (int lnMode = 0; lnMode <= loTransfermode.Rows.Count - 1; lnMode++)
                             {
-                                if (Convert.ToString(bloResult[CFS(1128877)]).Trim() == Convert.ToString(loTransfermode.Rows[lopt][CFS(1140414)]).Trim())
+                                if (Convert.ToString(bloResult[CFS(1128877)]).Trim() == Convert.ToString(loTransfermode.Rows[lnMode][CFS(1140414)]).Trim())
                                 {
                                     loDt.Rows[ln][CFS(1140255)] = CFS(1128771);
                                     lctransferconfig = CFS(1128771);
