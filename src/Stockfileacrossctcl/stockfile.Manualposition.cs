@@ -1469,93 +1469,93 @@ namespace Stockfileacrossctcl
 
                     if (tnStocklogic == 1)
                     {
-                        double llVarhaircut = 0;
-                        double llLotset = 0;
-                        llVarhaircut = Convert.ToDouble(tblStockdetails.Rows[lnRow]["VARLOTSIZE"]);
-                        llLotset = Convert.ToDouble(tblStockdetails.Rows[lnRow]["LOTSIZE"]);
-                        double mm = (VQTY + VNEPOQTY + VPQUANTITY) * VCMP;
-                        double oo, lcRHC;
+                        double lnVarhaircut = 0;
+                        double lnLotsize = 0;
+                        lnVarhaircut = Convert.ToDouble(tblStockdetails.Rows[lnRow]["VARLOTSIZE"]);
+                        lnLotsize = Convert.ToDouble(tblStockdetails.Rows[lnRow]["LOTSIZE"]);
+                        double lnStockvalue = (VQTY + VNEPOQTY + VPQUANTITY) * VCMP;
+                        double lnRequiredfundrate, lnRequiredfund;
                         if (Convert.ToDouble(tblStockdetails.Rows[lnRow]["REQUIREDFUNDVARRATE"]) != 0)
                         {
-                            oo = Convert.ToDouble(tblStockdetails.Rows[lnRow]["REQUIREDFUNDVARRATE"]);
+                            lnRequiredfundrate = Convert.ToDouble(tblStockdetails.Rows[lnRow]["REQUIREDFUNDVARRATE"]);
                         }
                         else
                         {
-                            oo = Convert.ToDouble(tblStockdetails.Rows[lnRow]["REQUIREDFUNDHAIRCUTRATE"]);
+                            lnRequiredfundrate = Convert.ToDouble(tblStockdetails.Rows[lnRow]["REQUIREDFUNDHAIRCUTRATE"]);
                         }
-                        lcRHC = oo * VCMP;
-                        string lcH = Convert.ToString(tblStockdetails.Rows[lnRow]["SCRIPCODE"]).PadRight(10);
-                        double rr = 0, kk = 0;
+                        lnRequiredfund = lnRequiredfundrate * VCMP;
+                        string lcScripcode = Convert.ToString(tblStockdetails.Rows[lnRow]["SCRIPCODE"]).PadRight(10);
+                        double lnRbifvalue = 0, lnNcrrbifvalue = 0;
 
-                        if (lcH.Substring(0, 6) == "NSENCR")
+                        if (lcScripcode.Substring(0, 6) == "NSENCR")
                         {
                             if (Convert.ToDouble(tblStockdetails.Rows[lnRow]["CURFUNDRBIFVALUE"]) >= 0)
                             {
-                                kk = Convert.ToDouble(tblStockdetails.Rows[lnRow]["CURFUNDRBIFVALUE"]);
+                                lnNcrrbifvalue = Convert.ToDouble(tblStockdetails.Rows[lnRow]["CURFUNDRBIFVALUE"]);
                             }
                             else
                             {
-                                DataRow vrPrdrow = tblTrial.PrimaryKey.Length == 0 ? null : tblTrial.Rows.Find((new object[] { llVarhaircut }));
+                                DataRow vrPrdrow = tblTrial.PrimaryKey.Length == 0 ? null : tblTrial.Rows.Find((new object[] { lnVarhaircut }));
                                 if (vrPrdrow != null)
                                 {
-                                    kk = Convert.ToDouble(vrPrdrow["CURFUNDRBIFVALUE"]);
+                                    lnNcrrbifvalue = Convert.ToDouble(vrPrdrow["CURFUNDRBIFVALUE"]);
                                 }
                                 else
                                 {
-                                    kk = llVarhaircut;
+                                    lnNcrrbifvalue = lnVarhaircut;
                                 }
                             }
-                            lcRHC = lcRHC * kk;
-                            if (mm != 0)
+                            lnRequiredfund = lnRequiredfund * lnNcrrbifvalue;
+                            if (lnStockvalue != 0)
                             {
-                                lnHaircut = (100 - Math.Round((lcRHC / mm) * 100, 2));
+                                lnHaircut = (100 - Math.Round((lnRequiredfund / lnStockvalue) * 100, 2));
                             }
                             else
                             {
                                 lnHaircut = 0;
                             }
-                            if (VQTY + VNEPOQTY + VPQUANTITY <= oo)
+                            if (VQTY + VNEPOQTY + VPQUANTITY <= lnRequiredfundrate)
                             {
-                                lnHaircut = 100 - (kk * 100);
+                                lnHaircut = 100 - (lnNcrrbifvalue * 100);
                             }
                         }
                         else
                         {
                             if (Convert.ToDouble(tblStockdetails.Rows[lnRow]["CURFUNDRBIFVALUE"]) >= 0)
                             {
-                                rr = Convert.ToDouble(tblStockdetails.Rows[lnRow]["CURFUNDRBIFVALUE"]);
+                                lnRbifvalue = Convert.ToDouble(tblStockdetails.Rows[lnRow]["CURFUNDRBIFVALUE"]);
                             }
                             else
                             {
-                                DataRow vrPrdrow = tblTrial.PrimaryKey.Length == 0 ? null : tblTrial.Rows.Find((new object[] { llVarhaircut }));
+                                DataRow vrPrdrow = tblTrial.PrimaryKey.Length == 0 ? null : tblTrial.Rows.Find((new object[] { lnVarhaircut }));
                                 if (vrPrdrow != null)
                                 {
-                                    rr = Convert.ToDouble(vrPrdrow[loLdcommon.gcMessages.GetMessage(266500)]);
+                                    lnRbifvalue = Convert.ToDouble(vrPrdrow[loLdcommon.gcMessages.GetMessage(266500)]);
                                 }
                                 else
                                 {
-                                    rr = llVarhaircut;
+                                    lnRbifvalue = lnVarhaircut;
                                 }
                             }
-                            lcRHC = lcRHC * rr;
-                            if (mm != 0)
+                            lnRequiredfund = lnRequiredfund * lnRbifvalue;
+                            if (lnStockvalue != 0)
                             {
-                                lnHaircut = (100 - Math.Round((lcRHC / mm) * 100, 2));
+                                lnHaircut = (100 - Math.Round((lnRequiredfund / lnStockvalue) * 100, 2));
                             }
                             else
                             {
                                 lnHaircut = 0;
                             }
-                            if (VQTY + VNEPOQTY + VPQUANTITY <= oo)
+                            if (VQTY + VNEPOQTY + VPQUANTITY <= lnRequiredfundrate)
                             {
-                                lnHaircut = 100 - (rr * 100);
+                                lnHaircut = 100 - (lnRbifvalue * 100);
                             }
                         }
-                        if (llLotset > 1)
+                        if (lnLotsize > 1)
                         {
-                            VQTY = VQTY - (VQTY % llLotset);
-                            VNEPOQTY = VNEPOQTY - (VNEPOQTY % llLotset);
-                            VPQUANTITY = VPQUANTITY - (VPQUANTITY % llLotset);
+                            VQTY = VQTY - (VQTY % lnLotsize);
+                            VNEPOQTY = VNEPOQTY - (VNEPOQTY % lnLotsize);
+                            VPQUANTITY = VPQUANTITY - (VPQUANTITY % lnLotsize);
                         }
                     }
                     else if (Convert.ToDouble(tblStockdetails.Rows[lnRow][loLdcommon.gcMessages.GetMessage(266531)]) != 0)

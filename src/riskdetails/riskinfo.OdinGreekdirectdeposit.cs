@@ -60,7 +60,7 @@ namespace riskdetails
 
                 DataTable tblMarginfile = new DataTable();
 
-                XmlReadMode xml = tblMarginfile.ReadXml(tcMarginfile);
+                tblMarginfile.ReadXml(tcMarginfile);
 
                 var strSql = string.Concat("  where FIRM_ID ", tcFirmfilter.Replace("{", "<>"), " AND rownum=1");
                 DataTable tblPRovider = new DataTable();
@@ -323,7 +323,7 @@ namespace riskdetails
 
                 DataTable tblMarginfile = new DataTable();
 
-                XmlReadMode xml = tblMarginfile.ReadXml(tcMarginfile);
+                tblMarginfile.ReadXml(tcMarginfile);
 
                 var strSql = string.Concat("  where FIRM_ID ", tcFirmfilter.Replace("{", "<>"), " AND rownum=1");
                 DataTable tblPRovider = new DataTable();

@@ -289,7 +289,7 @@ namespace riskdetails
                 {
                     try
                     {
-                        DirectoryInfo di = System.IO.Directory.CreateDirectory(FilePathName);
+                        System.IO.Directory.CreateDirectory(FilePathName);
                     }
                     catch (Exception e)
                     {

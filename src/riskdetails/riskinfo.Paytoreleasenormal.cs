@@ -664,10 +664,10 @@ namespace riskdetails
                             }
                             else
                             {
-                                DataRow blo = loBankdetails.Rows.Find(bloResult[CFS(1140333)]);
-                                if (blo != null)
+                                DataRow loBankrow = loBankdetails.Rows.Find(bloResult[CFS(1140333)]);
+                                if (loBankrow != null)
                                 {
-                                    lcBankcharges = Convert.ToString(blo[CFS(1129856)]);
+                                    lcBankcharges = Convert.ToString(loBankrow[CFS(1129856)]);
                                 }
                             }
 
@@ -677,9 +677,9 @@ namespace riskdetails
                             // payment file instead.
                             if (string.IsNullOrEmpty(Convert.ToString(bloResult[CFS(1140333)])) || string.IsNullOrWhiteSpace(Convert.ToString(bloResult[CFS(1140333)])))
                             {
-                                DataRow[] blo = loClients.Select(CFS(1128788) + Convert.ToString(loDt.Rows[ln][CFS(265713)]) + CFS(1128815) + Convert.ToString(loDt.Rows[ln][CFS(1140294)]) + CFS(560));
+                                DataRow[] laClientrows = loClients.Select(CFS(1128788) + Convert.ToString(loDt.Rows[ln][CFS(265713)]) + CFS(1128815) + Convert.ToString(loDt.Rows[ln][CFS(1140294)]) + CFS(560));
 
-                                if (blo.Length == 0 || (Convert.ToString(loDt.Rows[ln][CFS(1140294)]).Trim() == CFS(1128753) || Convert.ToString(loDt.Rows[ln][CFS(1140294)]).Trim() == CFS(1128762)))
+                                if (laClientrows.Length == 0 || (Convert.ToString(loDt.Rows[ln][CFS(1140294)]).Trim() == CFS(1128753) || Convert.ToString(loDt.Rows[ln][CFS(1140294)]).Trim() == CFS(1128762)))
                                 {
                                     if (Convert.ToString(loDt.Rows[ln][CFS(1140294)]).Trim() == CFS(1128753) || Convert.ToString(loDt.Rows[ln][CFS(1140294)]).Trim() == CFS(1128762))
                                     {
@@ -699,12 +699,12 @@ namespace riskdetails
                                 }
                                 else
                                 {
-                                    lcPayableaccount = Convert.ToString(blo[0][CFS(1128877)]);
-                                    DataRow[] blor = loTransfermode.Select(CFS(1128954) + Convert.ToString(blo[0][CFS(1128877)]) + CFS(560));
-                                    if (blor.Length != 0)
+                                    lcPayableaccount = Convert.ToString(laClientrows[0][CFS(1128877)]);
+                                    DataRow[] laModerows = loTransfermode.Select(CFS(1128954) + Convert.ToString(laClientrows[0][CFS(1128877)]) + CFS(560));
+                                    if (laModerows.Length != 0)
                                     {
-                                        lcBankcharges = Convert.ToString(blor[0][CFS(1128896)]);
-                                        lnLimitamount = Convert.ToDouble(blor[0][CFS(1140352)]);
+                                        lcBankcharges = Convert.ToString(laModerows[0][CFS(1128896)]);
+                                        lnLimitamount = Convert.ToDouble(laModerows[0][CFS(1140352)]);
                                     }
                                 }
                             }
@@ -728,22 +728,22 @@ namespace riskdetails
                             }
                         }
 
-                        DataRow lobloResult = loGetbeneficiaryaccount.NewRow();
-                        lobloResult[CFS(265713)] = loDt.Rows[ln][CFS(265713)];
-                        lobloResult[CFS(440066)] = loDt.Rows[ln][CFS(440066)];
-                        lobloResult[CFS(1140437)] = lnTemp;
+                        DataRow loBeneficiaryrow = loGetbeneficiaryaccount.NewRow();
+                        loBeneficiaryrow[CFS(265713)] = loDt.Rows[ln][CFS(265713)];
+                        loBeneficiaryrow[CFS(440066)] = loDt.Rows[ln][CFS(440066)];
+                        loBeneficiaryrow[CFS(1140437)] = lnTemp;
 
                         if (bloResult != null && !string.IsNullOrEmpty(Convert.ToString(bloResult[CFS(1140333)])) && !string.IsNullOrWhiteSpace(Convert.ToString(bloResult[CFS(1140333)])))
                         {
-                            lobloResult[CFS(1129829)] = bloResult[CFS(1140333)];
+                            loBeneficiaryrow[CFS(1129829)] = bloResult[CFS(1140333)];
                             // The flag is 1 when the client's own account is used and 0 when a
                             // payable account is filled in.
-                            lobloResult[CFS(1128703)] = 1;
+                            loBeneficiaryrow[CFS(1128703)] = 1;
                         }
                         else
                         {
-                            lobloResult[CFS(1129829)] = lcPayableaccount;
-                            lobloResult[CFS(1128703)] = 0;
+                            loBeneficiaryrow[CFS(1129829)] = lcPayableaccount;
+                            loBeneficiaryrow[CFS(1128703)] = 0;
                         }
 
                         // Unless the mode is forced, an amount above the limit moves to the other
@@ -764,22 +764,22 @@ namespace riskdetails
                             }
                         }
 
-                        lobloResult[CFS(1140468)] = bloResult != null ? bloResult[CFS(1140375)] : CFS(10812);
-                        lobloResult[CFS(1128726)] = lctransferconfig;
-                        lobloResult[CFS(1129856)] = lcBankcharges;
-                        lobloResult[CFS(1131042)] = lcTransfermode;
-                        lobloResult[CFS(1140495)] = bloResult != null ? bloResult[CFS(1128877)] : CFS(10812);
-                        lobloResult[CFS(1140526)] = bloResult != null ? bloResult[CFS(1130961)] : CFS(10812);
-                        lobloResult[CFS(1131017)] = bloResult != null ? bloResult[CFS(1131017)] : 0;
-                        lobloResult[CFS(1130998)] = bloResult != null ? bloResult[CFS(1130998)] : CFS(10812);
+                        loBeneficiaryrow[CFS(1140468)] = bloResult != null ? bloResult[CFS(1140375)] : CFS(10812);
+                        loBeneficiaryrow[CFS(1128726)] = lctransferconfig;
+                        loBeneficiaryrow[CFS(1129856)] = lcBankcharges;
+                        loBeneficiaryrow[CFS(1131042)] = lcTransfermode;
+                        loBeneficiaryrow[CFS(1140495)] = bloResult != null ? bloResult[CFS(1128877)] : CFS(10812);
+                        loBeneficiaryrow[CFS(1140526)] = bloResult != null ? bloResult[CFS(1130961)] : CFS(10812);
+                        loBeneficiaryrow[CFS(1131017)] = bloResult != null ? bloResult[CFS(1131017)] : 0;
+                        loBeneficiaryrow[CFS(1130998)] = bloResult != null ? bloResult[CFS(1130998)] : CFS(10812);
                         loDt.Rows[ln][CFS(1130998)] = bloResult != null ? bloResult[CFS(1130998)] : CFS(10812);
                         loDt.Rows[ln][CFS(1131017)] = bloResult != null ? bloResult[CFS(1131017)] : 0;
                         loDt.Rows[ln][CFS(1131042)] = string.IsNullOrEmpty(lcTransfermode) ? CFS(10812) : lcTransfermode;
-                        lobloResult[CFS(1140555)] = bloResult != null ? bloResult[CFS(1140555)] : CFS(10812);
-                        lobloResult[CFS(267878)] = loDt.Rows[ln][CFS(267878)];
-                        lobloResult[CFS(1140586)] = bloResult != null ? bloResult[CFS(1138754)] : CFS(10812);
+                        loBeneficiaryrow[CFS(1140555)] = bloResult != null ? bloResult[CFS(1140555)] : CFS(10812);
+                        loBeneficiaryrow[CFS(267878)] = loDt.Rows[ln][CFS(267878)];
+                        loBeneficiaryrow[CFS(1140586)] = bloResult != null ? bloResult[CFS(1138754)] : CFS(10812);
 
-                        loGetbeneficiaryaccount.Rows.Add(lobloResult);
+                        loGetbeneficiaryaccount.Rows.Add(loBeneficiaryrow);
                     }
                     else
                         loDt.Rows[ln].Delete();

@@ -51,15 +51,15 @@ namespace riskdetails
                 }
 
 
-                DataTable dt = new DataTable();
-                XmlReadMode xrm = dt.ReadXml(tcMarginfile);
-                if (dt.Rows.Count == 0)
+                DataTable tblMarginfile = new DataTable();
+                tblMarginfile.ReadXml(tcMarginfile);
+                if (tblMarginfile.Rows.Count == 0)
                 {
                     #region
                     loLdcommon.gcErrormessage = "Invalid margin information file.";
                     tblFilename = null;
                     if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
-                    if (dt != null) { dt.Dispose(); dt = null; }
+                    if (tblMarginfile != null) { tblMarginfile.Dispose(); tblMarginfile = null; }
                     if (tblFilename != null) { tblFilename.Dispose(); tblFilename = null; }
                     return;
                     #endregion
@@ -88,7 +88,7 @@ namespace riskdetails
                     if (rs_RPSTPDETAIL != null) { rs_RPSTPDETAIL.Dispose(); rs_RPSTPDETAIL = null; }
                     if (tblFilename != null) { tblFilename.Dispose(); tblFilename = null; }
                     if (rs_Count != null) { rs_Count.Dispose(); rs_Count = null; }
-                    if (dt != null) { dt.Dispose(); dt = null; }
+                    if (tblMarginfile != null) { tblMarginfile.Dispose(); tblMarginfile = null; }
                     return;
                 }
 
@@ -123,25 +123,25 @@ namespace riskdetails
                 long li_nline = 0; long li_sline = 0;
 
                 #region ข้อมูลส่วนต่างของเงินล่วงหน้า
-                for (int i = 0; i <= dt.Rows.Count - 1; i++)
+                for (int i = 0; i <= tblMarginfile.Rows.Count - 1; i++)
                 {
                     li_nline += 1;
-                    if (rs_RPSTPDETAIL.Rows.Find(dt.Rows[i]["CACCNO"]) != null)
+                    if (rs_RPSTPDETAIL.Rows.Find(tblMarginfile.Rows[i]["CACCNO"]) != null)
                     {
                         string lcType = tcFormulatype.Trim() == "1. DISPAYSTIPSEQ" ? "1" : tcFormulatype.Trim() == "3. MFSTOCK" ? "3" : "2";
                         switch (lcType)
                         {
                             case "1":
-                                if ((Convert.ToDouble(dt.Rows[i]["MARGIN_AMT"]) - Convert.ToDouble(dt.Rows[i]["DEPOSITANDDEBENTURE_VALUE"])) != 0)
+                                if ((Convert.ToDouble(tblMarginfile.Rows[i]["MARGIN_AMT"]) - Convert.ToDouble(tblMarginfile.Rows[i]["DEPOSITANDDEBENTURE_VALUE"])) != 0)
                                 {
-                                    sw.WriteLine(Convert.ToString(dt.Rows[i]["CUST_CODE"]).Trim() + "D" + Convert.ToString((Convert.ToDouble(dt.Rows[i]["MARGIN_AMT"]) - Convert.ToDouble(dt.Rows[i]["DEPOSITANDDEBENTURE_VALUE"])) * -1) + ",");
+                                    sw.WriteLine(Convert.ToString(tblMarginfile.Rows[i]["CUST_CODE"]).Trim() + "D" + Convert.ToString((Convert.ToDouble(tblMarginfile.Rows[i]["MARGIN_AMT"]) - Convert.ToDouble(tblMarginfile.Rows[i]["DEPOSITANDDEBENTURE_VALUE"])) * -1) + ",");
                                     li_sline += 1;
                                 }
                                 break;
                             case "3":
-                                if ((Convert.ToDouble(dt.Rows[i]["TOTAL_VALUE"]) + Convert.ToDouble(dt.Rows[i]["TOTAL_ASSET"]) != 0))
+                                if ((Convert.ToDouble(tblMarginfile.Rows[i]["TOTAL_VALUE"]) + Convert.ToDouble(tblMarginfile.Rows[i]["TOTAL_ASSET"]) != 0))
                                 {
-                                    sw.WriteLine(Convert.ToString(dt.Rows[i]["CUST_CODE"]).Trim() + "D" + Convert.ToString((Convert.ToDouble(dt.Rows[i]["TOTAL_VALUE"]) + Convert.ToDouble(dt.Rows[i]["TOTAL_ASSET"])) * -1) + ",");
+                                    sw.WriteLine(Convert.ToString(tblMarginfile.Rows[i]["CUST_CODE"]).Trim() + "D" + Convert.ToString((Convert.ToDouble(tblMarginfile.Rows[i]["TOTAL_VALUE"]) + Convert.ToDouble(tblMarginfile.Rows[i]["TOTAL_ASSET"])) * -1) + ",");
                                     li_sline += 1;
                                 }
                                 break;
@@ -166,14 +166,14 @@ namespace riskdetails
                     tblFilename.Rows.Add(drFilename);
                     sw = new StreamWriter(tcPath);
                     li_nline = 0; li_sline = 0;
-                    for (int i = 0; i <= dt.Rows.Count - 1; i++)
+                    for (int i = 0; i <= tblMarginfile.Rows.Count - 1; i++)
                     {
                         li_nline += 1;
-                        if (rs_RPSTPDETAIL.Rows.Find(dt.Rows[i]["CACCNO"]) != null)
+                        if (rs_RPSTPDETAIL.Rows.Find(tblMarginfile.Rows[i]["CACCNO"]) != null)
                         {
-                            if (Convert.ToDouble(dt.Rows[i]["SAFTYROPERTYVALUE"]) != 0)
+                            if (Convert.ToDouble(tblMarginfile.Rows[i]["SAFTYROPERTYVALUE"]) != 0)
                             {
-                                sw.WriteLine(Convert.ToString(dt.Rows[i]["CUST_CODE"]).Trim() + "," + Convert.ToString(Convert.ToDouble(dt.Rows[i]["SAFTYROPERTYVALUE"])) + "D");
+                                sw.WriteLine(Convert.ToString(tblMarginfile.Rows[i]["CUST_CODE"]).Trim() + "," + Convert.ToString(Convert.ToDouble(tblMarginfile.Rows[i]["SAFTYROPERTYVALUE"])) + "D");
                                 li_sline += 1;
                             }
                         }
@@ -195,30 +195,30 @@ namespace riskdetails
                     sw = new StreamWriter(tcPath);
                     li_nline = 0; li_sline = 0;
                     #region
-                    for (int i = 0; i <= dt.Rows.Count - 1; i++)
+                    for (int i = 0; i <= tblMarginfile.Rows.Count - 1; i++)
                     {
                         li_nline += 1;
-                        if (rs_RPSTPDETAIL.Rows.Find(dt.Rows[i]["CACCNO"]) != null)
+                        if (rs_RPSTPDETAIL.Rows.Find(tblMarginfile.Rows[i]["CACCNO"]) != null)
                         {
-                            double valuestock = (Convert.ToDouble(dt.Rows[i]["TOTAL_VALUE"]) - Convert.ToDouble(dt.Rows[i]["TOTAL_COST"])) * -1;
-                            if (Convert.ToInt16(dt.Rows[i]["MORTGAGE"]) == 0)
+                            double valuestock = (Convert.ToDouble(tblMarginfile.Rows[i]["TOTAL_VALUE"]) - Convert.ToDouble(tblMarginfile.Rows[i]["TOTAL_COST"])) * -1;
+                            if (Convert.ToInt16(tblMarginfile.Rows[i]["MORTGAGE"]) == 0)
                             {
-                                valuestock = valuestock < 0 ? valuestock : valuestock <= Convert.ToDouble(dt.Rows[i]["MARGIN_VALUE"]) ? valuestock * 2 : valuestock + Convert.ToDouble(dt.Rows[i]["MARGIN_VALUE"]);
+                                valuestock = valuestock < 0 ? valuestock : valuestock <= Convert.ToDouble(tblMarginfile.Rows[i]["MARGIN_VALUE"]) ? valuestock * 2 : valuestock + Convert.ToDouble(tblMarginfile.Rows[i]["MARGIN_VALUE"]);
                             }
                             else
                             {
-                                valuestock += Convert.ToDouble(dt.Rows[i]["MARGIN_VALUE"]);
+                                valuestock += Convert.ToDouble(tblMarginfile.Rows[i]["MARGIN_VALUE"]);
                             }
 
-                            if (Convert.ToDouble(dt.Rows[i]["TOTAL_VALUE"]) < 0)
+                            if (Convert.ToDouble(tblMarginfile.Rows[i]["TOTAL_VALUE"]) < 0)
                             {
-                                valuestock += Convert.ToDouble(dt.Rows[i]["TOTAL_VALUE"]);
+                                valuestock += Convert.ToDouble(tblMarginfile.Rows[i]["TOTAL_VALUE"]);
                             }
                             valuestock = Math.Round(valuestock, 2);
 
                             if (valuestock > 0)
                             {
-                                sw.WriteLine(Convert.ToString(dt.Rows[i]["CUST_CODE"]).Trim() + "," + Convert.ToString(valuestock));
+                                sw.WriteLine(Convert.ToString(tblMarginfile.Rows[i]["CUST_CODE"]).Trim() + "," + Convert.ToString(valuestock));
                                 li_sline += 1;
                             }
                         }
@@ -240,7 +240,7 @@ namespace riskdetails
                 rs_Count = null;
                 drFilename = null;
 
-                if (dt != null) dt.Dispose(); dt = null;
+                if (tblMarginfile != null) tblMarginfile.Dispose(); tblMarginfile = null;
                 loLdcommon.gcErrormessage = "นำข้อมูลเข้าระบบเอกสารเสร็จ .";
                 if (loLdcommon.gcConn.State == ConnectionState.Open) loLdcommon.gcConn.Close();
                 return;
