@@ -15,7 +15,6 @@ namespace Stockfileacrossctcl
         // under each carry, in their order.
         private const string cgOldcumballaheader = "FIRMCODE,ACATYPE,QUANTITY,CP_FLAG,FANDO_BUYQTY,MARKUP,PS_FOCQTY,REBATEDELTA,FANDO_ARGQTY,AEXERATE,INSTYPE,EXPIRYDATE";
         private const string cgCumballaheader = "FIRMCODE,ACATYPE,QUANTITY,P_FLAG,C_FLAG,MARKUP,PS_FOCQTY,REBATEDELTA,AEXERATE,INSTYPE,EXPIRYDATE,";
-        private const string cgCumballaheader1 = cgCumballaheader;
         private const string cgBillheader = "FIRMCODE,ACATYPE,ARGQTY,A_FLAG,MARKUP,REBATEDELTA,AEXERATE,INSTYPE,EXPIRYDATE";
         private const string cgArgmntheader = "FIRMCODE,ACATYPE,NETQTY,CP_FLAG,MARKUP,NETQTY,REBATEDELTA,INSTYPE,EXPIRYDATE";
         private const string cgClsummaryheader = "FIRMCODE,ACATYPE,FULLPROFIT,MARKUP,INTRADAYARG";
@@ -286,7 +285,7 @@ namespace Stockfileacrossctcl
                         // The headers are chosen as for the first firm's files, further up.
                         if (tcCumballaversioncontrol.Trim() == "NEW" || tcCumballaversioncontrol.Trim() == "NEWCL")
                         {
-                            loSw_Cumballadetail.WriteLine(cgCumballaheader1);
+                            loSw_Cumballadetail.WriteLine(cgCumballaheader);
                         }
                         else
                         {
