@@ -1,5 +1,4 @@
 using System;
-using Microsoft.VisualBasic;
 using System.Data;
 using BLL;
 using Ldcommon;
@@ -136,9 +135,9 @@ namespace riskdetails
                 // matched form.
                 if (Regex.IsMatch(e.StackTrace, "line *\\d* *\\r?\\n?[a-c]{3}\\Spath:"))
                 {
-                    if (Conversion.Val(Regex.Match(e.StackTrace, "line *\\d* *\\r?\\n?[a-c]{3}\\Spath:").Index) > 0)
+                    if (Regex.Match(e.StackTrace, "line *\\d* *\\r?\\n?[a-c]{3}\\Spath:").Index > 0)
                     {
-                        nLineNumber = Convert.ToInt32((e.StackTrace.Substring(e.StackTrace.IndexOf("line", 0) + 6)));
+                        nLineNumber = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf("line", 0) + 6));
                     }
                 }
 

@@ -24,7 +24,7 @@ namespace riskdetails {
 
 			StreamWriter loNeftFile = null;
 			StreamReader myFile = null;
-			string strLine = string.Empty;
+			string lcSql = string.Empty;
 			string lcFilepath;
 			DataTable ltInputfile;
 
@@ -96,27 +96,27 @@ namespace riskdetails {
 
 				// Get  TT Input file Temptable 
 
-				strLine = string.Empty;
+				lcSql = string.Empty;
 
-				strLine = "SELECT rownum as LINE_NO,";
-				strLine = strLine + " transactiondescription transactiondescription,";
-				strLine = strLine + " transactiontype TRANSACTIONTYPE,";
-				strLine = strLine + " transactionmode TRANSACTIONMODE,";
-				strLine = strLine + " networkreferencenumber NEFTREFNO,";
-				strLine = strLine + " transactiondate, ";
-				strLine = strLine + " transactiontime, ";
-				strLine = strLine + " beneficiaryaccountnumber, ";
-				strLine = strLine + " beneficiaryifsccode, ";
-				strLine = strLine + " transactionamount";
-				strLine = strLine + " FROM tnailnftsssrisk";
+				lcSql = "SELECT rownum as LINE_NO,";
+				lcSql = lcSql + " transactiondescription transactiondescription,";
+				lcSql = lcSql + " transactiontype TRANSACTIONTYPE,";
+				lcSql = lcSql + " transactionmode TRANSACTIONMODE,";
+				lcSql = lcSql + " networkreferencenumber NEFTREFNO,";
+				lcSql = lcSql + " transactiondate, ";
+				lcSql = lcSql + " transactiontime, ";
+				lcSql = lcSql + " beneficiaryaccountnumber, ";
+				lcSql = lcSql + " beneficiaryifsccode, ";
+				lcSql = lcSql + " transactionamount";
+				lcSql = lcSql + " FROM tnailnftsssrisk";
 				// WHERE 1 = 2 returns no rows, so Fill only builds the column schema, and the
 				// values typed into the table get that schema's checks.
-				strLine = strLine + " WHERE 1 = 2";
+				lcSql = lcSql + " WHERE 1 = 2";
 
 
 				ltInputfile = new DataTable();
 
-				loLdcommon.moDataadapter = new OracleDataAdapter(strLine, loLdcommon.gcConn);
+				loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
 				loLdcommon.moDataadapter.Fill(ltInputfile);
 
 
@@ -198,7 +198,7 @@ namespace riskdetails {
 				}
 				loNeftFile?.Dispose();loNeftFile = null;
 				myFile?.Dispose();myFile = null;
-				strLine = null;
+				lcSql = null;
 				return ltInputfile;
 			}
 
@@ -217,7 +217,7 @@ namespace riskdetails {
 				loLdcommon.gcErrormessage = "Error Message:" + loError.Message + Environment.NewLine + "Error Module:" +
 				                            MethodBase.GetCurrentMethod().Name + " Line No.: " + liRowno.ToString();
 				loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loError.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber,
-					loLdcommon.gcUserid, strLine);
+					loLdcommon.gcUserid, lcSql);
 
 				if (loNeftFile != null) loNeftFile.Close();
 				if (myFile != null) myFile.Close();
