@@ -93,7 +93,7 @@ namespace Tests
 
             // Again on the same library with a new connection: the first call released its adapter.
             loLdcommon.gcConn = Standin.Ldcommon().gcConn;
-            new riskinfo().Omnesysdirectdeposit(tcFirms, lcFolder, out loFilename, loLdcommon, Omnesysmargin(lcFolder), tcFile, "CASH", gdTransactiondate);
+            new riskinfo().Omnesysdirectdeposit(tcFirms, lcFolder, out _, loLdcommon, Omnesysmargin(lcFolder), tcFile, "CASH", gdTransactiondate);
             Assert.Equal(tcMessage, loLdcommon.gcErrormessage);
         }
 
@@ -239,7 +239,7 @@ namespace Tests
             string lcFolder = Standin.NewFolder();
             var loLdcommon = Standin.Ldcommon();
 
-            new riskinfo().Greekdirectdeposit("= 'F1'", lcFolder, out DataTable loFilename, loLdcommon, lcMargin, "greek.txt", "SSEG_MTM", gdTransactiondate, 0.5);
+            new riskinfo().Greekdirectdeposit("= 'F1'", lcFolder, out _, loLdcommon, lcMargin, "greek.txt", "SSEG_MTM", gdTransactiondate, 0.5);
 
             Assert.Equal("Success", loLdcommon.gcErrormessage);
             Assert.Equal(new[] { "F1;10.5" }, File.ReadAllLines(lcFolder + "\\greek.txt"));
