@@ -440,14 +440,14 @@ namespace Stockfileacrossctcl
             }
             catch (Exception ex)
             {
-                String methodamt = string.Empty;
+                String lcErrorline = string.Empty;
                 // The text after the first "line" in the stack trace is kept as the location shown
                 // in the error message.
                 if (Regex.IsMatch(ex.StackTrace, @"line \d+"))
                 {
                     if (Regex.Match(ex.StackTrace, @"line \d+").Index > 0)
                     {
-                        methodamt = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6);
+                        lcErrorline = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6);
                     }
                 }
                 if (loHwriter != null)
@@ -478,7 +478,7 @@ namespace Stockfileacrossctcl
                 // The message always starts with "-Error", which is the prefix the success check
                 // above looks for.
                 loLdcommon.gcErrormessage = "-Error: " + ex.Message + Environment.NewLine + "Method Name: " + System.Reflection.MethodBase.GetCurrentMethod().Name
-                        + " Current line number, or occured line no :" + methodamt;
+                        + " Current line number, or occured line no :" + lcErrorline;
                 loLdcommon.WriteToErrorLog("Hawkeyefilewrite", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "", "");
 
                 // The shared connection is closed on failure so that it is not left open for the
